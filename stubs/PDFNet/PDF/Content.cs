@@ -9,6 +9,10 @@ namespace pdftron.PDF
     {
         public enum Type { e_null, e_path, e_text_begin, e_text, e_text_new_line, e_text_end, e_image, e_inline_image, e_shading, e_form, e_group_begin, e_group_end, e_marked_content_begin, e_marked_content_end, e_marked_content_point }
 
+        internal Type type;
+        internal string text;     // the text of an e_text element
+        internal Obj xobject;     // the form XObject of an e_form element
+
         public new Type GetType() => throw Todo.Issue(8);
         public GState GetGState() => throw Todo.Issue(8);
         public double GetTextLength() => throw Todo.Issue(8);
@@ -20,6 +24,11 @@ namespace pdftron.PDF
 
     public class GState : IDisposable
     {
+        internal Font font;
+        internal double fontSize;
+        internal ColorPt fillColor;
+        internal ColorSpace fillColorSpace;
+
         public void SetFillColorSpace(ColorSpace cs) => throw Todo.Issue(8);
         public void SetFillColor(ColorPt c) => throw Todo.Issue(8);
         public void SetFont(Font font, double fontSize) => throw Todo.Issue(8);
@@ -57,6 +66,10 @@ namespace pdftron.PDF
 
     public class Font : IDisposable
     {
+        internal Obj obj;   // the font dictionary
+
+        internal Font(Obj fontDict) => obj = fontDict;
+
         public enum StandardType1Font { e_times_roman, e_times_bold, e_times_italic, e_times_bolditalic, e_helvetica, e_helvetica_bold, e_helvetica_oblique, e_helvetica_boldoblique, e_courier, e_courier_bold, e_courier_oblique, e_courier_boldoblique, e_symbol, e_zapf_dingbats, e_null }
 
         public static Font CreateCIDTrueTypeFont(SDFDoc doc, System.Drawing.Font font, bool embed, bool subset) => throw Todo.Issue(8);
@@ -78,6 +91,10 @@ namespace pdftron.PDF
 
     public class ColorSpace : IDisposable
     {
+        internal readonly Obj obj;   // a name (DeviceRGB, DeviceGray, DeviceCMYK) or an ICCBased array
+
+        internal ColorSpace(Obj colorSpace) => obj = colorSpace;
+
         public static ColorSpace CreateDeviceRGB() => throw Todo.Issue(8);
         public static ColorSpace CreateICCFromBuffer(SDFDoc doc, byte[] buffer) => throw Todo.Issue(8);
         public void Convert2RGB(ColorPt inColor, ColorPt outColor) => throw Todo.Issue(4);
