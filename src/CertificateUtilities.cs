@@ -128,13 +128,13 @@ namespace Ralnoria.Pal
             var match = Regex.Match(extension.Format(false), CertifyConstants.OID_AUTHORITY_KEY_IDENTIFIER, RegexOptions.IgnoreCase);
             if (match.Success)
             {
-                var subjectKeyIdentifier = match.Groups[1].Value.Replace(" ", null).ToUpper();
+                var subjectKeyIdentifier = match.Groups[1].Value.Replace(" ", null).Replace(":", null).ToUpper();
                 certificates = certificates.Find(X509FindType.FindBySubjectKeyIdentifier, subjectKeyIdentifier, false);
             }
             else
             {
                 match = Regex.Match(extension.Format(false), CertifyConstants.OID_SERIAL_NUMBER, RegexOptions.IgnoreCase);
-                var serialNumber = match.Groups[1].Value.Replace(" ", null);
+                var serialNumber = match.Groups[1].Value.Replace(" ", null).Replace(":", null);
                 certificates = certificates.Find(X509FindType.FindBySerialNumber, serialNumber, false);
             }
 

@@ -65,7 +65,7 @@ public partial class FontManager : IDisposable
         if (string.IsNullOrWhiteSpace(m_fontName))
         {
             using var fontDescriptor = new System.Drawing.Font(GetFontFamily("Arial"), fontSize, style);
-            var newFont = Font.CreateCIDTrueTypeFont(m_doc, string.Empty, true, true);
+            var newFont = Font.CreateCIDTrueTypeFont(m_doc, fontDescriptor, true, true);
             m_registeredFonts.Add(key, newFont);
 
             return newFont;
@@ -73,7 +73,7 @@ public partial class FontManager : IDisposable
         else
         {
             using var fontDescriptor = new System.Drawing.Font(GetFontFamily(m_fontName), fontSize, style);
-            var newFont = Font.CreateCIDTrueTypeFont(m_doc, string.Empty, true, true);
+            var newFont = Font.CreateCIDTrueTypeFont(m_doc, fontDescriptor, true, true);
             m_registeredFonts.Add(key, newFont);
 
             return newFont;

@@ -14,7 +14,6 @@ using System.Linq;
 using System.Reflection.Metadata;
 using System.Security.Cryptography;
 using Binaron.Serializer;
-using Ralnoria.Odin.Pdf;
 using Org.BouncyCastle.Asn1.X509;
 using Org.BouncyCastle.Security;
 using pdftron.Filters;
@@ -656,6 +655,11 @@ namespace Ralnoria.Pal
                 return new Conversions().PointsToPixels(PageSizeInPoints, 100d);
             }
         }
+
+        /// <summary>
+        /// Gets the page size in pixels at 100 dpi, rounded to whole pixels.
+        /// </summary>
+        public System.Drawing.Size MediaboxSize => new System.Drawing.Size((int)Math.Round(PageSizeInPixels.Width), (int)Math.Round(PageSizeInPixels.Height));
 
         /// <summary>
         /// Gets the size of the cropbox in points, in the default rotation.

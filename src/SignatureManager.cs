@@ -875,7 +875,7 @@ namespace Ralnoria.Pal
                             if (sm.CachedCertificateRoots.Any() == true)
                             {
                                 this.LogInformation("Searching for the root chain for the certificate with thumbprint " + signingCertificate.Thumbprint + " in the cached collection ... ");
-                                CachedCertificateRoot cachedRoots = sm.CachedCertificateRoots.FirstOrDefault(c => c.Thumbprint == signingCertificate.Thumbprint);
+                                CachedCertificateRoot cachedRoots = sm.CachedCertificateRoots.FirstOrDefault(c => c.Identifier == signingCertificate.Thumbprint);
                                 if (cachedRoots != null)
                                 {
                                     certificatesChain = new X509Certificate2Collection();

@@ -65,7 +65,7 @@ public partial class CmsSignedHashGenerator : CmsSignedDataGenerator {
         // table.
         AddSigner(
             privateKey,
-            CmsSignedGenerator.GetSignerIdentifier(cert),
+            GetSignerIdentifier(cert),
             encryptionOID,
             digestOID,
             new DefaultSignedAttributeTableGenerator(),
@@ -94,7 +94,7 @@ public partial class CmsSignedHashGenerator : CmsSignedDataGenerator {
     {
         AddSigner(
             privateKey,
-            CmsSignedGenerator.GetSignerIdentifier(cert),
+            GetSignerIdentifier(cert),
             encryptionOID,
             digestOID,
             signedAttrGen,

@@ -7,7 +7,6 @@
  * go to the same engine held in _digest.
  */
 using System;
-using RalnoRia.Pdf.TimeStamping;
 using Org.BouncyCastle.Crypto.Digests;
 
 namespace Ralnoria.Pal.Precomputed

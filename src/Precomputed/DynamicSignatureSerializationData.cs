@@ -10,7 +10,6 @@ using System;
 using System.Collections.Generic;
 using System.Runtime.Serialization;
 using System.Security.Cryptography.X509Certificates;
-using RalnoRia.Pdf.TimeStamping;
 
 namespace Ralnoria.Pal.Precomputed
 {

@@ -2,8 +2,6 @@
  * Extends TimeStampResponse with two settable properties: the raw ASN.1 timestamp response bytes
  * and a server URI string.
  */
-using RalnoRia.Pdf.TimeStamping;
-using RalnoRia.Pdf.TimeStamping.Asn1;
 using Org.BouncyCastle.Utilities;
 
 namespace Ralnoria.Pal.Precomputed

@@ -124,7 +124,7 @@ public class Pkcs7ExternalSigner : IPkcs7Signer
         Org.BouncyCastle.Cms.SignerInformationStore signerInformationStore = null;
         // Each signer is rebuilt with the external signature; the store is recreated on every
         // pass, so it keeps only the signer from the last pass.
-        foreach (var signer in DummyCms.GetSignerInfos().GetSigners())
+        foreach (SignerInformation signer in DummyCms.GetSignerInfos().GetSigners())
         {
             var sigSignerinfo = signer.ToSignerInfo();
             Asn1OctetString signatureAsn1OctetString = new DerOctetString(signature);
@@ -146,8 +146,9 @@ public class Pkcs7ExternalSigner : IPkcs7Signer
                 signatureAsn1OctetString,
                 sigSignerinfo.UnauthenticatedAttributes);
 
-            var newSigner =
-                new Org.BouncyCastle.Cms.SignerInformation(newSignerinfo2, DummyCms.SignedContentType, DummyCms.SignedContent, null);
+            var dummySignedData = SignedData.GetInstance(DummyCms.ContentInfo.Content);
+            var newSigner = new CmsSignedData(DummyCms.SignedContent, new ContentInfo(CmsObjectIdentifiers.SignedData, new SignedData(dummySignedData.DigestAlgorithms,
+                dummySignedData.EncapContentInfo, dummySignedData.Certificates, dummySignedData.CRLs, new DerSet(newSignerinfo2)))).GetSignerInfos().GetSigners().Cast<SignerInformation>().First();
 
             // Timestamping runs after the real signature is in place, so whatever it derives from
             // the signer sees the final value.
@@ -258,7 +259,7 @@ public class Pkcs7ExternalSigner : IPkcs7Signer
     {
         // If DummyCms has no signers, D stays null and null is stored as HashToSign.
         byte[] D = null;
-        foreach (var signer in DummyCms.GetSignerInfos().GetSigners())
+        foreach (SignerInformation signer in DummyCms.GetSignerInfos().GetSigners())
         {
             // When signed attributes are present, a CMS signature covers their DER encoding, so
             // this digest is the value the external signer must sign.

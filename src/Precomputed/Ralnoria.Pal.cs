@@ -3,7 +3,7 @@ namespace Ralnoria.Pal.Precomputed
     public class SignatureProcessConfiguration
     {
         [System.Diagnostics.DebuggerBrowsable(System.Diagnostics.DebuggerBrowsableState.Never)]
-        private Ralnoria.Pal.Precomputed.SignatureDictionaryExtraInformations signatureInformation;
+        private Ralnoria.Pal.SignatureDictionaryExtraInformations signatureInformation;
         [System.Diagnostics.DebuggerBrowsable(System.Diagnostics.DebuggerBrowsableState.Never)]
         private byte[]? signatureImage;
         [System.Diagnostics.DebuggerBrowsable(System.Diagnostics.DebuggerBrowsableState.Never)]
@@ -21,7 +21,7 @@ namespace Ralnoria.Pal.Precomputed
         public SignatureProcessConfiguration()
         {
         }
-        public Ralnoria.Pal.Precomputed.SignatureDictionaryExtraInformations SignatureInformation
+        public Ralnoria.Pal.SignatureDictionaryExtraInformations SignatureInformation
         {
             get
             {
@@ -815,7 +815,7 @@ namespace Ralnoria.Pal.Precomputed
             {
                 foreach (Org.BouncyCastle.X509.X509Certificate match in matches)
                 {
-                    certificate = Ralnoria.Pal.Precomputed.CertificateHelper.ParseCertificate(match.GetEncoded());
+                    certificate = Ralnoria.Pal.CertificateHelper.ParseCertificate(match.GetEncoded());
                     return certificate;
                 }
             }

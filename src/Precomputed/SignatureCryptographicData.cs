@@ -4,7 +4,6 @@
  * Subclasses add how the signing certificate itself is found. The members are plain get/set pairs
  * with no checks, so the three lists stay null until a caller assigns them.
  */
-using Ralnoria.Pal.Implementation.Common;
 using System.Diagnostics;
 using System.Security.Cryptography.X509Certificates;
 using System.Collections.Generic;
