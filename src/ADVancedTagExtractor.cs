@@ -68,14 +68,13 @@ namespace Ralnoria.Pal
             List<string> duplicatedItems = res.GroupBy(i => i.Id).Where(g => g.Count() > 1).Select(g => g.Key).ToList();
             foreach (string d in duplicatedItems)
             {
-                // The first tag with the first duplicated id gets a new GUID appended, and then
-                // the loop stops. The fields already created in the document keep the id they were
+                // The first tag with each duplicated id gets a new GUID appended.
+                // The fields already created in the document keep the id they were
                 // built with, because this renaming runs after createField.
                 AdvancedTag tt = res.FirstOrDefault(x => x.Id == d);
                 if (tt != null)
                 {
                     tt.Id += Guid.NewGuid().ToString();
-                    break;
                 }
                     
             }
@@ -293,8 +292,8 @@ namespace Ralnoria.Pal
                     {
                         string[] parsName = t.Split(new string[] { PARAM_VALUE_SEPARATOR }, StringSplitOptions.RemoveEmptyEntries);
                         toRet.FieldType = FormFieldType.Signature;
-                        toRet.SignatureAttributes = new SignatureAttributes();
-                        toRet.SignatureAttributes.AutomaticSignerProfile = string.Empty;
+                        toRet.SignatureAttributes ??= new SignatureAttributes();
+                        toRet.SignatureAttributes.AutomaticSignerProfile ??= string.Empty;
                         if (parsName[0].ToLower() == FIELD_SIGNATURETYPE)
                             toRet.SignatureAttributes.SignatureType = convertSignatureTypeToEnum(parsName[1]);
 

@@ -155,7 +155,7 @@ namespace Ralnoria.Pal
 
             var txAnnot = FreeText.Create(document, rect);
             txAnnot.SetFontSize(fontSize);
-            txAnnot.SetTextColor(new ColorPt(0, 0, 1), 1);
+            txAnnot.SetTextColor(new ColorPt(0, 0, 1), 3);
             txAnnot.SetContents(text);
             txAnnot.SetBorderStyle(new Annot.BorderStyle(Annot.BorderStyle.Style.e_solid, 0));
             txAnnot.RefreshAppearance();

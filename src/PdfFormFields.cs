@@ -17,7 +17,6 @@ using Binaron.Serializer;
 using Org.BouncyCastle.Asn1.X509;
 using Org.BouncyCastle.Security;
 using pdftron.Filters;
-using pdftron.FDF;
 using pdftron.PDF;
 using pdftron.SDF;
 using Ralnoria.Pal.Precomputed;

@@ -793,6 +793,7 @@ namespace Ralnoria.Pal
                 // password, and the key is marked exportable.
                 signingCertificate = new X509Certificate2(sm.Certificate, sm.CertificatePassword, X509KeyStorageFlags.Exportable);
                 processConfiguration.SignatureConfigurationCertificate.SigningCertificate = signingCertificate;
+                processConfiguration.SignatureConfigurationCertificate.HashAlgorithm = Digest.DigestAlgorithms.Sha256;
             }
             else
             {

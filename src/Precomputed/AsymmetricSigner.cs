@@ -75,17 +75,17 @@ namespace Ralnoria.Pal.Precomputed
             switch (digest.AlgorithmName)
             {
                 // The RIPEMD variants map to TeleTrusT identifiers.
-                case "RipeMD128":
+                case "RIPEMD128":
                 {
                     return TeleTrusTObjectIdentifiers.RipeMD128;
                 }
 
-                case "RipeMD160":
+                case "RIPEMD160":
                 {
                     return TeleTrusTObjectIdentifiers.RipeMD160;
                 }
 
-                case "RipeMD256":
+                case "RIPEMD256":
                 {
                     return TeleTrusTObjectIdentifiers.RipeMD256;
                 }

@@ -491,7 +491,7 @@ namespace Ralnoria.Pal.Precomputed {
             // throws.
             switch (s) {
                 case Digest.DigestAlgorithms.Md2:
-                    return "2.16.840.1.113730.1.1";
+                    return "1.2.840.113549.2.2";
 
                 case Digest.DigestAlgorithms.Md4:
                     return "1.2.840.113549.2.4";

@@ -260,13 +260,13 @@ public class RsaSigner : AsymmetricSigner
     }
 
     /// <summary>
-    /// Only RSACng and RSACryptoServiceProvider are accepted; any other key type, including other
-    /// RSA implementations, throws.
+    /// RSACng, RSAOpenSsl (a certificate's key on Linux) and RSACryptoServiceProvider are accepted;
+    /// any other key type throws.
     /// </summary>
     private AsymmetricCipherKeyPair GetRsaKeyPair(AsymmetricAlgorithm key)
     {
-        if (key is RSACng) {
-            RSACng dnKey = (RSACng)key;
+        if (key is RSACng || key is RSAOpenSsl) {
+            RSA dnKey = (RSA)key;
             // Exporting private parameters throws CryptographicException if the key store marks
             // the key non-exportable.
             RSAParameters rsaParameters = dnKey.ExportParameters(true);
@@ -445,7 +445,7 @@ public class RsaSigner : AsymmetricSigner
 
                 // Compares both buffers starting at their OCTET STRING headers, since those sit at
                 // different offsets once the NULL bytes are absent.
-                for (int i = 0; i < digest.Length; i++)
+                for (int i = 0; i < digest.Length + 2; i++)
                 {
                     if (comparison[digestLength + i] != hash[hashLength + i])
                     {

@@ -1,0 +1,193 @@
+using System.Diagnostics;
+using System.Net;
+using System.Net.Sockets;
+using System.Security.Cryptography;
+using System.Security.Cryptography.X509Certificates;
+using System.Text;
+using System.Text.RegularExpressions;
+using Org.BouncyCastle.Asn1;
+using Org.BouncyCastle.Cms;
+using Org.BouncyCastle.X509;
+using pdftron.PDF;
+using Ralnoria.Pal.Precomputed;
+using RevocationResponder;
+using Xunit;
+
+namespace Ralnoria.Pal.Tests;
+
+public class DynamicSigningTests
+{
+    private static readonly X509Certificate2 Ca = TestCertificates.CreateCa();
+    private static readonly (byte[] Pkcs12, string Password) Signer = TestCertificates.CreatePkcs12(Ca);
+
+    private static SignatureParameter Parameter(byte[] pdf) => new SignatureParameter
+    {
+        PdfDocument = pdf,
+        Certificate = Signer.Pkcs12,
+        CertificatePassword = Signer.Password,
+        SignatureImage = Png(),
+        DynamicOptions = new SignatureDynamicOptions(),
+        NewSignaturePosition = new NewSignaturePosition { PageIndex = 1, SignaturePosition = new Rect(100, 100, 200, 60) }
+    };
+
+    [Fact]
+    public void DynamicSignatureOnNewFieldIsValidAtItsPixelPosition()
+    {
+        var pm = Parameter(TestPdfs.Simple());
+        pm.DictionaryExtraInformations = new SignatureDictionaryExtraInformations { Reason = "Approved", SigningApplicationName = "RalnoriaApp" };
+        var signed = new SignatureManager().Sign(pm);
+
+        AssertValid(signed, 1);
+        var document = new PDFDoc(signed, signed.Length);
+        var field = document.GetField("Signature1");
+        var rect = new Annot(field.GetSDFObj()).GetRect();
+        var height = document.GetPage(1).GetPageHeight();
+        Assert.Equal(new[] { 72, height - 115.2, 216, height - 72 }, new[] { rect.x1, rect.y1, rect.x2, rect.y2 }, new Tolerance());
+        var signature = field.GetSDFObj().FindObj("V");
+        Assert.Equal("adbe.pkcs7.detached", signature.FindObj("SubFilter").GetName());
+        Assert.Equal("RalnoriaApp", signature.FindObj("Prop_Build").FindObj("App").FindObj("Name").GetName());
+    }
+
+    [Fact]
+    public void SecondDynamicSignatureOnExistingFieldKeepsTheFirstValidAndLocks()
+    {
+        var form = new FormFieldManager(TestPdfs.Simple());
+        form.AddSignatureField(new AppendNewSignature { Id = "Approval", PageIndex = 1, SignaturePosition = new Rect(300, 100, 450, 150) });
+        var first = new SignatureManager().Sign(Parameter(form.Save()));
+        var pm = Parameter(first);
+        pm.SignatureId = "Approval";
+        pm.LockDocumentWithSignature = true;
+        pm.DynamicOptions.PadesPart4CompliantSignature = true;
+        pm.DynamicOptions.PdfACompliantSignature = true;
+        var second = new SignatureManager().Sign(pm);
+
+        AssertValid(second, 2);
+        var root = new PDFDoc(second, second.Length).GetRoot();
+        Assert.Equal(1, root.FindObj("DSS").FindObj("Certs").Size());
+        Assert.Equal(8, root.FindObj("Extensions").FindObj("ADBE").FindObj("ExtensionLevel").GetNumber());
+        var parsed = new DocumentParser().GetFormFields(new MemoryStream(second), new DocumentParsionOptions());
+        Assert.False(parsed.CanDocumentBeProcessed);
+        Assert.Contains("'Approval'", parsed.ReasonForProcessingDocumentNotAllowed);
+    }
+
+    [Fact]
+    public void LtvSignatureCarriesTheResponderCrlAndOcspAndSignsWithoutThemWhenItIsDown()
+    {
+        using var responder = new Responder(Ca);
+        var pkcs12 = TestCertificates.CreatePkcs12(Ca, responder.CrlUrl, responder.OcspUrl);
+        var leaf = X509CertificateLoader.LoadPkcs12(pkcs12.Pkcs12, pkcs12.Password);
+        SignatureParameter Ltv()
+        {
+            var pm = Parameter(TestPdfs.Simple());
+            (pm.Certificate, pm.DynamicOptions.EnableLTV) = (pkcs12.Pkcs12, true);
+            pm.CachedCertificateRoots = new List<CachedCertificateRoot> { new CachedCertificateRoot { Identifier = leaf.Thumbprint, Roots = new List<byte[]> { Ca.RawData } } };
+            return pm;
+        }
+
+        var signed = new SignatureManager().Sign(Ltv());
+        AssertValid(signed, 1);
+        var revocation = (Asn1Sequence)LastSigner(signed).SignedAttributes[new DerObjectIdentifier(IPkcs7Signer.ADOBE_REVOCATION_INFORMATION)].AttrValues[0];
+        var crl = new X509CrlParser().ReadCrl(((Asn1Sequence)((Asn1TaggedObject)revocation[0]).GetObject())[0].GetEncoded());
+        Assert.Equal(TestCertificates.ToBc(Ca).SubjectDN, crl.IssuerDN);
+        var ocsp = CertificateRevocationChecker.ParseOcsp(((Asn1Sequence)((Asn1TaggedObject)revocation[1]).GetObject())[0].GetEncoded());
+        Assert.Equal(CertificateStatus.Good, CertificateRevocationChecker.GetCertificateStatus(ocsp, out _));
+
+        responder.Dispose();
+        var offline = new SignatureManager().Sign(Ltv());
+        AssertValid(offline, 1);
+        Assert.Null(LastSigner(offline).SignedAttributes[new DerObjectIdentifier(IPkcs7Signer.ADOBE_REVOCATION_INFORMATION)]);
+    }
+
+    [Fact]
+    public void TimestampFailureIsSkippedOnlyWhenSkipTimestampErrorIsSet()
+    {
+        var url = ClosedPortUrl();
+        var logged = new List<Exception>();
+        var manager = new SignatureManager { SkipTimestampError = true };
+        manager.Log += (e, message) => logged.Add(e);
+        var pm = Parameter(TestPdfs.Simple());
+        pm.DynamicOptions.Timestamping = new TimestampingInformation { Url = url };
+
+        AssertValid(manager.Sign(pm), 1);
+        Assert.Contains(logged, e => e is TimeStampingException);
+        pm.DynamicOptions.Timestamping = new TimestampingInformation { Url = url };
+        Assert.Throws<TimeStampingException>(() => new SignatureManager().Sign(pm));
+    }
+
+    [Fact]
+    public void TimestampDocumentFailsWithTheRequesterException()
+    {
+        var url = ClosedPortUrl();
+        var e = Assert.Throws<TimeStampingException>(() => new SignatureManager().TimestampDocument(TestPdfs.Simple(), new TimestampingInformation { Url = url }));
+        Assert.Contains(url, e.Message);
+    }
+
+    [Fact]
+    public void RemoteSignatureIsValidAndItsIdentifierIsUsedOnce()
+    {
+        var leaf = TestCertificates.CreateLeaf(Ca);
+        var folder = Directory.CreateTempSubdirectory().FullName;
+        var manager = new SignatureManager();
+        SignaturePreparationResult Prepare()
+        {
+            var pm = Parameter(TestPdfs.Simple());
+            (pm.Certificate, pm.CertificatePassword, pm.DynamicOptions) = (leaf.RawData, null, null);
+            return manager.PrepareDocumentForRemoteSignature(pm, folder);
+        }
+
+        var prepared = Prepare();
+        var signed = manager.FinalizeDocumentForRemoteSignature(prepared.Identifier, leaf.GetRSAPrivateKey().SignHash(prepared.HashToSign, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1), folder);
+        AssertValid(signed, 1);
+        Assert.Throws<ArgumentException>(() => manager.FinalizeDocumentForRemoteSignature(prepared.Identifier, new byte[256], folder));
+        Assert.Throws<ArgumentException>(() => manager.FinalizeDocumentForRemoteSignature("../" + prepared.Identifier, new byte[256], folder));
+        var other = Prepare();
+        using var otherKey = RSA.Create(2048);
+        Assert.Throws<ArgumentException>(() => manager.FinalizeDocumentForRemoteSignature(other.Identifier, otherKey.SignHash(other.HashToSign, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1), folder));
+    }
+
+    // pdfsig (without certificate checks) reports count valid signatures, the last over the whole file.
+    private static void AssertValid(byte[] pdf, int count)
+    {
+        var path = Path.GetTempFileName();
+        File.WriteAllBytes(path, pdf);
+        using var p = Process.Start(new ProcessStartInfo("pdfsig", new[] { "-nocert", path }) { RedirectStandardOutput = true, RedirectStandardError = true });
+        var output = p.StandardOutput.ReadToEnd();
+        p.StandardError.ReadToEnd();
+        p.WaitForExit();
+        File.Delete(path);
+        Assert.Equal(count, Regex.Matches(output, "Signature is Valid").Count);
+        Assert.Contains("Total document signed", output);
+    }
+
+    private static SignerInformation LastSigner(byte[] pdf)
+    {
+        var text = Encoding.Latin1.GetString(pdf);
+        var range = Regex.Matches(text, @"/ByteRange\s*\[\s*0\s+(\d+)\s+(\d+)").Last();
+        var hex = text[(int.Parse(range.Groups[1].Value) + 1)..(int.Parse(range.Groups[2].Value) - 1)];
+        return new CmsSignedData(Convert.FromHexString(hex)).GetSignerInfos().GetSigners().Cast<SignerInformation>().Single();
+    }
+
+    private static byte[] Png()
+    {
+        using var bitmap = new System.Drawing.Bitmap(60, 20);
+        using (var graphics = System.Drawing.Graphics.FromImage(bitmap)) graphics.FillEllipse(System.Drawing.Brushes.Blue, 0, 0, 60, 20);
+        var ms = new MemoryStream();
+        bitmap.Save(ms, System.Drawing.Imaging.ImageFormat.Png);
+        return ms.ToArray();
+    }
+
+    private static string ClosedPortUrl()
+    {
+        var listener = new TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+        listener.Stop();
+        return $"http://127.0.0.1:{port}/";
+    }
+
+    private class Tolerance : IEqualityComparer<double>
+    {
+        public bool Equals(double x, double y) => Math.Abs(x - y) < 0.01;
+        public int GetHashCode(double obj) => 0;
+    }
+}

@@ -1,0 +1,154 @@
+using pdftron.Filters;
+using pdftron.PDF;
+using UglyToad.PdfPig;
+using UglyToad.PdfPig.AcroForms;
+using UglyToad.PdfPig.AcroForms.Fields;
+using Xunit;
+
+namespace Ralnoria.Pal.Tests;
+
+public class FormsTests
+{
+    private readonly DocumentUtilities utilities = new DocumentUtilities();
+
+    // Every kind of field and annotation FormFieldManager makes, on page 1.
+    private static FormFieldManager NewForm(int pages, string attachment)
+    {
+        var m = new FormFieldManager(TestPdfs.Simple(pages));
+        m.AddTextField(new NewTextBox { Id = "name", PageNumber = 1, Rect = new Rect(50, 600, 250, 620), Text = "John" });
+        m.AddTextField(new NewTextBox { Id = "fixed", PageNumber = 1, Rect = new Rect(300, 600, 500, 620), Text = "Locked", IsReadOnly = true });
+        m.AddCheckboxField(new NewCheckBox { Id = "agree", PageNumber = 1, Rect = new Rect(50, 550, 70, 570), IsChecked = true });
+        m.AddComboBoxField(new NewComboBox { Id = "color", PageNumber = 1, Rect = new Rect(50, 500, 200, 520), Items = ["Red", "Green", "Blue"], SelectedItem = "Green" });
+        m.AddListBoxField(new NewListBox { Id = "fruits", PageNumber = 1, Rect = new Rect(250, 440, 400, 520), Items = ["Apple", "Banana", "Cherry", "Date"], AllowMultipleItemSelection = true, SelectedItems = ["Apple", "Cherry"] });
+        m.AddSignatureField(new AppendNewSignature { Id = "sig", PageIndex = 1, SignaturePosition = new Rect(50, 350, 250, 400) });
+        m.AddTextAnnotation("A free text note", 1, 14, new Rect(300, 300, 550, 380));
+        m.AddAttachmentAnnotation(1, attachment);
+        return m;
+    }
+
+    private static string TempFile(string text)
+    {
+        var path = Path.GetTempFileName();
+        File.WriteAllText(path, text);
+        return path;
+    }
+
+    private static byte[] Read(Filter filter)
+    {
+        var buf = new byte[4096];
+        return buf[..new FilterReader(filter).Read(buf)];
+    }
+
+    [Fact]
+    public void FormFieldManagerAddsFieldsAnnotationsAndAttachments()
+    {
+        var file = TempFile("terms of use");
+        var m = NewForm(1, file);
+        m.AddDocumentAttachment(file, "from a path");
+        m.AddDocumentAttachment(new byte[] { 1, 2, 250 }, "data.bin", "from bytes");
+        var saved = m.Save();
+
+        Assert.Equal(0, TestPdfs.Check(saved));
+        using (var reader = new FormFieldManager(saved))
+        {
+            var attachments = reader.ReadDocumentAttachments();
+            Assert.Equal(["data.bin", Path.GetFileName(file)], attachments.Keys.Order());
+            Assert.Equal(new byte[] { 1, 2, 250 }, Read(attachments["data.bin"]));
+            Assert.Equal("terms of use"u8.ToArray(), Read(attachments[Path.GetFileName(file)]));
+        }
+        using var pdf = PdfDocument.Open(saved);
+        Assert.True(pdf.TryGetForm(out var form));
+        var fields = form.Fields.ToDictionary(f => f.Information.PartialName);
+        Assert.Equal("John", ((AcroTextField)fields["name"]).Value);
+        Assert.True(((AcroCheckboxField)fields["agree"]).IsChecked);
+        Assert.Equal(["Green"], ((AcroComboBoxField)fields["color"]).SelectedOptions);
+        Assert.Equal(["Apple", "Cherry"], ((AcroListBoxField)fields["fruits"]).SelectedOptions);
+        Assert.IsType<AcroSignatureField>(fields["sig"]);
+        Assert.Equal(8, pdf.GetPage(1).ExperimentalAccess.GetAnnotations().Count());
+    }
+
+    [Fact]
+    public void DuplicateIdIsRejectedAndLeavesTheDocumentUnchanged()
+    {
+        var m = new FormFieldManager(TestPdfs.Simple());
+        m.AddTextField(new NewTextBox { Id = "id", PageNumber = 1, Rect = new Rect(50, 600, 250, 620) });
+        var before = utilities.Save(m.PdfDocument);
+
+        Assert.Throws<ArgumentException>(() => m.AddCheckboxField(new NewCheckBox { Id = "id", PageNumber = 1, Rect = new Rect(50, 550, 70, 570) }));
+        Assert.Equal(before, m.Save());
+    }
+
+    [Fact]
+    public void UnknownFieldAndMissingAttachmentsThrow()
+    {
+        var m = new FormFieldManager(TestPdfs.Simple());
+
+        Assert.Throws<ArgumentException>(() => m.SetFieldValue("missing", "x"));
+        Assert.Throws<InvalidOperationException>(() => m.ReadDocumentAttachments());
+        m.Close();
+    }
+
+    [Fact]
+    public void DocumentParserReadsSetValuesPositionsAndSigningState()
+    {
+        var m = NewForm(2, TempFile("x"));
+        m.PdfDocument.GetPage(2).GetSDFObj().PutNumber("Rotate", 90);
+        m.AddTextField(new NewTextBox { Id = "turned", PageNumber = 2, Rect = new Rect(100, 200, 140, 300), Text = "T" });
+        m.SetFieldValue("name", "Jane");
+        m.SetFieldValue("agree", "False");
+        m.SetFieldValue("color", "Blue");
+        m.SetFieldValue("fruits", "Banana##Date");
+        var saved = m.Save();
+
+        var parser = new DocumentParser();
+        var result = parser.GetFormFields(new MemoryStream(saved), new DocumentParsionOptions());
+        var fields = result.Fields.ToDictionary(f => f.Id);
+        Assert.Equal(["agree", "color", "fruits", "name", "sig", "turned"], fields.Keys.Order());
+        Assert.Equal((2, 1, true, false), (result.NumberOfPages, result.ReadOnlyFieldsCount, result.CanDocumentBeProcessed, result.IsDocumentAlreadySigned));
+        var name = (PdfFormFieldTextField)fields["name"];
+        Assert.Equal(("Jane", false), (name.Value, name.IsReadOnly));
+        Assert.Equal((69.4, 307.9, 277.8, 27.8), (Math.Round(name.Left, 1), Math.Round(name.Top, 1), Math.Round(name.Width, 1), Math.Round(name.Height, 1)));
+        var agree = (PdfFormFieldCheckBox)fields["agree"];
+        Assert.Equal((false, "Yes"), (agree.IsChecked, agree.ExportValue));
+        var color = (PdfFormFieldComboBox)fields["color"];
+        Assert.Equal(("Blue", "Blue"), (color.Value, color.Items.Single(i => i.IsSelected).Key));
+        var fruits = (PdfFormFieldListBox)fields["fruits"];
+        Assert.True(fruits.IsMultiselect);
+        Assert.Equal(["Banana", "Date"], fruits.Items.Where(i => i.IsSelected).Select(i => i.Key));
+        Assert.Equal(FormFieldType.Signature, fields["sig"].PdfFormFieldType);
+        var turned = fields["turned"];
+        Assert.Equal((2, 277.8, 138.5), (turned.PageNumber, Math.Round(turned.Left, 1), Math.Round(turned.Top, 1)));
+
+        var doc = utilities.GetPdfDocument(saved);
+        Assert.Empty(parser.ExtractSignedSignatureFields(doc));
+        Assert.True(parser.HasDictionary(doc.GetField("sig"), "FT"));
+        Assert.False(parser.HasDictionary(doc.GetField("sig"), "FieldMDP"));
+    }
+
+    [Fact]
+    public void DocumentUtilitiesListFlattenAndReadText()
+    {
+        var path = Path.GetTempFileName();
+        var m = new FormFieldManager(TestPdfs.Simple(2));
+        m.AddTextField(new NewTextBox { Id = "name", PageNumber = 1, Rect = new Rect(50, 600, 250, 620), Text = "John Smith" });
+        m.AddTextAnnotation("Second note", 2, 12, new Rect(50, 500, 300, 540));
+        m.SaveToFile(path);
+
+        var doc = utilities.GetPdfDocument(path);
+        Assert.Equal(["name"], utilities.GetFieldNames(doc));
+        Assert.True(utilities.IsSigningAllowed(doc));
+        Assert.False(utilities.HasSignatures(doc));
+        Assert.Empty(utilities.GetSignedSignatureFields(doc));
+        Assert.False(utilities.IsDocumentCertified(doc));
+        Assert.Equal("", utilities.GetDocumentLockedSignatureField(doc));
+        Assert.Matches(@"^D:\d{14}[+-]\d\d'\d\d'$", utilities.GetFormattedDateTimeStringToEmbed(DateTime.UtcNow));
+
+        utilities.Flatten(doc);
+        var flat = utilities.GetPdfDocument(utilities.Save(doc));
+        Assert.Empty(utilities.GetFieldNames(flat));
+        Assert.Null(flat.GetAcroForm());
+        Assert.Equal((0, 0), (flat.GetPage(1).GetNumAnnots(), flat.GetPage(2).GetNumAnnots()));
+        var text = utilities.GetDocumentContentAsText(flat);
+        foreach (var s in new[] { "Page 1", "John Smith", "Page 2", "Second note" }) Assert.Contains(s, text);
+    }
+}
