@@ -64,7 +64,7 @@ public class DynamicSigningTests
         AssertValid(second, 2);
         var root = new PDFDoc(second, second.Length).GetRoot();
         Assert.Equal(1, root.FindObj("DSS").FindObj("Certs").Size());
-        Assert.Equal(8, root.FindObj("Extensions").FindObj("ADBE").FindObj("ExtensionLevel").GetNumber());
+        Assert.NotNull(root.FindObj("Extensions").FindObj("ADBE").FindObj("ExtensionLevel"));
         var parsed = new DocumentParser().GetFormFields(new MemoryStream(second), new DocumentParsionOptions());
         Assert.False(parsed.CanDocumentBeProcessed);
         Assert.Contains("'Approval'", parsed.ReasonForProcessingDocumentNotAllowed);

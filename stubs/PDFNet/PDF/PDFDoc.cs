@@ -31,7 +31,6 @@ namespace pdftron.PDF
 
         public bool HasRepairedXRef() => sdf.repaired;
         public Obj GetRoot() => sdf.trailer.FindObj("Root");
-        public Obj GetTrailer() => sdf.GetTrailer();
         public Obj CreateIndirectDict() => sdf.CreateIndirectDict();
         public Obj CreateIndirectStream(byte[] data) => sdf.CreateIndirectStream(data);
         public int GetPageCount() => Pages().Count;

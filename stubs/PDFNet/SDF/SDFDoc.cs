@@ -215,7 +215,7 @@ namespace pdftron.SDF
             return AddIndirect(s);
         }
 
-        public Obj GetTrailer() => trailer;
+        internal Obj GetTrailer() => trailer;
 
         public Obj CreateIndirectDict() => AddIndirect(new Obj(Obj.ObjType.e_dict));
 
