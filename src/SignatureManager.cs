@@ -337,7 +337,7 @@ namespace Ralnoria.Pal
                 // signature dictionary that the following entries are written into.
                 SDF.Obj signature_dict = fldSignature.UseSignatureHandler(signatureHandlerId);
                 signature_dict.PutName(Localization.TYPE, Localization.SIG);
-                signature_dict.PutString(Localization.FILTER, Localization.ADOBE_PPKLITE);
+                signature_dict.PutName(Localization.FILTER, Localization.ADOBE_PPKLITE);
                 // The signing time is taken in UTC and formatted by DocumentUtilities for
                 // embedding.
                 signature_dict.PutString(Localization.M, new DocumentUtilities().GetFormattedDateTimeStringToEmbed(DateTime.UtcNow));
@@ -475,7 +475,7 @@ namespace Ralnoria.Pal
                 if (signature_dict.IsDict())
                 {
                     signature_dict.PutName(Localization.TYPE, Localization.SIG);
-                    signature_dict.PutString(Localization.FILTER, Localization.ADOBE_PPKLITE);
+                    signature_dict.PutName(Localization.FILTER, Localization.ADOBE_PPKLITE);
 
                     signature_dict.PutString(Localization.M, new DocumentUtilities().GetFormattedDateTimeStringToEmbed(DateTime.UtcNow));
 
@@ -655,7 +655,7 @@ namespace Ralnoria.Pal
             SDF.Obj sigDict = fldSignature.UseSignatureHandler(signature_handler_id);
 
             sigDict.PutName(Localization.TYPE, Localization.SIG);
-            sigDict.PutString(Localization.FILTER, Localization.ADOBE_PPKLITE);
+            sigDict.PutName(Localization.FILTER, Localization.ADOBE_PPKLITE);
 
 
 

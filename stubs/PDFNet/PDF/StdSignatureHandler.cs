@@ -51,15 +51,7 @@ namespace pdftron.SDF
         internal void AddPendingSignature(Obj dict, StdSignatureHandler handler)
         {
             pendingSignatures.Add((dict, handler));
-            beforeSave = CompleteSignatures;
             afterSave = SignPending;
-        }
-
-        // A caller may have put /Filter as a string: the dictionary gets the name the format requires.
-        private void CompleteSignatures()
-        {
-            foreach (var (d, _) in pendingSignatures)
-                if (d.FindObj("Filter") is Obj f && f.IsString()) d.PutName("Filter", f.GetAsPDFText());
         }
 
         // Signs each pending signature written in the saved bytes: its /ByteRange is set around the

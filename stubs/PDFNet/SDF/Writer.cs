@@ -78,7 +78,6 @@ namespace pdftron.SDF
         private readonly Dictionary<int, byte[]> loaded = new Dictionary<int, byte[]>(); // hash of each object as loaded
         private byte[] loadedTrailer;
         internal Func<byte[], byte[]> afterSave; // applied to the saved bytes (the signature handler signs here)
-        internal Action beforeSave;              // run before writing (the signature handler completes its dictionaries)
 
         // References keep the numbers they have in this document.
         private static string OwnRef(Obj o) => o.refNum >= 0 ? $"{o.refNum} {o.refGen} R" : $"{o.objNum} {o.gen} R";
@@ -93,7 +92,6 @@ namespace pdftron.SDF
         // Saves the document: e_incremental appends the changed and new objects to the original bytes, any other flag rewrites the file.
         internal byte[] Save(SaveOptions flags)
         {
-            beforeSave?.Invoke();
             var bytes = flags.HasFlag(SaveOptions.e_incremental) && original != null && !repaired ? SaveIncremental() : SaveFull();
             return afterSave == null ? bytes : afterSave(bytes);
         }
