@@ -77,7 +77,6 @@ public partial class CmsSignedHashGenerator
                 content?.Write(contentBytes);
                 hash = DigestUtilities.CalculateDigest(digestOID, contentBytes.ToArray());
             }
-            generator._digests[digestOID] = hash.Clone();
 
             var calculator = contentSigner.CreateCalculator();
             Asn1Set signedAttr = null;

@@ -56,7 +56,7 @@ namespace Ralnoria.Pal.Precomputed
 
         public BouncyCastleDigest(Digest.DigestAlgorithms algorithm)
         {
-            _digest = new RsaSigner().GetHashAlgorithm(algorithm);
+            _digest = DigestUtilities.GetDigest(algorithm.ToString());
         }
 
         public IDigest GetDigest() => _digest;

@@ -240,7 +240,7 @@ public class RsaSigner : AsymmetricSigner
     /// Anything outside these nine values throws ArgumentOutOfRangeException, not
     /// ArgumentException.
     /// </summary>
-    protected internal virtual IDigest GetHashAlgorithm(Digest.DigestAlgorithms sigAlg)
+    protected virtual IDigest GetHashAlgorithm(Digest.DigestAlgorithms sigAlg)
     {
         switch (sigAlg)
         {

@@ -6,8 +6,6 @@
  */
 using System.Security.Cryptography.X509Certificates;
 using System.Text;
-using Org.BouncyCastle.Asn1;
-using Org.BouncyCastle.Asn1.Tsp;
 using pdftron.PDF;
 using pdftron.PDF.Annots;
 using pdftron.SDF;
@@ -238,9 +236,7 @@ namespace RalnoRia.Pdf.TimeStamping
                 graphics.Clear(System.Drawing.Color.White);
                 graphics.DrawImage(source, 0, 0, source.Width, source.Height);
             }
-            using var ms = new MemoryStream();
-            flat.Save(ms, System.Drawing.Imaging.ImageFormat.Png);
-            return ms.ToArray();
+            return new Ralnoria.Context.ImageUtilities().ToByteArray(flat);
         }
     }
 
@@ -302,7 +298,7 @@ namespace RalnoRia.Pdf.TimeStamping
             var token = Latin1TextHolder.Timestamping(() =>
             {
                 var response = (ExternalTimestampResponse)timestampConfiguration.TimestampRequester.GetTimeStamp(hash, Digest.MapDigestAlgorithmToOid(hashAlgorithm));
-                return TimeStampResp.GetInstance(Asn1Object.FromByteArray(response.Asn1TimeStampResponse)).TimeStampToken.GetDerEncoded();
+                return new TimeStampValidator().GetTimestampTokenFromTimestampResponse(response.Asn1TimeStampResponse);
             });
             return Latin1TextHolder.WriteContents(prepared, token);
         }

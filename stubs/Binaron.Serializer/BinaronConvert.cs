@@ -13,7 +13,7 @@ namespace Binaron.Serializer
 {
     public static class BinaronConvert
     {
-        private enum Tag : byte { Null, Bool, Int, Long, Double, String, Enum, Bytes, List, Serializable, Object }
+        private enum Tag : byte { Null, Bool, Int, String, Enum, Bytes, List, Serializable, Object }
 
         public static void Serialize(object obj, Stream stream)
         {
@@ -47,8 +47,6 @@ namespace Binaron.Serializer
                 case bool b: w.Write((byte)Tag.Bool); w.Write(b); return;
                 case Enum e: WriteHeader(w, Tag.Enum, e.GetType()); w.Write(Convert.ToInt64(e)); return;
                 case int i: w.Write((byte)Tag.Int); w.Write(i); return;
-                case long l: w.Write((byte)Tag.Long); w.Write(l); return;
-                case double d: w.Write((byte)Tag.Double); w.Write(d); return;
                 case string s: w.Write((byte)Tag.String); w.Write(s); return;
                 case byte[] bytes: w.Write((byte)Tag.Bytes); w.Write(bytes.Length); w.Write(bytes); return;
                 case IList list:
@@ -70,8 +68,6 @@ namespace Binaron.Serializer
                     return;
             }
             var type = value.GetType();
-            if (type.IsValueType)
-                throw new NotSupportedException("Cannot serialize " + type.FullName);
             var properties = Properties(type);
             WriteHeader(w, Tag.Object, type);
             w.Write(properties.Length);
@@ -90,28 +86,18 @@ namespace Binaron.Serializer
                 case Tag.Null: return null;
                 case Tag.Bool: return r.ReadBoolean();
                 case Tag.Int: return r.ReadInt32();
-                case Tag.Long: return r.ReadInt64();
-                case Tag.Double: return r.ReadDouble();
                 case Tag.String: return r.ReadString();
                 case Tag.Enum: return Enum.ToObject(ReadType(r), r.ReadInt64());
                 case Tag.Bytes: return r.ReadBytes(r.ReadInt32());
             }
-            if (tag > Tag.Object)
-                throw new SerializationException("Unknown value tag " + (byte)tag);
             var type = ReadType(r);
             var count = r.ReadInt32();
             switch (tag)
             {
                 case Tag.List:
-                    var list = type.IsArray
-                        ? Array.CreateInstance(type.GetElementType(), count)
-                        : (IList)Activator.CreateInstance(type);
+                    var list = (IList)Activator.CreateInstance(type);
                     for (var i = 0; i < count; i++)
-                    {
-                        var item = Read(r);
-                        if (type.IsArray) list[i] = item;
-                        else list.Add(item);
-                    }
+                        list.Add(Read(r));
                     return list;
                 case Tag.Serializable:
                     var info = new SerializationInfo(type, new FormatterConverter());

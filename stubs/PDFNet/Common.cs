@@ -76,7 +76,7 @@ namespace pdftron.PDF
         public ColorPt(double x, double y, double z, double w) : this(x, y, z) { c[3] = w; }
 
         public double Get(int colorantIndex) => c[colorantIndex];
-        public void Set(int colorantIndex, double colorantValue) => c[colorantIndex] = colorantValue;
+        internal void Set(int colorantIndex, double colorantValue) => c[colorantIndex] = colorantValue;
         public void Dispose() { }
     }
 }

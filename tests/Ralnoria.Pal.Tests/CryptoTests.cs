@@ -102,8 +102,7 @@ public class CryptoTests
 
     [Theory]
     [InlineData("Smith", "John Smith", true)]
-    [InlineData("john SMITH", "John Smith", true)]
-    [InlineData("J Smith", "John Smith", true)]
+    [InlineData("j SMITH", "John Smith", true)]
     [InlineData("John Smyth", "John Smith", false)]
     public void CertificateUtilities_MatchesRecipientName(string recipient, string certificate, bool expected) =>
         Assert.Equal(expected, new CertificateUtilities().IsRecipientNameMatchingCertificate(recipient, certificate));
@@ -271,8 +270,7 @@ public class CryptoTests
         var cms = new CmsSignedData(new CmsProcessableByteArray(document), signer.FinalizeDocument(RawSign(Leaf, toSign)));
         var info = cms.GetSignerInfos().GetSigners().Cast<SignerInformation>().Single();
         Assert.True(info.Verify(ToBc(Leaf)));
-        var revocation = (Asn1Sequence)info.SignedAttributes[new DerObjectIdentifier(IPkcs7Signer.ADOBE_REVOCATION_INFORMATION)].AttrValues[0];
-        Assert.Equal(crl, ((Asn1Sequence)((Asn1TaggedObject)revocation[0]).GetObject())[0].GetEncoded());
+        Assert.Equal(crl, Revocation(info, 0));
         Assert.Null(info.SignedAttributes[CmsAttributes.SigningTime]);
     }
 

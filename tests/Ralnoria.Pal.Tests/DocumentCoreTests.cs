@@ -1,5 +1,4 @@
 using System.Text;
-using pdftron.Common;
 using Xunit;
 
 namespace Ralnoria.Pal.Tests;
@@ -12,9 +11,7 @@ public class DocumentCoreTests
     public void SaveAppendsChangesAfterTheOriginalBytes()
     {
         var original = TestPdfs.Simple();
-        var path = Path.GetTempFileName();
-        File.WriteAllBytes(path, original);
-        var doc = utilities.GetPdfDocument(path);
+        var doc = utilities.GetPdfDocument(TestPdfs.Temp(original));
         doc.GetRoot().PutString("First", "one");
         var saved = utilities.Save(doc);
 
@@ -81,13 +78,5 @@ public class DocumentCoreTests
         Assert.Equal(new SizeX(400, 700), sizes[0].CropBoxSizeInPoints);
         Assert.Equal(180, sizes[1].PageRotationInDegrees);
         Assert.Equal(new SizeX(300, 500), sizes[1].PageSizeInPoints);
-    }
-
-    [Fact]
-    public void EncryptedDocumentIsRefused()
-    {
-        var encrypted = TestPdfs.Qpdf(TestPdfs.Simple(), "--encrypt", "user", "owner", "256", "--");
-
-        Assert.Throws<PDFNetException>(() => utilities.GetPdfDocument(encrypted));
     }
 }

@@ -1,4 +1,3 @@
-using System.Diagnostics;
 using System.Drawing;
 using pdftron.PDF;
 using pdftron.SDF;
@@ -11,23 +10,6 @@ namespace Ralnoria.Pal.Tests;
 
 public class DrawingTests
 {
-    private static Bitmap Solid(Color color, int width = 40, int height = 20)
-    {
-        var bitmap = new Bitmap(width, height);
-        using var g = Graphics.FromImage(bitmap);
-        g.Clear(color);
-        return bitmap;
-    }
-
-    // The page drawn by poppler at 72 dpi, one pixel a point, y from the top.
-    private static Bitmap Render(byte[] pdf, int page = 1)
-    {
-        var path = Path.GetTempFileName();
-        File.WriteAllBytes(path, pdf);
-        using (var p = Process.Start("pdftoppm", $"-png -r 72 -f {page} -l {page} -singlefile {path} {path}")) p.WaitForExit();
-        return new Bitmap(path + ".png");
-    }
-
     [Fact]
     public void TextImageAndLineElementsDrawOnThePage()
     {
@@ -39,7 +21,7 @@ public class DrawingTests
         const string text = "Signed-by:john.doe@example.com_on_the-first-day-of-the-month";
         var block = new TextBlockElement(fonts, text, 150, 50, 600) { Bold = true, FontSize = 12, Alignment = TextHorizontalAlignment.Right };
         var size = block.DrawToPage(doc, page, writer, builder);
-        using var blue = Solid(Color.Blue);
+        using var blue = TestPdfs.Solid(Color.Blue);
         new ImageElement(blue, 100, 50, 300, 400, 1).DrawToPage(doc, page, writer, builder);
         new LineElement(200, 4, 50, 300) { Color = Color.Red }.DrawToPage(doc, page, writer, builder);
         var pdf = doc.Save(SDFDoc.SaveOptions.e_incremental);
@@ -56,7 +38,7 @@ public class DrawingTests
         Assert.Equal(600 - 12, lines[0].Key, 3);
         var image = Assert.Single(read.GetPage(1).GetImages()).BoundingBox;
         Assert.Equal((300d, 350d, 100d, 50d), (image.Left, image.Bottom, image.Width, image.Height));
-        using var shown = Render(pdf);
+        using var shown = TestPdfs.Render(pdf);
         Assert.Equal(Color.Red.ToArgb(), shown.GetPixel(150, shown.Height - 302).ToArgb());
         Assert.Equal(Color.Blue.ToArgb(), shown.GetPixel(350, shown.Height - 375).ToArgb());
     }
@@ -64,7 +46,7 @@ public class DrawingTests
     [Fact]
     public void WatermarkIsStampedOnEveryPageUnderTheText()
     {
-        using var green = Solid(Color.Green, 200, 100);
+        using var green = TestPdfs.Solid(Color.Green, 200, 100);
         using var manager = new WatermarkManager(TestPdfs.Simple(3));
         manager.AddImageWatermarkToPdf(new WatermarkSettings
         {
@@ -85,7 +67,7 @@ public class DrawingTests
             var ops = page.Operations.Select(o => o.Operator).ToList();
             Assert.True(ops.IndexOf("Do") < ops.IndexOf("Tj"));
         }
-        using var shown = Render(pdf, 2);
+        using var shown = TestPdfs.Render(pdf, 2);
         var seen = shown.GetPixel(100, shown.Height - 50);
         Assert.True(seen.R is > 100 and < 160 && seen.G > 170, seen.ToString());
     }

@@ -1,11 +1,10 @@
-using System.Diagnostics;
+using System.Drawing;
 using System.Net;
 using System.Net.Sockets;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using System.Text.RegularExpressions;
-using Org.BouncyCastle.Asn1;
 using Org.BouncyCastle.Cms;
 using Org.BouncyCastle.X509;
 using pdftron.PDF;
@@ -25,7 +24,7 @@ public class DynamicSigningTests
         PdfDocument = pdf,
         Certificate = Signer.Pkcs12,
         CertificatePassword = Signer.Password,
-        SignatureImage = Png(),
+        SignatureImage = TestPdfs.Png(Color.Blue, 60, 20),
         DynamicOptions = new SignatureDynamicOptions(),
         NewSignaturePosition = new NewSignaturePosition { PageIndex = 1, SignaturePosition = new Rect(100, 100, 200, 60) }
     };
@@ -37,12 +36,12 @@ public class DynamicSigningTests
         pm.DictionaryExtraInformations = new SignatureDictionaryExtraInformations { Reason = "Approved", SigningApplicationName = "RalnoriaApp" };
         var signed = new SignatureManager().Sign(pm);
 
-        AssertValid(signed, 1);
+        TestPdfs.AssertSigned(signed, 1);
         var document = new PDFDoc(signed, signed.Length);
         var field = document.GetField("Signature1");
         var rect = new Annot(field.GetSDFObj()).GetRect();
         var height = document.GetPage(1).GetPageHeight();
-        Assert.Equal(new[] { 72, height - 115.2, 216, height - 72 }, new[] { rect.x1, rect.y1, rect.x2, rect.y2 }, new Tolerance());
+        Assert.Equal(new[] { 72, height - 115.2, 216, height - 72 }.Select(v => Math.Round(v, 2)), new[] { rect.x1, rect.y1, rect.x2, rect.y2 }.Select(v => Math.Round(v, 2)));
         var signature = field.GetSDFObj().FindObj("V");
         Assert.Equal("adbe.pkcs7.detached", signature.FindObj("SubFilter").GetName());
         Assert.Equal("RalnoriaApp", signature.FindObj("Prop_Build").FindObj("App").FindObj("Name").GetName());
@@ -61,7 +60,7 @@ public class DynamicSigningTests
         pm.DynamicOptions.PdfACompliantSignature = true;
         var second = new SignatureManager().Sign(pm);
 
-        AssertValid(second, 2);
+        TestPdfs.AssertSigned(second, 2);
         var root = new PDFDoc(second, second.Length).GetRoot();
         Assert.Equal(1, root.FindObj("DSS").FindObj("Certs").Size());
         Assert.NotNull(root.FindObj("Extensions").FindObj("ADBE").FindObj("ExtensionLevel"));
@@ -84,18 +83,21 @@ public class DynamicSigningTests
             return pm;
         }
 
+        // The leaf is revoked first, so the embedded answers are the responder's live ones.
+        responder.Revoke(leaf);
         var signed = new SignatureManager().Sign(Ltv());
-        AssertValid(signed, 1);
-        var revocation = (Asn1Sequence)LastSigner(signed).SignedAttributes[new DerObjectIdentifier(IPkcs7Signer.ADOBE_REVOCATION_INFORMATION)].AttrValues[0];
-        var crl = new X509CrlParser().ReadCrl(((Asn1Sequence)((Asn1TaggedObject)revocation[0]).GetObject())[0].GetEncoded());
+        TestPdfs.AssertSigned(signed, 1);
+        var signer = LastSigner(signed);
+        var crl = new X509CrlParser().ReadCrl(TestCertificates.Revocation(signer, 0));
         Assert.Equal(TestCertificates.ToBc(Ca).SubjectDN, crl.IssuerDN);
-        var ocsp = CertificateRevocationChecker.ParseOcsp(((Asn1Sequence)((Asn1TaggedObject)revocation[1]).GetObject())[0].GetEncoded());
-        Assert.Equal(CertificateStatus.Good, CertificateRevocationChecker.GetCertificateStatus(ocsp, out _));
+        Assert.True(crl.IsRevoked(TestCertificates.ToBc(leaf)));
+        var ocsp = CertificateRevocationChecker.ParseOcsp(TestCertificates.Revocation(signer, 1));
+        Assert.Equal(CertificateStatus.Revoked, CertificateRevocationChecker.GetCertificateStatus(ocsp, out _));
 
         responder.Dispose();
         var offline = new SignatureManager().Sign(Ltv());
-        AssertValid(offline, 1);
-        Assert.Null(LastSigner(offline).SignedAttributes[new DerObjectIdentifier(IPkcs7Signer.ADOBE_REVOCATION_INFORMATION)]);
+        TestPdfs.AssertSigned(offline, 1);
+        Assert.Null(TestCertificates.Revocation(LastSigner(offline), 0));
     }
 
     [Fact]
@@ -108,7 +110,7 @@ public class DynamicSigningTests
         var pm = Parameter(TestPdfs.Simple());
         pm.DynamicOptions.Timestamping = new TimestampingInformation { Url = url };
 
-        AssertValid(manager.Sign(pm), 1);
+        TestPdfs.AssertSigned(manager.Sign(pm), 1);
         Assert.Contains(logged, e => e is TimeStampingException);
         pm.DynamicOptions.Timestamping = new TimestampingInformation { Url = url };
         Assert.Throws<TimeStampingException>(() => new SignatureManager().Sign(pm));
@@ -137,26 +139,12 @@ public class DynamicSigningTests
 
         var prepared = Prepare();
         var signed = manager.FinalizeDocumentForRemoteSignature(prepared.Identifier, leaf.GetRSAPrivateKey().SignHash(prepared.HashToSign, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1), folder);
-        AssertValid(signed, 1);
+        TestPdfs.AssertSigned(signed, 1);
         Assert.Throws<ArgumentException>(() => manager.FinalizeDocumentForRemoteSignature(prepared.Identifier, new byte[256], folder));
         Assert.Throws<ArgumentException>(() => manager.FinalizeDocumentForRemoteSignature("../" + prepared.Identifier, new byte[256], folder));
         var other = Prepare();
         using var otherKey = RSA.Create(2048);
         Assert.Throws<ArgumentException>(() => manager.FinalizeDocumentForRemoteSignature(other.Identifier, otherKey.SignHash(other.HashToSign, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1), folder));
-    }
-
-    // pdfsig (without certificate checks) reports count valid signatures, the last over the whole file.
-    private static void AssertValid(byte[] pdf, int count)
-    {
-        var path = Path.GetTempFileName();
-        File.WriteAllBytes(path, pdf);
-        using var p = Process.Start(new ProcessStartInfo("pdfsig", new[] { "-nocert", path }) { RedirectStandardOutput = true, RedirectStandardError = true });
-        var output = p.StandardOutput.ReadToEnd();
-        p.StandardError.ReadToEnd();
-        p.WaitForExit();
-        File.Delete(path);
-        Assert.Equal(count, Regex.Matches(output, "Signature is Valid").Count);
-        Assert.Contains("Total document signed", output);
     }
 
     private static SignerInformation LastSigner(byte[] pdf)
@@ -167,15 +155,6 @@ public class DynamicSigningTests
         return new CmsSignedData(Convert.FromHexString(hex)).GetSignerInfos().GetSigners().Cast<SignerInformation>().Single();
     }
 
-    private static byte[] Png()
-    {
-        using var bitmap = new System.Drawing.Bitmap(60, 20);
-        using (var graphics = System.Drawing.Graphics.FromImage(bitmap)) graphics.FillEllipse(System.Drawing.Brushes.Blue, 0, 0, 60, 20);
-        var ms = new MemoryStream();
-        bitmap.Save(ms, System.Drawing.Imaging.ImageFormat.Png);
-        return ms.ToArray();
-    }
-
     private static string ClosedPortUrl()
     {
         var listener = new TcpListener(IPAddress.Loopback, 0);
@@ -183,11 +162,5 @@ public class DynamicSigningTests
         var port = ((IPEndPoint)listener.LocalEndpoint).Port;
         listener.Stop();
         return $"http://127.0.0.1:{port}/";
-    }
-
-    private class Tolerance : IEqualityComparer<double>
-    {
-        public bool Equals(double x, double y) => Math.Abs(x - y) < 0.01;
-        public int GetHashCode(double obj) => 0;
     }
 }

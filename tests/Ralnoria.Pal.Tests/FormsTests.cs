@@ -26,13 +26,6 @@ public class FormsTests
         return m;
     }
 
-    private static string TempFile(string text)
-    {
-        var path = Path.GetTempFileName();
-        File.WriteAllText(path, text);
-        return path;
-    }
-
     private static byte[] Read(Filter filter)
     {
         var buf = new byte[4096];
@@ -42,7 +35,7 @@ public class FormsTests
     [Fact]
     public void FormFieldManagerAddsFieldsAnnotationsAndAttachments()
     {
-        var file = TempFile("terms of use");
+        var file = TestPdfs.Temp("terms of use"u8.ToArray());
         var m = NewForm(1, file);
         m.AddDocumentAttachment(file, "from a path");
         m.AddDocumentAttachment(new byte[] { 1, 2, 250 }, "data.bin", "from bytes");
@@ -65,6 +58,10 @@ public class FormsTests
         Assert.Equal(["Apple", "Cherry"], ((AcroListBoxField)fields["fruits"]).SelectedOptions);
         Assert.IsType<AcroSignatureField>(fields["sig"]);
         Assert.Equal(8, pdf.GetPage(1).ExperimentalAccess.GetAnnotations().Count());
+        // The free text note is drawn in blue.
+        using var shown = TestPdfs.Render(saved);
+        var note = Enumerable.Range(300, 250).SelectMany(x => Enumerable.Range(shown.Height - 380, 80).Select(y => shown.GetPixel(x, y)));
+        Assert.Contains(note, c => c.B > 200 && c.R < 80 && c.G < 80);
     }
 
     [Fact]
@@ -91,7 +88,7 @@ public class FormsTests
     [Fact]
     public void DocumentParserReadsSetValuesPositionsAndSigningState()
     {
-        var m = NewForm(2, TempFile("x"));
+        var m = NewForm(2, TestPdfs.Temp("x"u8.ToArray()));
         m.PdfDocument.GetPage(2).GetSDFObj().PutNumber("Rotate", 90);
         m.AddTextField(new NewTextBox { Id = "turned", PageNumber = 2, Rect = new Rect(100, 200, 140, 300), Text = "T" });
         m.SetFieldValue("name", "Jane");
@@ -150,5 +147,13 @@ public class FormsTests
         Assert.Equal((0, 0), (flat.GetPage(1).GetNumAnnots(), flat.GetPage(2).GetNumAnnots()));
         var text = utilities.GetDocumentContentAsText(flat);
         foreach (var s in new[] { "Page 1", "John Smith", "Page 2", "Second note" }) Assert.Contains(s, text);
+    }
+
+    [Fact]
+    public void GetDocumentContentAsTextReadsLinesAndPages()
+    {
+        var doc = new PDFDoc(new MemoryStream(TestPdfs.Text(["First line", "Second line"], ["Other page"])));
+
+        Assert.Equal("First line" + Environment.NewLine + "Second line" + "Other page", utilities.GetDocumentContentAsText(doc));
     }
 }

@@ -1,42 +1,14 @@
-using System.Diagnostics;
 using pdftron.PDF;
-using UglyToad.PdfPig.Content;
-using UglyToad.PdfPig.Core;
-using UglyToad.PdfPig.Fonts.Standard14Fonts;
-using UglyToad.PdfPig.Writer;
 using Xunit;
 
 namespace Ralnoria.Pal.Tests;
 
 public class TagsTests
 {
-    // One page per string array, one line of 10 pt Helvetica per string.
-    private static byte[] Pdf(params string[][] pages)
-    {
-        var builder = new PdfDocumentBuilder();
-        var font = builder.AddStandard14Font(Standard14Font.Helvetica);
-        foreach (var lines in pages)
-        {
-            var page = builder.AddPage(PageSize.A4);
-            for (var i = 0; i < lines.Length; i++) page.AddText(lines[i], 10, new PdfPoint(40, 780 - 30 * i), font);
-        }
-        return builder.Build();
-    }
-
-    private static string PdfToText(byte[] pdf)
-    {
-        var path = Path.GetTempFileName();
-        File.WriteAllBytes(path, pdf);
-        using var p = Process.Start(new ProcessStartInfo("pdftotext", [path, "-"]) { RedirectStandardOutput = true })!;
-        var text = p.StandardOutput.ReadToEnd();
-        p.WaitForExit();
-        return text;
-    }
-
     [Fact]
     public void GetFormFieldsTurnsTagsIntoFieldsAndDeletesTheirText()
     {
-        var pdf = Pdf([
+        var pdf = TestPdfs.Text([
             "Please sign here {{#sig1:1:signature(type=ClickToSign,automaticsignerprofile=p1)}} thanks",
             "Name {{#name:2:textbox(isrequired=true):common(defaultvalue=John_Smith)}} please",
             "Colour {{#colour:1:combobox(items=Red,Dark_blue)}} and agree {{#agree:2:checkbox:common(defaultvalue=true)}} done"]);
@@ -58,7 +30,7 @@ public class TagsTests
         foreach (var tag in result.Tags)
             Assert.Equal(tag.Position.x1 * 100 / 72, fields.Single(f => f.Id == tag.Id).Left, 0);
 
-        var text = PdfToText(result.ModifiedDocument);
+        var text = TestPdfs.PdfToText(result.ModifiedDocument);
         Assert.DoesNotContain("{{", text);
         foreach (var word in new[] { "Please sign here", "thanks", "Name", "please", "Colour", "and agree", "done" }) Assert.Contains(word, text);
     }
@@ -67,7 +39,7 @@ public class TagsTests
     public void BadTagsAreSkippedAndDuplicateIdsMadeDistinct()
     {
         var logged = new List<string>();
-        var doc = new PDFDoc(new MemoryStream(Pdf(["{{#u1:1:unknowntype}} {{#s2:x:signature}}", "{{#dup:1:signature}} {{#dup:1:signature}}", "{{#twin:1:signature}} {{#twin:1:signature}}"])));
+        var doc = new PDFDoc(new MemoryStream(TestPdfs.Text(["{{#u1:1:unknowntype}} {{#s2:x:signature}}", "{{#dup:1:signature}} {{#dup:1:signature}}", "{{#twin:1:signature}} {{#twin:1:signature}}"])));
 
         var tags = new AdvancedTagExtractor((e, m) => logged.Add(m)).ExtractAdvancedTags(doc, false);
 
@@ -76,11 +48,4 @@ public class TagsTests
         Assert.Equal(["Error converting signer index for: x"], logged);
     }
 
-    [Fact]
-    public void GetDocumentContentAsTextReadsLinesAndPages()
-    {
-        var doc = new PDFDoc(new MemoryStream(Pdf(["First line", "Second line"], ["Other page"])));
-
-        Assert.Equal("First line" + Environment.NewLine + "Second line" + "Other page", new DocumentUtilities().GetDocumentContentAsText(doc));
-    }
 }

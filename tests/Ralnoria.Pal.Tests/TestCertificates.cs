@@ -1,7 +1,10 @@
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
+using Org.BouncyCastle.Asn1;
+using Org.BouncyCastle.Cms;
 using Org.BouncyCastle.Crypto;
 using Org.BouncyCastle.Security;
+using Ralnoria.Pal.Precomputed;
 
 namespace Ralnoria.Pal.Tests;
 
@@ -49,6 +52,11 @@ public static class TestCertificates
 
     public static AsymmetricKeyParameter BcPrivateKey(X509Certificate2 certificate) =>
         DotNetUtilities.GetRsaKeyPair(certificate.GetRSAPrivateKey().ExportParameters(true)).Private;
+
+    // The first entry of a signer's Adobe revocation attribute, CRLs at index 0 and OCSP responses at 1; null without the attribute.
+    public static byte[] Revocation(SignerInformation signer, int index) =>
+        signer.SignedAttributes[new DerObjectIdentifier(IPkcs7Signer.ADOBE_REVOCATION_INFORMATION)] is { } attribute
+            ? ((Asn1Sequence)((Asn1TaggedObject)((Asn1Sequence)attribute.AttrValues[0])[index]).GetObject())[0].GetEncoded() : null;
 
     private static CertificateRequest NewRequest(string name, RSA rsa)
     {

@@ -1,21 +1,32 @@
 using System.Diagnostics;
+using System.Drawing;
+using System.Drawing.Imaging;
 using System.Text;
+using System.Text.RegularExpressions;
 using UglyToad.PdfPig.Content;
 using UglyToad.PdfPig.Core;
 using UglyToad.PdfPig.Fonts.Standard14Fonts;
 using UglyToad.PdfPig.Writer;
+using Xunit;
 
 namespace Ralnoria.Pal.Tests;
 
-// Test inputs: small PDFs made with PdfPig or by hand, and qpdf run on them.
+// Test inputs and checks: small PDFs made with PdfPig or by hand, images, and qpdf and poppler run on them.
 public static class TestPdfs
 {
     // A4 pages, each with one line of text ("Page 1", ...).
-    public static byte[] Simple(int pages = 1)
+    public static byte[] Simple(int pages = 1) => Text(Enumerable.Range(1, pages).Select(i => new[] { "Page " + i }).ToArray());
+
+    // One A4 page per string array, one line of 10 pt Helvetica per string from the top down.
+    public static byte[] Text(params string[][] pages)
     {
         var builder = new PdfDocumentBuilder();
         var font = builder.AddStandard14Font(Standard14Font.Helvetica);
-        for (var i = 1; i <= pages; i++) builder.AddPage(PageSize.A4).AddText("Page " + i, 12, new PdfPoint(50, 700), font);
+        foreach (var lines in pages)
+        {
+            var page = builder.AddPage(PageSize.A4);
+            for (var i = 0; i < lines.Length; i++) page.AddText(lines[i], 10, new PdfPoint(40, 780 - 30 * i), font);
+        }
         return builder.Build();
     }
 
@@ -36,29 +47,65 @@ public static class TestPdfs
         return Encoding.Latin1.GetBytes(sb.ToString());
     }
 
+    // A bitmap of one colour, and the same as PNG bytes.
+    public static Bitmap Solid(Color color, int width = 40, int height = 20)
+    {
+        var bitmap = new Bitmap(width, height);
+        using var g = Graphics.FromImage(bitmap);
+        g.Clear(color);
+        return bitmap;
+    }
+
+    public static byte[] Png(Color color, int width = 40, int height = 20)
+    {
+        using var bitmap = Solid(color, width, height);
+        using var ms = new MemoryStream();
+        bitmap.Save(ms, ImageFormat.Png);
+        return ms.ToArray();
+    }
+
+    public static string Temp(byte[] bytes)
+    {
+        var path = Path.GetTempFileName();
+        File.WriteAllBytes(path, bytes);
+        return path;
+    }
+
     // Runs qpdf on the input with the given options and returns the file it writes.
     public static byte[] Qpdf(byte[] input, params string[] options)
     {
-        var (inPath, outPath) = (Path.GetTempFileName(), Path.GetTempFileName());
-        File.WriteAllBytes(inPath, input);
-        Run("qpdf", [.. options, inPath, outPath]);
-        return File.ReadAllBytes(outPath);
+        var output = Path.GetTempFileName();
+        Run("qpdf", [.. options, Temp(input), output]);
+        return File.ReadAllBytes(output);
     }
 
     // qpdf --check's exit code: 0 when the file has neither errors nor warnings.
-    public static int Check(byte[] pdf)
+    public static int Check(byte[] pdf) => Run("qpdf", "--check", Temp(pdf)).ExitCode;
+
+    // pdfsig (without certificate checks) reports count valid signatures, the last over the whole file.
+    public static void AssertSigned(byte[] pdf, int count)
     {
-        var path = Path.GetTempFileName();
-        File.WriteAllBytes(path, pdf);
-        return Run("qpdf", "--check", path);
+        var report = Run("pdfsig", "-nocert", Temp(pdf)).Output;
+        Assert.Equal(count, Regex.Matches(report, "Signature is Valid").Count);
+        Assert.Contains("Total document signed", report);
     }
 
-    private static int Run(string tool, params string[] args)
+    public static string PdfToText(byte[] pdf) => Run("pdftotext", Temp(pdf), "-").Output;
+
+    // The page drawn by poppler at 72 dpi, one pixel a point, y from the top.
+    public static Bitmap Render(byte[] pdf, int page = 1)
+    {
+        var path = Temp(pdf);
+        Run("pdftoppm", "-png", "-r", "72", "-f", $"{page}", "-l", $"{page}", "-singlefile", path, path);
+        return new Bitmap(path + ".png");
+    }
+
+    private static (int ExitCode, string Output) Run(string tool, params string[] args)
     {
         using var p = Process.Start(new ProcessStartInfo(tool, args) { RedirectStandardOutput = true, RedirectStandardError = true })!;
-        p.StandardOutput.ReadToEnd();
-        p.StandardError.ReadToEnd();
+        _ = p.StandardError.ReadToEndAsync();
+        var output = p.StandardOutput.ReadToEnd();
         p.WaitForExit();
-        return p.ExitCode;
+        return (p.ExitCode, output);
     }
 }

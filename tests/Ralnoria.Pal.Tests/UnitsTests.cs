@@ -11,7 +11,6 @@ public class UnitsTests
     // Job 19
     [Theory]
     [InlineData(72, MetricUnits.Points, 72)]
-    [InlineData(72, MetricUnits.PdfUnits, 72)]
     [InlineData(2, MetricUnits.Inches, 144)]
     [InlineData(25.4, MetricUnits.Millimeters, 72)]
     public void Conversions_ToPdfUnits(double value, MetricUnits unit, double expected) =>

@@ -16,10 +16,9 @@ namespace pdftron.PDF
 
         public class BorderStyle : IDisposable
         {
-            public enum Style { e_solid, e_dashed, e_beveled, e_inset, e_underline }
-            internal readonly Style style;
+            public enum Style { e_solid }
             internal readonly double width;
-            public BorderStyle(Style s, double borderWidth) { style = s; width = borderWidth; }
+            public BorderStyle(Style s, double borderWidth) => width = borderWidth;
             public void Dispose() { }
         }
 
@@ -28,7 +27,7 @@ namespace pdftron.PDF
         public Annot(Obj annotDict) => obj = annotDict;
 
         public Obj GetSDFObj() => obj;
-        public bool IsValid() => obj != null && obj.IsDict() && (obj.FindObj("Subtype") != null || new Field(obj).FindInheritedAttribute("FT") != null);
+        public bool IsValid() => obj != null && obj.IsDict() && (obj.FindObj("Subtype") != null || obj.FindInherited("FT") != null);
 
         public new Type GetType()
         {
@@ -36,10 +35,16 @@ namespace pdftron.PDF
             return i < 0 ? Type.e_Unknown : (Type)i;
         }
 
-        public Rect GetRect()
+        public Rect GetRect() => Page.ToRect(obj.FindObj("Rect"), false) ?? new Rect();
+
+        // A new annotation's common entries: subtype, normalised rectangle, print flag.
+        internal static Obj Init(Obj a, string subtype, Rect pos)
         {
-            var r = obj.FindObj("Rect");
-            return r == null ? new Rect() : new Rect(r.GetAt(0).GetNumber(), r.GetAt(1).GetNumber(), r.GetAt(2).GetNumber(), r.GetAt(3).GetNumber());
+            a.PutName("Type", "Annot");
+            a.PutName("Subtype", subtype);
+            a.PutRect("Rect", Math.Min(pos.x1, pos.x2), Math.Min(pos.y1, pos.y2), Math.Max(pos.x1, pos.x2), Math.Max(pos.y1, pos.y2));
+            a.PutNumber("F", 4);
+            return a;
         }
 
         private int F() => (int)(obj.FindObj("F")?.GetNumber() ?? 0);
@@ -56,7 +61,7 @@ namespace pdftron.PDF
         {
             var d = obj.PutDict("BS");
             d.PutNumber("W", bs.width);
-            d.PutName("S", "SDBIU".Substring((int)bs.style, 1));
+            d.PutName("S", "S");
             Field.Changed.AddOrUpdate(obj, null);
         }
 
@@ -88,9 +93,8 @@ namespace pdftron.PDF
         {
             var n = obj.FindObj("AP")?.FindObj("N");
             if (n != null && !n.IsStream()) n = obj.FindObj("AS") is Obj s && s.IsName() ? n.FindObj(s.GetName()) : null;
-            var r = GetRect();
-            r.Normalize();
-            if (n != null && n.IsStream() && !GetFlag(Flag.e_hidden) && n.FindObj("BBox") is Obj bb && bb.Size() == 4)
+            var r = Page.ToRect(obj.FindObj("Rect"));
+            if (n != null && n.IsStream() && !GetFlag(Flag.e_hidden) && r != null && n.FindObj("BBox") is Obj bb && bb.Size() == 4)
             {
                 var m = n.FindObj("Matrix");
                 var mx = m != null && m.Size() == 6 ? Enumerable.Range(0, 6).Select(i => m.GetAt(i).GetNumber()).ToArray() : new double[] { 1, 0, 0, 1, 0, 0 };
@@ -101,13 +105,9 @@ namespace pdftron.PDF
                 {
                     n.PutName("Type", "XObject");
                     n.PutName("Subtype", "Form");
-                    var res = page.FindInherited("Resources") ?? page.obj.PutDict("Resources");
-                    var xo = res.FindObj("XObject") ?? res.PutDict("XObject");
-                    var k = 0;
-                    while (xo.FindObj("Fm" + k) != null) k++;
-                    xo.Put("Fm" + k, n);
+                    var name = ElementWriter.AddRes(ElementWriter.PageResources(page), "XObject", n, "Fm");
                     double sx = r.Width() / (x1 - x0), sy = r.Height() / (y1 - y0);
-                    Appearance.AddPageContent(page.obj, $"Q q {Obj.Num(sx)} 0 0 {Obj.Num(sy)} {Obj.Num(r.x1 - x0 * sx)} {Obj.Num(r.y1 - y0 * sy)} cm /Fm{k} Do Q\n");
+                    ElementWriter.AppendContent(page, Encoding.ASCII.GetBytes($"q {Obj.Num(sx)} 0 0 {Obj.Num(sy)} {Obj.Num(r.x1 - x0 * sx)} {Obj.Num(r.y1 - y0 * sy)} cm /{name} Do Q\n"), false);
                 }
             }
             page.AnnotRemove(this);
@@ -159,31 +159,21 @@ namespace pdftron.PDF
             string font = "Helv";
             double size = 0;
             var color = new double[] { 0 };
-            var stack = new List<string>();
-            double Num(string t) => double.TryParse(t, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out var v) ? v : 0;
-            foreach (var t in da.Split((char[])null, StringSplitOptions.RemoveEmptyEntries))
+            foreach (var op in ContentOps.Parse(Encoding.Latin1.GetBytes(da)))
             {
-                var n = t == "g" ? 1 : t == "rg" ? 3 : t == "k" ? 4 : 0;
-                if (t == "Tf" && stack.Count >= 2) { font = stack[^2].TrimStart('/'); size = Num(stack[^1]); }
-                else if (n > 0 && stack.Count >= n) color = stack.Skip(stack.Count - n).Select(Num).ToArray();
-                else { stack.Add(t); continue; }
-                stack.Clear();
+                var a = op.args;
+                var n = op.name == "g" ? 1 : op.name == "rg" ? 3 : op.name == "k" ? 4 : 0;
+                if (op.name == "Tf" && a.Count >= 2) { font = a[^2].GetName() ?? font; size = a[^1].GetNumber(); }
+                else if (n > 0 && a.Count >= n) color = a.Skip(a.Count - n).Select(o => o.GetNumber()).ToArray();
             }
             return (font, size, color);
         }
 
         internal static string DA(string font, double size, double[] color) => $"/{font} {Obj.Num(size)} Tf {ColorOp(color)}";
-        private static string ColorOp(double[] c) => string.Join(" ", c.Select(Obj.Num)) + (c.Length == 1 ? " g" : c.Length == 4 ? " k" : " rg");
-
-        private static string Str(string s)
-        {
-            var sb = new StringBuilder("(");
-            foreach (var ch in s) sb.Append(ch == '(' || ch == ')' || ch == '\\' ? "\\" + ch : ch < 256 ? ch.ToString() : "?");
-            return sb.Append(')').ToString();
-        }
+        private static string ColorOp(double[] c) => ElementWriter.Nums(c) + (c.Length == 1 ? " g" : c.Length == 4 ? " k" : " rg");
 
         private static string Text(string font, double size, double[] color, double x, double y, string s) =>
-            $"BT /{font} {Obj.Num(size)} Tf {ColorOp(color)} {Obj.Num(x)} {Obj.Num(y)} Td {Str(s)} Tj ET\n";
+            $"BT /{font} {Obj.Num(size)} Tf {ColorOp(color)} {Obj.Num(x)} {Obj.Num(y)} Td {Writer.StringToken(Encoding.Latin1.GetBytes(s))} Tj ET\n";
 
         private static List<string> Wrap(string text, double size, double width)
         {
@@ -202,7 +192,7 @@ namespace pdftron.PDF
             return lines;
         }
 
-        private static Rect RectOf(Obj annot) { var r = new Annot(annot).GetRect(); r.Normalize(); return r; }
+        private static Rect RectOf(Obj annot) => Page.ToRect(annot.FindObj("Rect")) ?? new Rect();
 
         // The font dictionary for a name: the form's /DR, else the standard Helvetica under /Helv.
         private static (string, Obj) FontOf(Obj annot, string name)
@@ -255,16 +245,13 @@ namespace pdftron.PDF
             };
         }
 
-        private static (string, double, double[]) FieldDA(Obj widget, Field f) =>
-            ParseDA((f.FindInheritedAttribute("DA") ?? PDFDoc.AcroForm(widget.GetDoc())?.FindObj("DA"))?.GetAsPDFText() ?? "/Helv 0 Tf 0 g");
-
         // Text fields and combo boxes show the value on one line; list boxes show every option, selected ones highlighted.
         internal static void FieldValue(Obj widget, Field f)
         {
             var r = RectOf(widget);
             if (r.Width() == 0 || r.Height() == 0) return;
             var (w, h, m) = Box(widget, r);
-            var (fontName, size, color) = FieldDA(widget, f);
+            var (fontName, size, color) = ParseDA(f.DA()?.GetAsPDFText() ?? "/Helv 0 Tf 0 g");
             var (font, fontDict) = FontOf(widget, fontName);
             var sb = new StringBuilder($"/Tx BMC q 1 1 {Obj.Num(w - 2)} {Obj.Num(h - 2)} re W n\n");
             if (f.GetType() == Field.Type.e_choice && !f.GetFlag(Field.Flag.e_combo))
@@ -331,25 +318,6 @@ namespace pdftron.PDF
             for (var i = 0; i < lines.Count; i++) sb.Append(Text(font, size, color, 2 + bw, h - 2 - bw - size * (0.8 + 1.15 * i), lines[i]));
             SetNormal(annot, sb.ToString(), w, h, null, font, fontDict);
         }
-
-        // Appends page content, keeping what was drawn before inside q ... Q.
-        internal static void AddPageContent(Obj page, string content)
-        {
-            var sdf = page.GetDoc();
-            var post = sdf.CreateIndirectStream(Encoding.Latin1.GetBytes(content));
-            var c = page.FindObj("Contents");
-            c ??= page.Put("Contents", sdf.CreateIndirectStream(Array.Empty<byte>()));
-            if (!c.IsArray()) { var a = new ObjSet().CreateArray(); a.PushBack(c); c = page.Put("Contents", a); }
-            Insert(c, 0, sdf.CreateIndirectStream(Encoding.Latin1.GetBytes("q\n")));
-            c.PushBack(post);
-        }
-
-        internal static void Insert(Obj arr, int index, Obj value)
-        {
-            arr.PushBack(value);
-            arr.items.RemoveAt(arr.items.Count - 1);
-            arr.items.Insert(index, value);
-        }
     }
 }
 
@@ -372,16 +340,19 @@ namespace pdftron.PDF.Annots
                 w.Put("Parent", f);
                 (f.FindObj("Kids") ?? f.PutArray("Kids")).PushBack(w);
             }
-            var r = new Rect(pos.x1, pos.y1, pos.x2, pos.y2);
-            r.Normalize();
-            w.PutName("Type", "Annot");
-            w.PutName("Subtype", "Widget");
-            w.PutRect("Rect", r.x1, r.y1, r.x2, r.y2);
-            w.PutNumber("F", 4);
-            return w;
+            return Init(w, "Widget", pos);
         }
 
         public Field GetField() => new Field(new Field(obj).Owner);
+
+        // Appends choices to the field's /Opt.
+        internal void AddOpt(string[] opts)
+        {
+            var f = GetField().GetSDFObj();
+            var a = f.FindObj("Opt") ?? f.PutArray("Opt");
+            foreach (var o in opts) a.PushBackText(o);
+            Field.Changed.AddOrUpdate(f, null);
+        }
 
         public void SetRotation(int angle)
         {
@@ -415,21 +386,21 @@ namespace pdftron.PDF.Annots
     {
         internal ComboBoxWidget(Obj o) : base(o) { }
 
-        public static ComboBoxWidget Create(SDFDoc doc, Rect pos, Field field)
+        public static new ComboBoxWidget Create(SDFDoc doc, Rect pos, Field field)
         {
             field.SetFlag(Field.Flag.e_combo, true);
             return new ComboBoxWidget(New(doc, pos, field));
         }
 
-        public void AddOptions(string[] opts) => Options.Add(this, opts);
+        public void AddOptions(string[] opts) => AddOpt(opts);
         public void SetSelectedOption(string value) => GetField().SetValue(value);
     }
 
     public class ListBoxWidget : Widget
     {
         internal ListBoxWidget(Obj o) : base(o) { }
-        public static ListBoxWidget Create(SDFDoc doc, Rect pos, Field field) => new ListBoxWidget(New(doc, pos, field));
-        public void AddOptions(string[] opts) => Options.Add(this, opts);
+        public static new ListBoxWidget Create(SDFDoc doc, Rect pos, Field field) => new ListBoxWidget(New(doc, pos, field));
+        public void AddOptions(string[] opts) => AddOpt(opts);
 
         public void SetSelectedOptions(string[] values)
         {
@@ -444,29 +415,14 @@ namespace pdftron.PDF.Annots
         }
     }
 
-    internal static class Options
-    {
-        internal static void Add(Widget w, string[] opts)
-        {
-            var f = w.GetField().GetSDFObj();
-            var a = f.FindObj("Opt") ?? f.PutArray("Opt");
-            foreach (var o in opts) a.PushBackText(o);
-            Field.Changed.AddOrUpdate(f, null);
-        }
-    }
-
     public class FreeText : Annot
     {
         internal FreeText(Obj o) : base(o) { }
 
         public static FreeText Create(SDFDoc doc, Rect pos)
         {
-            var a = doc.CreateIndirectDict();
-            a.PutName("Type", "Annot");
-            a.PutName("Subtype", "FreeText");
-            a.PutRect("Rect", Math.Min(pos.x1, pos.x2), Math.Min(pos.y1, pos.y2), Math.Max(pos.x1, pos.x2), Math.Max(pos.y1, pos.y2));
+            var a = Init(doc.CreateIndirectDict(), "FreeText", pos);
             a.PutString("DA", "/Helv 12 Tf 0 g");
-            a.PutNumber("F", 4);
             return new FreeText(a);
         }
 
@@ -486,14 +442,10 @@ namespace pdftron.PDF.Annots
 
         public static FileAttachment Create(SDFDoc doc, Rect pos, string path, string iconName)
         {
-            var a = doc.CreateIndirectDict();
-            a.PutName("Type", "Annot");
-            a.PutName("Subtype", "FileAttachment");
-            a.PutRect("Rect", Math.Min(pos.x1, pos.x2), Math.Min(pos.y1, pos.y2), Math.Max(pos.x1, pos.x2), Math.Max(pos.y1, pos.y2));
+            var a = Init(doc.CreateIndirectDict(), "FileAttachment", pos);
             a.Put("FS", FileSpec.Create(doc, path, true).GetSDFObj());
             a.PutName("Name", iconName);
             a.PutText("Contents", System.IO.Path.GetFileName(path));
-            a.PutNumber("F", 4);
             return new FileAttachment(a);
         }
     }

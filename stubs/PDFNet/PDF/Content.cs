@@ -14,7 +14,7 @@ namespace pdftron.PDF
 {
     public class Element : IDisposable
     {
-        public enum Type { e_null, e_path, e_text_begin, e_text, e_text_new_line, e_text_end, e_image, e_inline_image, e_shading, e_form, e_group_begin, e_group_end, e_marked_content_begin, e_marked_content_end, e_marked_content_point }
+        public enum Type { e_path, e_text_begin, e_text, e_text_new_line, e_text_end, e_image, e_form }
 
         internal Type type;
         internal string text;     // the text of an e_text element
@@ -44,7 +44,7 @@ namespace pdftron.PDF
         internal GState Clone() => (GState)MemberwiseClone();
 
         public void SetFillColorSpace(ColorSpace cs) => fillColorSpace = cs;
-        public void SetFillColor(ColorPt c) => fillColor = new ColorPt(c.Get(0), c.Get(1), c.Get(2), c.Get(3));
+        public void SetFillColor(ColorPt c) => fillColor = c;
         public void SetFont(Font font, double fontSize) { this.font = font; this.fontSize = fontSize; }
         public void SetLeading(double leading) => this.leading = leading;
         public Font GetFont() => font;
@@ -234,7 +234,7 @@ namespace pdftron.PDF
         {
             var own = page.obj.FindObj("Resources");
             if (own != null) return own;
-            var inherited = page.FindInherited("Resources");
+            var inherited = page.obj.FindInherited("Resources");
             own = page.obj.PutDict("Resources");
             for (var it = inherited?.GetDictIterator(); it != null && it.HasNext(); it.Next()) own.Put(it.Key().GetName(), it.Value());
             return own;
@@ -245,8 +245,7 @@ namespace pdftron.PDF
         {
             var doc = page.doc.sdf;
             var s = doc.CreateIndirectStream(content);
-            var old = page.obj.FindObj("Contents");
-            var parts = old == null ? new List<Obj>() : old.IsArray() ? Enumerable.Range(0, old.Size()).Select(old.GetAt).ToList() : new List<Obj> { old };
+            var parts = ContentOps.Streams(page.obj);
             if (background) parts.Insert(0, s);
             else
             {
@@ -426,7 +425,7 @@ namespace pdftron.PDF
                     if (marker >= 0xC0 && marker <= 0xCF && marker != 0xC4 && marker != 0xC8 && marker != 0xCC)
                     {
                         int n = imageData[o + 9];
-                        var jpeg = XImage(doc, imageData, imageData[o + 7] << 8 | imageData[o + 8], imageData[o + 5] << 8 | imageData[o + 6], n == 1 ? "DeviceGray" : n == 4 ? "DeviceCMYK" : "DeviceRGB");
+                        var jpeg = XImage(doc, Array.Empty<byte>(), imageData[o + 7] << 8 | imageData[o + 8], imageData[o + 5] << 8 | imageData[o + 6], n == 1 ? "DeviceGray" : n == 4 ? "DeviceCMYK" : "DeviceRGB");
                         jpeg.obj.bytes = imageData;
                         jpeg.obj.PutName("Filter", "DCTDecode");
                         return jpeg;

@@ -1,6 +1,5 @@
 // Stand-in for the PDF SDK (written from the library's callers): file specifications, name trees and data filters.
 using System;
-using System.Collections.Generic;
 using pdftron.SDF;
 
 namespace pdftron.PDF
@@ -49,7 +48,7 @@ namespace pdftron.PDF
 
         private NameTree(Obj tree) => root = tree;
 
-        public static NameTree Find(SDFDoc doc, string name) => new NameTree(doc.GetTrailer()?.FindObj("Root")?.FindObj("Names")?.FindObj(name));
+        public static NameTree Find(SDFDoc doc, string name) => new NameTree(doc.Root()?.FindObj("Names")?.FindObj(name));
         public bool IsValid() => root != null && root.IsDict();
 
         // Iterates the key/value pairs of every leaf, in key order.

@@ -1,7 +1,6 @@
 // Stand-in for the PDF SDK (written from the library's callers): interactive form fields.
 using System;
 using System.Collections.Generic;
-using System.Globalization;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using pdftron.SDF;
@@ -11,10 +10,8 @@ namespace pdftron.PDF
     public partial class Field : IDisposable
     {
         public enum Type { e_button, e_check, e_radio, e_text, e_choice, e_signature, e_null }
-        public enum Flag { e_read_only, e_required, e_no_export, e_pushbutton_flag, e_radio_flag, e_toggle_to_off, e_radios_in_unison, e_multiline, e_password, e_file_select, e_no_spellcheck, e_no_scroll, e_comb, e_rich_text, e_combo, e_edit, e_sort, e_multiselect, e_commit_on_sel_change }
-
-        // PDF field flag bit positions (1-based), in the order of Flag.
-        private static readonly int[] FlagBits = { 1, 2, 3, 17, 16, 15, 26, 13, 14, 21, 23, 24, 25, 26, 18, 19, 20, 22, 27 };
+        // The values are the flags' bit positions (1-based) in /Ff.
+        public enum Flag { e_read_only = 1, e_required = 2, e_multiline = 13, e_password = 14, e_toggle_to_off = 15, e_combo = 18, e_edit = 19, e_multiselect = 22, e_radios_in_unison = 26 }
 
         // Fields whose value or options changed since their appearance was last generated.
         internal static readonly ConditionalWeakTable<Obj, object> Changed = new ConditionalWeakTable<Obj, object>();
@@ -70,11 +67,11 @@ namespace pdftron.PDF
 
         private int Ff() => (int)(FindInheritedAttribute("Ff")?.GetNumber() ?? 0);
 
-        public bool GetFlag(Flag flag) => (Ff() & 1 << FlagBits[(int)flag] - 1) != 0;
+        public bool GetFlag(Flag flag) => (Ff() & 1 << (int)flag - 1) != 0;
 
         public void SetFlag(Flag flag, bool value)
         {
-            var bit = 1 << FlagBits[(int)flag] - 1;
+            var bit = 1 << (int)flag - 1;
             Owner.PutNumber("Ff", value ? Ff() | bit : Ff() & ~bit);
             Changed.AddOrUpdate(Owner, null);
         }
@@ -129,24 +126,22 @@ namespace pdftron.PDF
         {
             if (!value) { SetValue("Off"); return; }
             var on = Widgets().Select(w => w.FindObj("AP")?.FindObj("N")).Where(n => n != null && !n.IsStream())
-                .SelectMany(n => { var names = new List<string>(); for (var it = n.GetDictIterator(); it.HasNext(); it.Next()) names.Add(it.Key().GetName()); return names; })
+                .SelectMany(n => n.dict.Keys)
                 .FirstOrDefault(k => k != "Off");
             SetValue(on ?? "Yes");
         }
 
         public int GetMaxLen() => (int)(FindInheritedAttribute("MaxLen")?.GetNumber() ?? -1);
 
-        public Obj FindInheritedAttribute(string attrib)
-        {
-            for (var o = obj; o != null; o = o.FindObj("Parent"))
-                if (o.FindObj(attrib) is Obj v) return v;
-            return null;
-        }
+        public Obj FindInheritedAttribute(string attrib) => obj?.FindInherited(attrib);
+
+        // The field's /DA, else the form's.
+        internal Obj DA() => FindInheritedAttribute("DA") ?? PDFDoc.AcroForm(obj.GetDoc())?.FindObj("DA");
 
         // The field's /DA (or the form's), parsed into font, size and fill colour.
         public GState GetDefaultAppearance()
         {
-            var da = FindInheritedAttribute("DA") ?? PDFDoc.AcroForm(obj.GetDoc())?.FindObj("DA");
+            var da = DA();
             if (da == null) return null;
             var (font, size, color) = Appearance.ParseDA(da.GetAsPDFText());
             var fontDict = PDFDoc.AcroForm(obj.GetDoc())?.FindObj("DR")?.FindObj("Font")?.FindObj(font);
@@ -181,7 +176,7 @@ namespace pdftron.PDF
 
     public partial class PDFDoc
     {
-        internal static Obj AcroForm(SDFDoc sdf) => sdf?.GetTrailer()?.FindObj("Root")?.FindObj("AcroForm");
+        internal static Obj AcroForm(SDFDoc sdf) => sdf?.Root()?.FindObj("AcroForm");
 
         // Terminal fields: those whose kids, if any, are widgets rather than named fields.
         internal static List<Field> Fields(SDFDoc sdf)
@@ -205,7 +200,7 @@ namespace pdftron.PDF
         {
             var existing = Fields(sdf).FirstOrDefault(f => f.GetName() == fieldName);
             if (existing != null) return existing;
-            var root = sdf.GetTrailer().FindObj("Root");
+            var root = sdf.Root();
             var form = root.FindObj("AcroForm") ?? root.Put("AcroForm", sdf.CreateIndirectDict());
             var dr = form.FindObj("DR") ?? form.PutDict("DR");
             var fonts = dr.FindObj("Font") ?? dr.PutDict("Font");
@@ -239,11 +234,8 @@ namespace pdftron.PDF
             var i = 0;
             while (i < arr.Size() && string.CompareOrdinal(arr.GetAt(i).GetAsPDFText(), fileKey) < 0) i += 2;
             if (i < arr.Size() && arr.GetAt(i).GetAsPDFText() == fileKey) { arr.EraseAt(i); arr.EraseAt(i); }
-            var tail = new List<Obj>();
-            while (arr.Size() > i) { tail.Add(arr.items[i]); arr.EraseAt(i); }
-            arr.PushBackText(fileKey);
-            arr.PushBack(embeddedFile.GetSDFObj());
-            foreach (var o in tail) arr.PushBack(o);
+            arr.Insert(i, Obj.Str(Obj.TextBytes(fileKey)));
+            arr.Insert(i + 1, embeddedFile.GetSDFObj());
         }
     }
 }

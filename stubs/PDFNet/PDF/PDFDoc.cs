@@ -30,7 +30,7 @@ namespace pdftron.PDF
         public bool InitSecurityHandler() => sdf.trailer.FindObj("Encrypt") == null ? true : throw new PDFNetException("encrypted documents are not supported by the stand-in");
 
         public bool HasRepairedXRef() => sdf.repaired;
-        public Obj GetRoot() => sdf.trailer.FindObj("Root");
+        public Obj GetRoot() => sdf.Root();
         public Obj CreateIndirectDict() => sdf.CreateIndirectDict();
         public Obj CreateIndirectStream(byte[] data) => sdf.CreateIndirectStream(data);
         public int GetPageCount() => Pages().Count;

@@ -19,7 +19,7 @@ namespace pdftron.PDF
 
     public class Stamper : IDisposable
     {
-        public enum SizeType { e_relative_scale = 1, e_absolute_size, e_font_size }
+        public enum SizeType { e_relative_scale = 1 }
         public enum HorizontalAlignment { e_horizontal_left = -1, e_horizontal_center = 0, e_horizontal_right = 1 }
         public enum VerticalAlignment { e_vertical_bottom = -1, e_vertical_center = 0, e_vertical_top = 1 }
 
@@ -113,7 +113,7 @@ namespace pdftron.PDF
 
         public void Export(Page page, string filename, string format, Obj encoderParams)
         {
-            var bytes = page.doc.sdf.Save(SDFDoc.SaveOptions.e_incremental);
+            var bytes = page.doc.sdf.SaveFull();
             using var pdf = PdfDocument.Open(bytes, new ParsingOptions { ClipPaths = true, FilterProvider = SkiaRenderingFilterProvider.Instance, SkipMissingFonts = true });
             pdf.AddSkiaPageFactory();
             using var picture = pdf.GetPageAsSKPicture(page.GetIndex());

@@ -11,7 +11,6 @@ using Org.BouncyCastle.Pkcs;
 using Org.BouncyCastle.X509;
 using Org.BouncyCastle.X509.Store;
 using pdftron.Common;
-using pdftron.PDF;
 using pdftron.SDF;
 
 namespace pdftron.SDF
@@ -48,11 +47,7 @@ namespace pdftron.SDF
         private const string UnsetRange = "[0 9999999999 9999999999 9999999999]";
         private readonly List<(Obj dict, StdSignatureHandler handler)> pendingSignatures = new List<(Obj, StdSignatureHandler)>();
 
-        internal void AddPendingSignature(Obj dict, StdSignatureHandler handler)
-        {
-            pendingSignatures.Add((dict, handler));
-            afterSave = SignPending;
-        }
+        internal void AddPendingSignature(Obj dict, StdSignatureHandler handler) => pendingSignatures.Add((dict, handler));
 
         // Signs each pending signature written in the saved bytes: its /ByteRange is set around the
         // /Contents placeholder and the CMS over those ranges is written in the placeholder.
@@ -88,8 +83,7 @@ namespace pdftron.PDF
             d.PutName("Filter", "Adobe.PPKLite");
             d.PutName("SubFilter", "adbe.pkcs7.detached");
             d.PutString("M", DateTime.UtcNow.ToString("'D:'yyyyMMddHHmmss'Z'", CultureInfo.InvariantCulture));
-            var range = d.PutArray("ByteRange");
-            foreach (var v in new[] { 0, 9999999999, 9999999999, 9999999999 }) range.PushBackNumber(v);
+            d.PutRect("ByteRange", 0, 9999999999, 9999999999, 9999999999);
             d.PutString("Contents", new byte[handler.size]);
             Owner.Put("V", d);
             PDFDoc.AcroForm(sdf)?.PutNumber("SigFlags", 3);

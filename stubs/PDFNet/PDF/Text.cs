@@ -30,7 +30,7 @@ namespace pdftron.PDF
             pending = null;
             lastY = null;
             frames.Clear();
-            frames.Push(new Frame { ops = ContentOps.Parse(ContentOps.Data(ContentOps.Streams(page.obj))), res = page.FindInherited("Resources") });
+            frames.Push(new Frame { ops = ContentOps.Parse(ContentOps.Data(ContentOps.Streams(page.obj))), res = page.obj.FindInherited("Resources") });
         }
 
         public Element Next()
@@ -150,7 +150,7 @@ namespace pdftron.PDF
         {
             var streams = ContentOps.Streams(page.obj);
             var data = ContentOps.Data(streams);
-            var res = page.FindInherited("Resources");
+            var res = page.obj.FindInherited("Resources");
             var text = new PageText(page);
             var o = new MemoryStream();
             var saved = new Stack<State>();

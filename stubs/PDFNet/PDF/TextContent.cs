@@ -95,19 +95,15 @@ namespace pdftron.PDF
         internal PageText(Page page)
         {
             // PdfPig turns the page by /Rotate and moves it by the crop box: it reads a copy saved without /Rotate and is moved back.
-            var sdf = page.doc.sdf;
-            var after = sdf.afterSave;
             var had = page.obj.dict.TryGetValue("Rotate", out var rot);
             byte[] bytes;
             try
             {
-                sdf.afterSave = null;
                 page.obj.dict["Rotate"] = Obj.Number(0);
-                bytes = sdf.Save(SDFDoc.SaveOptions.e_remove_unused);
+                bytes = page.doc.sdf.SaveFull();
             }
             finally
             {
-                sdf.afterSave = after;
                 if (had) page.obj.dict["Rotate"] = rot;
                 else page.obj.dict.Remove("Rotate");
             }

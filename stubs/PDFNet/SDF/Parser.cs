@@ -8,7 +8,7 @@ namespace pdftron.SDF
 {
     internal class Parser
     {
-        internal readonly byte[] buf;
+        private readonly byte[] buf;
         internal int pos;
         private readonly SDFDoc doc;
         internal bool resolveLength = true; // false while the cross-reference is not known yet

@@ -10,17 +10,17 @@ namespace pdftron.SDF
 {
     public partial class SDFDoc : IDisposable
     {
-        public enum SaveOptions { e_incremental = 1, e_remove_unused = 2, e_compatibility = 32, e_linearized = 64 }
+        public enum SaveOptions { e_incremental = 1, e_compatibility = 32 }
 
         // Where an object of the file lives: type 1 at offset a with generation b, type 2 in object stream a at index b, type 0 free.
         private readonly Dictionary<int, (int type, long a, int b)> xref = new Dictionary<int, (int, long, int)>();
         private readonly Dictionary<int, (byte[] data, int[] nums, int[] offs)> objStms = new Dictionary<int, (byte[], int[], int[])>();
-        internal readonly Dictionary<int, Obj> objects = new Dictionary<int, Obj>();
+        private readonly Dictionary<int, Obj> objects = new Dictionary<int, Obj>();
         internal Obj trailer;
-        internal byte[] original;
+        private byte[] original;
         internal bool repaired;
-        internal long lastXref = -1;   // the file's last startxref
-        internal int nextNum = 1;      // the number the next new indirect object gets
+        private long lastXref = -1;   // the file's last startxref
+        private int nextNum = 1;      // the number the next new indirect object gets
 
         internal SDFDoc() => trailer = new Obj(Obj.ObjType.e_dict) { doc = this };
 
@@ -38,7 +38,7 @@ namespace pdftron.SDF
                 Rebuild();
                 repaired = true;
             }
-            if (trailer.FindObj("Root") == null && trailer.FindObj("Encrypt") == null) throw new PDFNetException("not a PDF file: no document catalog found");
+            if (Root() == null && trailer.FindObj("Encrypt") == null) throw new PDFNetException("not a PDF file: no document catalog found");
             nextNum = Math.Max(xref.Count == 0 ? 1 : xref.Keys.Max() + 1, (int)(trailer.FindObj("Size")?.GetNumber() ?? 0));
             loadedTrailer = Hash(trailer);
         }
@@ -152,7 +152,7 @@ namespace pdftron.SDF
                 var nums = ObjStm(s)?.nums ?? Array.Empty<int>();
                 for (var i = 0; i < nums.Length; i++) xref.TryAdd(nums[i], (2, s, i));
             }
-            if (trailer.FindObj("Root") == null && catalog > 0) trailer.dict["Root"] = new Obj(Obj.ObjType.e_null) { refNum = catalog, doc = this };
+            if (Root() == null && catalog > 0) trailer.dict["Root"] = new Obj(Obj.ObjType.e_null) { refNum = catalog, doc = this };
         }
 
         private (byte[] data, int[] nums, int[] offs)? ObjStm(int num)
@@ -199,7 +199,7 @@ namespace pdftron.SDF
         }
 
         // Makes o an indirect object of this document with the next free number.
-        internal Obj AddIndirect(Obj o)
+        private Obj AddIndirect(Obj o)
         {
             if (o.objNum > 0) return o;
             Obj.Own(o, this);
@@ -215,9 +215,9 @@ namespace pdftron.SDF
             return AddIndirect(s);
         }
 
-        internal Obj GetTrailer() => trailer;
+        internal Obj Root() => trailer.FindObj("Root");
 
-        public Obj CreateIndirectDict() => AddIndirect(new Obj(Obj.ObjType.e_dict));
+        internal Obj CreateIndirectDict() => AddIndirect(new Obj(Obj.ObjType.e_dict));
 
         public void Dispose() { }
     }

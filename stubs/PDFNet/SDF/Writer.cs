@@ -13,7 +13,7 @@ namespace pdftron.SDF
         internal static void Put(Stream s, string text) => s.Write(Encoding.Latin1.GetBytes(text));
 
         // Writes a value held in a container: references through refOf, direct objects in full.
-        internal static void WriteValue(Stream s, Obj o, Func<Obj, string> refOf)
+        private static void WriteValue(Stream s, Obj o, Func<Obj, string> refOf)
         {
             if (o.refNum >= 0 || o.objNum > 0) Put(s, refOf(o));
             else WriteDirect(s, o, refOf);
@@ -28,7 +28,7 @@ namespace pdftron.SDF
                 case Obj.ObjType.e_bool: Put(s, o.boolValue ? "true" : "false"); break;
                 case Obj.ObjType.e_number: Put(s, Obj.Num(o.number)); break;
                 case Obj.ObjType.e_name: WriteName(s, o.name); break;
-                case Obj.ObjType.e_string: WriteString(s, o.bytes ?? Array.Empty<byte>()); break;
+                case Obj.ObjType.e_string: Put(s, StringToken(o.bytes ?? Array.Empty<byte>())); break;
                 case Obj.ObjType.e_array:
                     Put(s, "[");
                     for (var i = 0; i < o.items.Count; i++)
@@ -64,20 +64,16 @@ namespace pdftron.SDF
             Put(s, sb.ToString());
         }
 
-        // Printable text as a literal string, anything else in hex.
-        private static void WriteString(Stream s, byte[] b)
-        {
-            if (b.All(c => c >= 0x20 && c < 0x7F))
-                Put(s, "(" + Encoding.Latin1.GetString(b).Replace("\\", "\\\\").Replace("(", "\\(").Replace(")", "\\)") + ")");
-            else Put(s, "<" + Convert.ToHexString(b) + ">");
-        }
+        // Printable text as a literal string, anything else in hex (in objects and in content streams).
+        internal static string StringToken(byte[] b) => b.All(c => c >= 0x20 && c < 0x7F)
+            ? "(" + Encoding.Latin1.GetString(b).Replace("\\", "\\\\").Replace("(", "\\(").Replace(")", "\\)") + ")"
+            : "<" + Convert.ToHexString(b) + ">";
     }
 
     public partial class SDFDoc
     {
         private readonly Dictionary<int, byte[]> loaded = new Dictionary<int, byte[]>(); // hash of each object as loaded
         private byte[] loadedTrailer;
-        internal Func<byte[], byte[]> afterSave; // applied to the saved bytes (the signature handler signs here)
 
         // References keep the numbers they have in this document.
         private static string OwnRef(Obj o) => o.refNum >= 0 ? $"{o.refNum} {o.refGen} R" : $"{o.objNum} {o.gen} R";
@@ -89,12 +85,9 @@ namespace pdftron.SDF
             return SHA256.HashData(ms.ToArray());
         }
 
-        // Saves the document: e_incremental appends the changed and new objects to the original bytes, any other flag rewrites the file.
-        internal byte[] Save(SaveOptions flags)
-        {
-            var bytes = flags.HasFlag(SaveOptions.e_incremental) && original != null && !repaired ? SaveIncremental() : SaveFull();
-            return afterSave == null ? bytes : afterSave(bytes);
-        }
+        // Saves the document and signs its pending signatures: e_incremental appends the changed and new objects to the original bytes, any other flag rewrites the file.
+        internal byte[] Save(SaveOptions flags) =>
+            SignPending(flags.HasFlag(SaveOptions.e_incremental) && original != null && !repaired ? SaveIncremental() : SaveFull());
 
         private byte[] SaveIncremental()
         {
@@ -123,8 +116,8 @@ namespace pdftron.SDF
             return ms.ToArray();
         }
 
-        // Rewrites every object reachable from the trailer, numbered afresh from 1.
-        private byte[] SaveFull()
+        // Rewrites every object reachable from the trailer, numbered afresh from 1 (pending signatures are not signed here).
+        internal byte[] SaveFull()
         {
             var numbers = new Dictionary<Obj, int>(ReferenceEqualityComparer.Instance);
             var queue = new List<Obj>();
