@@ -287,13 +287,13 @@ namespace Ralnoria.Pal
                 {
                     // Each comma-separated pair is matched by lowercased name against the
                     // signature type name and the automatic signer profile name; the profile value
-                    // is kept as written.
+                    // is kept as written. A tag without parameters keeps the default attributes.
+                    toRet.FieldType = FormFieldType.Signature;
+                    toRet.SignatureAttributes ??= new SignatureAttributes();
+                    toRet.SignatureAttributes.AutomaticSignerProfile ??= string.Empty;
                     foreach(string t in pars)
                     {
                         string[] parsName = t.Split(new string[] { PARAM_VALUE_SEPARATOR }, StringSplitOptions.RemoveEmptyEntries);
-                        toRet.FieldType = FormFieldType.Signature;
-                        toRet.SignatureAttributes ??= new SignatureAttributes();
-                        toRet.SignatureAttributes.AutomaticSignerProfile ??= string.Empty;
                         if (parsName[0].ToLower() == FIELD_SIGNATURETYPE)
                             toRet.SignatureAttributes.SignatureType = convertSignatureTypeToEnum(parsName[1]);
 
@@ -461,16 +461,16 @@ namespace Ralnoria.Pal
                 toRet.Position.y1 += height;
 
                 // Example: a word box with y1 100.6 and y2 112.3 gives height 112 - 100 = 12 after
-                // the casts, so y1 becomes 112.6 and initialY 112. With x1 200, fromTop 50 and
-                // fromRight 30, x2 becomes PixelsToPoints(250, 72) and y2 becomes
-                // PixelsToPoints(82, 72). fromTop feeds x2 and fromRight feeds y2.
+                // the casts, so y1 becomes 112.6 and initialY 112. With x1 200, fromRight 50 and
+                // fromTop 30, x2 becomes PixelsToPoints(250, 72) and y2 becomes
+                // PixelsToPoints(82, 72). fromRight feeds x2 and fromTop feeds y2.
                 int initialY = (int) toRet.Position.y1;
                 //adjust x, y point after the right and top distances are converted to position
-                toRet.Position.x2 = new Conversions().PixelsToPoints(toRet.Position.x1 + fromTop, 72);
+                toRet.Position.x2 = new Conversions().PixelsToPoints(toRet.Position.x1 + fromRight, 72);
 
                 
                 //also convert the y point
-                toRet.Position.y2 = new Conversions().PixelsToPoints(initialY - fromRight, 72);
+                toRet.Position.y2 = new Conversions().PixelsToPoints(initialY - fromTop, 72);
             }
 
             // Only COMMON_SET_DEFAULT_VALUE is acted on; other names fall through the switch

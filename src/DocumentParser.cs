@@ -582,7 +582,7 @@ namespace Ralnoria.Pal
 
         /// <summary>
         /// Value starts as the widget's on-state name. When that name is a number, it is used as an
-        /// index into the Opt entry found through Kids, and the Opt text at that index replaces it.
+        /// index into the Opt entry of the kid's parent field, and the Opt text at that index replaces it.
         /// Example: on-state 1 with three Opt texts gives the second text; an index at or past the
         /// array's size keeps "1".
         /// </summary>
@@ -596,7 +596,7 @@ namespace Ralnoria.Pal
                 // Retrieve the AP stream for the radio button selected state, and get the actual 'Value'
                 // https://stackoverflow.com/questions/30339469/pdfnet-form-fields-radiobutton
 
-                var parsed = field.FindInheritedAttribute("Kids");
+                var parsed = field.GetSDFObj().FindObj("Parent");
                 if (parsed != null) {
                     var itr = parsed.Find("Opt");
                     bool canUseOpt = itr != null && itr.HasNext() && itr.Value().IsArray() && itr.Value().Size() > iVal;
@@ -630,6 +630,10 @@ namespace Ralnoria.Pal
             var pageHeight = page.GetPageHeight();
             rect.Normalize();
 
+            // The crop box origin is subtracted first, so the rotation mapping works on
+            // coordinates measured from the visible page's corner.
+            UnRotate(page, ref rect);
+
             Rect normalized;
             Page.Rotate rotate = page.GetRotation();
             Page.Rotate page_rotate = rotate;
@@ -661,9 +665,6 @@ namespace Ralnoria.Pal
                     throw new ApplicationException($"Unexpected Page Rotate {rotate}, aborting...");
             }
 
-            // The crop box origin is subtracted after the rotation mapping, so it applies to
-            // coordinates that are already rotated.
-            UnRotate(page, ref normalized);
             return normalized;
         }
 

@@ -237,7 +237,7 @@ public class DocumentUtilities
 
 
     /// <summary>
-    /// The text of free-text annotations is read from their URI string entry. A failure on one
+    /// The text of free-text annotations is read from their Contents string entry. A failure on one
     /// annotation is swallowed, so the rest of the page is still read.
     /// </summary>
     private string? ExtractPageContent(PDFDoc doc, int pageNumber)
@@ -259,7 +259,7 @@ public class DocumentUtilities
                 var aSdf = annot.GetSDFObj();
                 if (aSdf != null)
                 {
-                    var aArray = aSdf.FindObj("URI");
+                    var aArray = aSdf.FindObj("Contents");
                     if (aArray != null && aArray.IsString())
                     {
                         annotsText.Append(aArray.GetAsPDFText());

@@ -1,8 +1,8 @@
 /*
  * Converts form field rectangles between a page's unrotated coordinates and its rotated view, and
  * shifts them by the crop box origin. GetRotationRect maps the corners by the page's quarter-turn
- * rotation and then adds the crop box's x1 and y1. GetUnrotatedRect undoes that same rotation
- * mapping and then subtracts those x1 and y1 values. Width and height are read from the page
+ * rotation and then adds the crop box's x1 and y1. GetUnrotatedRect first subtracts those x1
+ * and y1 values and then undoes that same rotation mapping. Width and height are read from the page
  * passed in, so the same rectangle maps differently on pages of other sizes.
  */
 using pdftron.PDF;
@@ -84,11 +84,15 @@ namespace Ralnoria.Pal
             var width = page.GetPageWidth();
             var height = page.GetPageHeight();
             Rect resultFormRect;
+
+            // the cropbox shift comes off first, on a copy, as GetRotationRect adds it last
+            originalRect = new Rect(originalRect.x1, originalRect.y1, originalRect.x2, originalRect.y2);
+            ResetPositionAccordingToCropBox(page, ref originalRect);
             switch (page.GetRotation())
             {
                 case Page.Rotate.e_270:
                     // This case reverses the e_270 mapping above: feeding (200, 450, 260, 500)
-                    // with width 600 returns (100, 200, 150, 260) before the crop shift.
+                    // with width 600 returns (100, 200, 150, 260) after the crop shift.
                     resultFormRect = new Rect(
                         width - originalRect.y2,
                         originalRect.x1,
@@ -118,8 +122,6 @@ namespace Ralnoria.Pal
                     throw new ArgumentOutOfRangeException();
             }
 
-            // adjust placement of field according to cropbox, which moves x0, y0 for the PDF coordinate system
-            ResetPositionAccordingToCropBox(page, ref resultFormRect);
             return resultFormRect;
         }
 

@@ -180,7 +180,7 @@ namespace Ralnoria.Pal
 
             // The path is built the same way as in SaveBytesToTempFile, so both calls must receive
             // the same tempPath.
-            string fileFullPath = tempPath +  @"\" + identifier;
+            string fileFullPath = Path.Combine(tempPath, identifier);
             if (System.IO.File.Exists(fileFullPath) == false)
                 throw new ArgumentException("File " + fileFullPath + " does not exist");
 
@@ -289,7 +289,7 @@ namespace Ralnoria.Pal
 
 
 
-            using (var fileStream = System.IO.File.Create(tempPath + @"\" + tempIdentifier))
+            using (var fileStream = System.IO.File.Create(Path.Combine(tempPath, tempIdentifier)))
             {
 
                 BinaronConvert.Serialize(storedSignaturePreparation, fileStream);

@@ -632,7 +632,7 @@ public class TextBlockElement : BaseElement
 
         foreach (var rawLine in lines)
         {
-            var delimiters = new HashSet<char> { '-', '@', '_', '.' };
+            var delimiters = new HashSet<char> { ' ', '-', '@', '_', '.' };
 
             var line = rawLine ?? "";
             Element textElement = _font_is_standard_14 ? elementBuilder.CreateUnicodeTextRun(line) : elementBuilder.CreateTextRun(line);
@@ -646,8 +646,7 @@ public class TextBlockElement : BaseElement
             else
             {
                 // Break positions are the indexes of the delimiter characters, followed by the
-                // line length so the last segment ends at the end of the line; spaces are not
-                // break points.
+                // line length so the last segment ends at the end of the line.
                 var indexOfNewWord = line.ToCharArray().Select((c, i) => delimiters.Contains(c) ? i : -1).Where(i => i != -1).ToList();
                 indexOfNewWord.Add(line.Length);
                 BuildLine(doc, line, indexOfNewWord, MaxLineWidth, elementBuilder);

@@ -103,11 +103,11 @@ namespace Ralnoria.Pal.Precomputed
 
         public static string MapNameToOid(string signatureName)
         {
-            // Lower-cases the name and strips the listed substrings before matching; for example
-            // "SHA256" becomes "sha256" and maps to Sha256, and "RipeMD160" becomes "ripemd160". A
-            // null name throws NullReferenceException at ToLower rather than the ArgumentException
-            // below.
-            string name = signatureName.ToLower().Replace("sha-", string.Empty).Replace("sha256rsa", string.Empty);
+            // Lower-cases the name, drops the hyphen of "sha-" and strips "sha256rsa" before
+            // matching; for example "SHA-256" becomes "sha256" and maps to Sha256, and "RipeMD160"
+            // becomes "ripemd160". A null name throws NullReferenceException at ToLower rather
+            // than the ArgumentException below.
+            string name = signatureName.ToLower().Replace("sha-", "sha").Replace("sha256rsa", string.Empty);
             switch (name)
             {
                 case "md2":

@@ -419,7 +419,7 @@ namespace Ralnoria.Pal.Precomputed {
         /// <returns></returns>
         public static AttributeTable GetUnsignedAttributeTable(List<byte[]> ocspResponses, List<byte[]> crlData) {
             // The table is built the same way as the signed table, but under the ETS
-            // revocation-refs OID and with no signing time or certificate attribute. Null or empty
+            // revocation-values OID and with no signing time or certificate attribute. Null or empty
             // inputs give an empty table.
             IList signedAttributes = new ArrayList();
 
@@ -435,7 +435,7 @@ namespace Ralnoria.Pal.Precomputed {
 
             if (signedAttributes.Count > 0) {
                 Asn1EncodableVector v = Asn1EncodableVector.FromEnumerable(signedAttributes);
-                Org.BouncyCastle.Asn1.Cms.Attribute revocationAttribute = new Org.BouncyCastle.Asn1.Cms.Attribute(PkcsObjectIdentifiers.IdAAEtsRevocationRefs, new DerSet(new DerSequence(v)));
+                Org.BouncyCastle.Asn1.Cms.Attribute revocationAttribute = new Org.BouncyCastle.Asn1.Cms.Attribute(PkcsObjectIdentifiers.IdAAEtsRevocationValues, new DerSet(new DerSequence(v)));
 
                 attributes = new Asn1EncodableVector(revocationAttribute);
             } else {

@@ -125,7 +125,7 @@ namespace Ralnoria.Pal.Precomputed
                 case SignatureAlgorithm.EcdsaWithSha1:
                     return RsaSha1;
                 case SignatureAlgorithm.EcdsaWithRipeMd160:
-                    return RsaSha1;
+                    return RsaRipeMD160;
                 default:
                     // Reached only by a value cast from an int that is not a declared member.
                     throw new ArgumentOutOfRangeException("Unsupported signature algorithm");
@@ -140,7 +140,7 @@ namespace Ralnoria.Pal.Precomputed
         {
             if (oid == Rsa)
             {
-                return "DSA";
+                return "RSA";
             }
             else if (oid == Ecdsa)
             {

@@ -27,15 +27,17 @@ namespace pdftron.Common
         public Matrix2D() : this(1, 0, 0, 1, 0, 0) { }
         public Matrix2D(double a, double b, double c, double d, double h, double v) { m_a = a; m_b = b; m_c = c; m_d = d; m_h = h; m_v = v; }
 
-        public static Matrix2D RotationMatrix(double angle) => new Matrix2D(Math.Cos(angle), Math.Sin(angle), -Math.Sin(angle), Math.Cos(angle), 0, 0);
+        // A positive angle (radians) turns clockwise.
+        public static Matrix2D RotationMatrix(double angle) => new Matrix2D(Math.Cos(angle), -Math.Sin(angle), Math.Sin(angle), Math.Cos(angle), 0, 0);
 
         // Pre-multiplies a translation, as in the PDF operator order: the translation applies first.
         public void Translate(double h, double v) { m_h += m_a * h + m_c * v; m_v += m_b * h + m_d * v; }
 
+        // l * r applies r first, then l: matrix *= m turns by m before matrix moves it into place.
         public static Matrix2D operator *(Matrix2D l, Matrix2D r) => new Matrix2D(
-            l.m_a * r.m_a + l.m_b * r.m_c, l.m_a * r.m_b + l.m_b * r.m_d,
-            l.m_c * r.m_a + l.m_d * r.m_c, l.m_c * r.m_b + l.m_d * r.m_d,
-            l.m_h * r.m_a + l.m_v * r.m_c + r.m_h, l.m_h * r.m_b + l.m_v * r.m_d + r.m_v);
+            r.m_a * l.m_a + r.m_b * l.m_c, r.m_a * l.m_b + r.m_b * l.m_d,
+            r.m_c * l.m_a + r.m_d * l.m_c, r.m_c * l.m_b + r.m_d * l.m_d,
+            r.m_h * l.m_a + r.m_v * l.m_c + l.m_h, r.m_h * l.m_b + r.m_v * l.m_d + l.m_v);
 
         public void Dispose() { }
     }

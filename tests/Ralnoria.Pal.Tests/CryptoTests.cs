@@ -4,6 +4,7 @@ using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using Org.BouncyCastle.Asn1;
 using Org.BouncyCastle.Asn1.Cmp;
+using Org.BouncyCastle.Asn1.Esf;
 using Org.BouncyCastle.Asn1.Pkcs;
 using Org.BouncyCastle.Asn1.X509;
 using Org.BouncyCastle.Cms;
@@ -226,6 +227,15 @@ public class CryptoTests
         Assert.Equal(oid, Digest.MapNameToOid(Digest.MapOidToName(oid)));
     }
 
+    [Fact]
+    public void AlgorithmNamesAndIdentifiersMap()
+    {
+        Assert.Equal("RSA", SignatureAlgorithmIdentifier.MapOidToSignatureAlgorithmName(SignatureAlgorithmIdentifier.Rsa));
+        var ripeMd = SignatureAlgorithmIdentifier.GetDigest(SignatureAlgorithmIdentifier.SignatureAlgorithm.EcdsaWithRipeMd160);
+        Assert.Equal(SignatureAlgorithmIdentifier.EcdsaRipeMd160, SignatureAlgorithmIdentifier.MapSignatureAndHashToOid(ripeMd, SignatureAlgorithmIdentifier.Ecdsa));
+        Assert.Equal((Digest.Sha256, Digest.Sha1), (Digest.MapNameToOid("SHA-256"), Digest.MapNameToOid("SHA-1")));
+    }
+
     [Theory]
     [InlineData(Digest.DigestAlgorithms.Sha256)]
     [InlineData(Digest.DigestAlgorithms.Md2)]
@@ -244,6 +254,20 @@ public class CryptoTests
         Assert.Equal(2, cms.GetCertificates("Collection").GetMatches(null).Count);
         var certificateId = Org.BouncyCastle.Asn1.Ess.SigningCertificateV2.GetInstance(info.SignedAttributes[PkcsObjectIdentifiers.IdAASigningCertificateV2].AttrValues[0]).GetCerts()[0];
         Assert.Equal(SHA256.HashData(Leaf.RawData), certificateId.GetCertHash());
+    }
+
+    // Outside the Adobe form, CRLs and OCSP responses are RFC 5126 revocation values, unsigned.
+    [Fact]
+    public void Pkcs7ExternalSigner_AddsRevocationValuesUnsigned()
+    {
+        var data = Encoding.ASCII.GetBytes("content");
+        var (crl, ocsp) = (Crl(Ca, Leaf), ((BasicOcspResp)new OcspResp(Ocsp(Leaf, BcStatus.Good, Ca)).GetResponseObject()).GetEncoded());
+        var signer = new Pkcs7ExternalSigner();
+        var hash = signer.PrepareDocument(data, new Pkcs7Configuration { HashAlgorithm = Sha256, SigningCertificate = Leaf, Detached = true, CrlData = new() { crl }, OcspResponses = new() { ocsp } });
+        var info = new CmsSignedData(new CmsProcessableByteArray(data), signer.FinalizeDocument(RawSign(Leaf, hash))).GetSignerInfos().GetSigners().Cast<SignerInformation>().Single();
+        var values = RevocationValues.GetInstance(info.UnsignedAttributes[PkcsObjectIdentifiers.IdAAEtsRevocationValues].AttrValues[0]);
+        Assert.Equal(crl, Assert.Single(values.GetCrlVals()).GetEncoded());
+        Assert.Equal(ocsp, Assert.Single(values.GetOcspVals()).GetEncoded());
     }
 
     [Fact]

@@ -43,6 +43,23 @@ public class DrawingTests
         Assert.Equal(Color.Blue.ToArgb(), shown.GetPixel(350, shown.Height - 375).ToArgb());
     }
 
+    // Spaces are break points: every line ends at a word's end.
+    [Fact]
+    public void TextBlockWrapsBetweenWords()
+    {
+        var doc = new PDFDoc(new MemoryStream(TestPdfs.Simple()));
+        using var writer = new ElementWriter();
+        using var builder = new ElementBuilder();
+        using var fonts = new FontManager(doc, "Arial");
+        const string text = "The quick brown fox jumps over the lazy dog while the text wraps inside its block and every word arrives in order.";
+        var block = new TextBlockElement(fonts, text, 220, 50, 760) { FontSize = 11 };
+        block.DrawToPage(doc, doc.GetPage(1), writer, builder);
+
+        var shown = TestPdfs.PdfToText(doc.Save(SDFDoc.SaveOptions.e_incremental)).Split('\n').Where(l => !l.StartsWith("Page")).ToList();
+        Assert.True(block.NumberOfCalculatedLines > 2);
+        Assert.Equal(text.Split(' '), string.Join(" ", shown).Split(' ', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries));
+    }
+
     [Fact]
     public void WatermarkIsStampedOnEveryPageUnderTheText()
     {

@@ -100,6 +100,27 @@ public class DynamicSigningTests
         Assert.Null(TestCertificates.Revocation(LastSigner(offline), 0));
     }
 
+    // Without cached roots the chain comes from the store, found by the leaf's authority key identifier.
+    [Fact]
+    public void LtvFindsTheChainInTheCurrentUserRootStore()
+    {
+        var ca = TestCertificates.CreateCa("CN=Root Store CA " + Guid.NewGuid());
+        using var responder = new Responder(ca);
+        var pm = Parameter(TestPdfs.Simple());
+        (pm.Certificate, pm.DynamicOptions.EnableLTV) = (TestCertificates.CreatePkcs12(ca, responder.CrlUrl, responder.OcspUrl).Pkcs12, true);
+        using var store = new X509Store(StoreName.Root, StoreLocation.CurrentUser);
+        store.Open(OpenFlags.ReadWrite);
+        var root = X509CertificateLoader.LoadCertificate(ca.RawData);
+        store.Add(root);
+        try
+        {
+            var signed = new SignatureManager().Sign(pm);
+            TestPdfs.AssertSigned(signed, 1);
+            Assert.NotNull(TestCertificates.Revocation(LastSigner(signed), 1));
+        }
+        finally { store.Remove(root); }
+    }
+
     [Fact]
     public void TimestampFailureIsSkippedOnlyWhenSkipTimestampErrorIsSet()
     {
@@ -138,8 +159,10 @@ public class DynamicSigningTests
         }
 
         var prepared = Prepare();
+        Assert.Equal(prepared.Identifier, Path.GetFileName(Assert.Single(Directory.GetFiles(folder))));
         var signed = manager.FinalizeDocumentForRemoteSignature(prepared.Identifier, leaf.GetRSAPrivateKey().SignHash(prepared.HashToSign, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1), folder);
         TestPdfs.AssertSigned(signed, 1);
+        Assert.Empty(Directory.GetFiles(folder));
         Assert.Throws<ArgumentException>(() => manager.FinalizeDocumentForRemoteSignature(prepared.Identifier, new byte[256], folder));
         Assert.Throws<ArgumentException>(() => manager.FinalizeDocumentForRemoteSignature("../" + prepared.Identifier, new byte[256], folder));
         var other = Prepare();

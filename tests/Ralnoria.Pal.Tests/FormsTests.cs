@@ -122,6 +122,42 @@ public class FormsTests
         Assert.False(parser.HasDictionary(doc.GetField("sig"), "FieldMDP"));
     }
 
+    // A black widget on a cropped page: the parser places it where poppler draws it, on every rotation.
+    [Theory]
+    [InlineData(0)]
+    [InlineData(90)]
+    [InlineData(180)]
+    [InlineData(270)]
+    public void DocumentParserPlacesFieldsOnCroppedTurnedPagesAsDrawn(int rotation)
+    {
+        var pdf = TestPdfs.FromObjects("<</Type/Catalog/Pages 2 0 R/AcroForm<</Fields[4 0 R]>>>>", "<</Type/Pages/Kids[3 0 R]/Count 1>>",
+            $"<</Type/Page/Parent 2 0 R/MediaBox[0 0 420 595]/CropBox[10 20 410 585]/Rotate {rotation}/Annots[4 0 R]>>",
+            "<</Type/Annot/Subtype/Widget/FT/Tx/T(box)/Rect[100 300 140 450]/P 3 0 R/AP<</N 5 0 R>>>>",
+            "<</Type/XObject/Subtype/Form/BBox[0 0 40 150]/Length 19>>stream\n0 g 0 0 40 150 re f\nendstream");
+
+        var field = new DocumentParser().GetFormFields(new MemoryStream(pdf), new DocumentParsionOptions()).Fields.Single();
+
+        using var shown = TestPdfs.Render(pdf);
+        var black = Enumerable.Range(0, shown.Width).SelectMany(x => Enumerable.Range(0, shown.Height).Where(y => shown.GetPixel(x, y).R < 128).Select(y => (x, y))).ToList();
+        var (left, top) = (black.Min(p => p.x), black.Min(p => p.y));
+        var drawn = new[] { left, top, black.Max(p => p.x) + 1 - left, black.Max(p => p.y) + 1 - top };
+        Assert.Equal(drawn, new[] { field.Left, field.Top, field.Width, field.Height }.Select(v => (int)Math.Round(v * 0.72)));
+    }
+
+    // Radio kids whose on-states are indexes take their text from the group's /Opt.
+    [Fact]
+    public void DocumentParserReadsRadioButtonTextFromOpt()
+    {
+        var kid = "<</Type/Annot/Subtype/Widget/Parent 4 0 R/P 3 0 R/Rect[{0} 700 {1} 720]/AS/Off/AP<</N<</{2} 7 0 R/Off 7 0 R>>>>>>";
+        var pdf = TestPdfs.FromObjects("<</Type/Catalog/Pages 2 0 R/AcroForm<</Fields[4 0 R]>>>>", "<</Type/Pages/Kids[3 0 R]/Count 1>>",
+            "<</Type/Page/Parent 2 0 R/MediaBox[0 0 595 842]/Annots[5 0 R 6 0 R]>>", "<</FT/Btn/Ff 49152/T(size)/Opt[(Small)(Large)]/Kids[5 0 R 6 0 R]>>",
+            string.Format(kid, 50, 70, 0), string.Format(kid, 100, 120, 1), "<</Type/XObject/Subtype/Form/BBox[0 0 20 20]/Length 0>>stream\n\nendstream");
+
+        var fields = new DocumentParser().GetFormFields(new MemoryStream(pdf), new DocumentParsionOptions()).Fields;
+
+        Assert.Equal(["Small", "Large"], fields.Cast<PdfFormFieldRadioButton>().Select(f => f.Value));
+    }
+
     [Fact]
     public void DocumentUtilitiesListFlattenAndReadText()
     {
@@ -132,6 +168,7 @@ public class FormsTests
         m.SaveToFile(path);
 
         var doc = utilities.GetPdfDocument(path);
+        Assert.Contains("Second note", utilities.GetDocumentContentAsText(doc));
         Assert.Equal(["name"], utilities.GetFieldNames(doc));
         Assert.True(utilities.IsSigningAllowed(doc));
         Assert.False(utilities.HasSignatures(doc));

@@ -30,7 +30,7 @@ public static class TestCertificates
         using var rsa = RSA.Create(2048);
         var request = NewRequest(name, rsa);
         request.CertificateExtensions.Add(new X509KeyUsageExtension(X509KeyUsageFlags.DigitalSignature | X509KeyUsageFlags.NonRepudiation, true));
-        request.CertificateExtensions.Add(X509AuthorityKeyIdentifierExtension.CreateFromCertificate(ca, true, true));
+        request.CertificateExtensions.Add(X509AuthorityKeyIdentifierExtension.CreateFromCertificate(ca, true, false));
         if (eku != null) request.CertificateExtensions.Add(new X509EnhancedKeyUsageExtension(new OidCollection { new Oid(eku) }, true));
         if (crlUrl != null) request.CertificateExtensions.Add(CertificateRevocationListBuilder.BuildCrlDistributionPointExtension(new[] { crlUrl }));
         if (ocspUrl != null) request.CertificateExtensions.Add(new X509AuthorityInformationAccessExtension(new[] { ocspUrl }, null));

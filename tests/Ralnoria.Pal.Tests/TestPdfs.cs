@@ -92,11 +92,11 @@ public static class TestPdfs
 
     public static string PdfToText(byte[] pdf) => Run("pdftotext", Temp(pdf), "-").Output;
 
-    // The page drawn by poppler at 72 dpi, one pixel a point, y from the top.
+    // The page's crop box drawn by poppler at 72 dpi, one pixel a point, y from the top.
     public static Bitmap Render(byte[] pdf, int page = 1)
     {
         var path = Temp(pdf);
-        Run("pdftoppm", "-png", "-r", "72", "-f", $"{page}", "-l", $"{page}", "-singlefile", path, path);
+        Run("pdftoppm", "-png", "-cropbox", "-r", "72", "-f", $"{page}", "-l", $"{page}", "-singlefile", path, path);
         return new Bitmap(path + ".png");
     }
 

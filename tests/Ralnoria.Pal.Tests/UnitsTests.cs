@@ -55,13 +55,17 @@ public class UnitsTests
         var utilities = new ParsingUtilities();
         var rect = utilities.GetRotationRect(page, new Rect(100, 200, 150, 260));
         Assert.Equal((x1, y1, x2, y2), (rect.x1, rect.y1, rect.x2, rect.y2));
+        var back = utilities.GetUnrotatedRect(page, rect);
+        Assert.Equal((100d, 200d, 150d, 260d, x1), (back.x1, back.y1, back.x2, back.y2, rect.x1));
         var corner = PdfUtilities.GetRotationPoint(page, new PointD(100, 200));
         Assert.Contains(corner.x, new[] { x1, x2 });
         Assert.Contains(corner.y, new[] { y1, y2 });
-        var matrix = new Matrix2D();
+        // The turn reads upright on the turned page and keeps the matrix's place.
+        var matrix = new Matrix2D(1, 0, 0, 1, 5, 7);
         PdfUtilities.UpdateRotationMatrix(page, ref matrix);
         Assert.Equal(Math.Cos(rotation * Math.PI / 180), matrix.m_a, 6);
-        Assert.Equal(-Math.Sin(rotation * Math.PI / 180), matrix.m_b, 6);
+        Assert.Equal(Math.Sin(rotation * Math.PI / 180), matrix.m_b, 6);
+        Assert.Equal((5d, 7d), (matrix.m_h, matrix.m_v));
     }
 
     // Job 20
