@@ -40,7 +40,7 @@ public class ImageElement : BaseElement
 
     ~ImageElement()
     {
-        m_bitmap.Dispose();
+        m_bitmap?.Dispose();
     }
 
     public override RectangleD DrawToPage(PDFDoc doc, Page page, ElementWriter elementWriter,

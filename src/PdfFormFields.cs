@@ -347,7 +347,7 @@ namespace Ralnoria.Pal
             using(var draw = new PDFDraw())
             {
                 // The document is opened once, and every requested page is drawn from it.
-                var doc= new PDFDoc(ms);
+                using var doc= new PDFDoc(ms);
                 
                 // One ObjSet serves as the factory for the per-page option dictionaries.
                 var set = new ObjSet();
@@ -389,7 +389,7 @@ namespace Ralnoria.Pal
              using var draw = new PDFDraw();
              
             //create pdf
-             var doc= new PDFDoc(ms);
+             using var doc= new PDFDoc(ms);
             
             var set = new ObjSet();
             draw.SetDPI(FullDpi);
@@ -421,16 +421,17 @@ namespace Ralnoria.Pal
             ms.Position = 0;
             
             //Pages
-            var pages = GetPageSizes(new PDFDoc(ms));
+            var pages = GetPageSizes(ms);
             // Images are sorted by their 1-based page Index so that position i lines up with
             // pages[i], which GetPageSizes returns in document order. For a three-page file, Index
             // 1 pairs with pages[0].
             var orderedGeneratedImages = generatedImages.OrderBy(x => x.Index).ToList();
             for (int i = 0; i < orderedGeneratedImages.Count; i++)
             {
-                // Pixel size comes from PageSizeInPixels and is truncated to whole pixels by the
-                // int casts, so a width of 816.7 becomes 816.
-                orderedGeneratedImages[i].Size = new System.Drawing.Size((int) pages[i].PageSizeInPixels.Width, (int) pages[i].PageSizeInPixels.Height);
+                // Pixel size is the page size at FullDpi, the DPI the images were rendered at, and
+                // is truncated to whole pixels by the int casts, so a width of 816.7 becomes 816.
+                var pixels = new Conversions().PointsToPixels(pages[i].PageSizeInPoints, FullDpi);
+                orderedGeneratedImages[i].Size = new System.Drawing.Size((int) pixels.Width, (int) pixels.Height);
             }
 
             // The sorted list holds the same GeneratedImage objects, so the sizes set above also
@@ -448,7 +449,7 @@ namespace Ralnoria.Pal
         {
             // Convenience overload that opens the stream as a PDFDoc and defers to the PDFDoc
             // overload.
-            var doc=new PDFDoc(ms);
+            using var doc=new PDFDoc(ms);
             var pages = GetPageSizes(doc);
             
             return pages;
@@ -499,7 +500,7 @@ namespace Ralnoria.Pal
             using var draw = new PDFDraw();
             
             //create pdf
-            var pdfDoc= new PDFDoc(ms);
+            using var pdfDoc= new PDFDoc(ms);
             // Pages are drawn from 1 through GetPageCount, the 1-based numbering that GetPage
             // uses.
             var pages = pdfDoc.GetPageCount();
@@ -519,7 +520,7 @@ namespace Ralnoria.Pal
                 options2.PutNumber("ImageQuality", ImageEncodingQuality);
 
                 //create temp image, level of indirection so we can "write the image part" to the upload stream.
-                string filePath = outputFolderPath + Guid.NewGuid() + "_" + i.ToString() + "_" + ResultImageExtension();
+                string filePath = outputFolderPath + Guid.NewGuid() + "_" + i.ToString() + "." + ResultImageExtension();
                 
                 //Export image to output path.
                 draw.Export(page, filePath, ImageFormat, options2);
@@ -553,7 +554,7 @@ namespace Ralnoria.Pal
             }
             else
             {
-                encodEx = "png";
+                encodEx = this.ImageFormat.ToLower();
             }
 
             return encodEx;

@@ -264,6 +264,7 @@ public class TextBlockElement : BaseElement
         {
             newWord += "...";
         }
+        lineWidth = (isUnicodeText ? elementBuilder.CreateUnicodeTextRun(newWord) : elementBuilder.CreateTextRun(newWord)).GetTextLength();
 
         for (int j = 1; j < wordLength - 1; j++)
         {

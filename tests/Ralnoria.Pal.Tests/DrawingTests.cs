@@ -23,6 +23,10 @@ public class DrawingTests
         var size = block.DrawToPage(doc, page, writer, builder);
         using var blue = TestPdfs.Solid(Color.Blue);
         new ImageElement(blue, 100, 50, 300, 400, 1).DrawToPage(doc, page, writer, builder);
+        // The refused element's finalizer still runs and must not end the process.
+        Assert.Throws<ArgumentNullException>(() => new ImageElement(null, 1, 1, 0, 0, 1));
+        GC.Collect();
+        GC.WaitForPendingFinalizers();
         new LineElement(200, 4, 50, 300) { Color = Color.Red }.DrawToPage(doc, page, writer, builder);
         var pdf = doc.Save(SDFDoc.SaveOptions.e_incremental);
 
@@ -97,14 +101,14 @@ public class DrawingTests
         builder.AddPage(PigPageSize.Letter);
         var pdf = TestPdfs.Qpdf(builder.Build(), "--rotate=+90:2");
         var folder = Directory.CreateTempSubdirectory().FullName + "/";
-        var generator = new PdfImageGenerator { ImageFormat = "png" };
+        var generator = new PdfImageGenerator { ImageFormat = "png", FullDpi = 50 };
         var raised = new List<string>();
         generator.ImageGenerated += raised.Add;
 
         var images = generator.GenerateImages(new MemoryStream(pdf), folder);
 
         Assert.Equal(images.Select(i => i.Path), raised);
-        Assert.Equal(new[] { new Size(850, 1100), new Size(1100, 850) }, images.Select(i => i.Size));
+        Assert.Equal(new[] { new Size(425, 550), new Size(550, 425) }, images.Select(i => i.Size));
         foreach (var image in images)
         {
             using var file = new Bitmap(image.Path);
@@ -118,7 +122,7 @@ public class DrawingTests
 
         Assert.Equal([images[0].Path, images[1].Path, images[0].Path], raised);
         using var regenerated = new Bitmap(images[1].Path);
-        Assert.Equal(new Size(850, 1100), regenerated.Size);
+        Assert.Equal(new Size(425, 550), regenerated.Size);
         Assert.Equal(0xD8FF, BitConverter.ToUInt16(File.ReadAllBytes(images[1].Path), 0));
     }
 }
