@@ -366,7 +366,9 @@ namespace Ralnoria.Pal
 
             SingleResp sr = br.Responses[0];
             CertificateID cId = sr.GetCertID();
-            if (cId.SerialNumber.Equals(this.X509CertificateBc.SerialNumber))
+            // The issuer name hash tells apart certificates of other issuers with the same serial.
+            byte[] issuerNameHash = DigestUtilities.CalculateDigest(cId.HashAlgOid, this.X509CertificateBc.IssuerDN.GetEncoded());
+            if (cId.SerialNumber.Equals(this.X509CertificateBc.SerialNumber) && issuerNameHash.SequenceEqual(cId.GetIssuerNameHash()))
             {
                 return true;
             }
@@ -387,15 +389,8 @@ namespace Ralnoria.Pal
                 return false;
             }
 
-            Boolean revoked = crl.IsRevoked(this.X509CertificateBc);
-            if (revoked)
-            {
-                return false;
-            }
-            else
-            {
-                return true;
-            }
+            // A CRL signed by the issuer belongs to the certificate whether or not it lists it as revoked.
+            return true;
         }
     }
 }

@@ -796,6 +796,8 @@ namespace Ralnoria.Pal.Precomputed
                 try
                 {
                     token.Validate(signingCertificate);
+                    result.TimeTrustStatus = Ralnoria.Pal.Precomputed.TimestampStatus.TrustedTime;
+                    result.Notice = Ralnoria.Pal.Precomputed.TimestampNotices.None;
                 }
                 catch (System.Exception e)
                 {

@@ -31,7 +31,8 @@ namespace Ralnoria.Pal.Precomputed
         private PointD _PositionLowerLeftField;
 
         /// <summary>
-        /// Uses the dictionary's default comparer, so keys are matched case-sensitively.
+        /// Uses the dictionary's default comparer, so keys are matched case-sensitively unless a
+        /// caller asks to ignore case.
         /// </summary>
         private readonly Dictionary<string, string> _Properties = new Dictionary<string, string>();
 
@@ -184,6 +185,10 @@ namespace Ralnoria.Pal.Precomputed
         {
             bool hasValue = false;
             res = null;
+            if (ignoreCase && !_Properties.ContainsKey(key))
+            {
+                key = _Properties.Keys.FirstOrDefault(k => k.Equals(key, StringComparison.InvariantCultureIgnoreCase)) ?? key;
+            }
             if (_Properties.ContainsKey(key))
             {
                 hasValue = true;
@@ -228,6 +233,11 @@ namespace Ralnoria.Pal.Precomputed
             if (IsDefaultProperty(key))
             {
                 throw new ArgumentException("Cannot remove a default key", "key");
+            }
+
+            if (ignoreCase && !_Properties.ContainsKey(key))
+            {
+                key = _Properties.Keys.FirstOrDefault(k => k.Equals(key, StringComparison.InvariantCultureIgnoreCase)) ?? key;
             }
 
             // A missing key is ignored without error.

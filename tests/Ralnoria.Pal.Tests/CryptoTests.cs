@@ -151,7 +151,7 @@ public class CryptoTests
         Assert.Equal(Status.Good, Checker.GetCertificateStatus(other, null, crl, false, out _));
         Assert.Throws<InvalidKeyException>(() => Checker.GetCertificateStatus(other, impostor, crl, true, out _));
         Assert.Throws<ArgumentException>(() => Checker.GetCertificateStatus(other, null, crl, true, out _));
-        Assert.Equal((false, true, false), (leaf.IsCrlForThisCertificate(crl, root), other.IsCrlForThisCertificate(crl, root), other.IsCrlForThisCertificate(crl, impostor)));
+        Assert.Equal((true, true, false), (leaf.IsCrlForThisCertificate(crl, root), other.IsCrlForThisCertificate(crl, root), other.IsCrlForThisCertificate(crl, impostor)));
     }
 
     [Fact]
@@ -160,7 +160,11 @@ public class CryptoTests
         foreach (var (status, expected) in new (BcStatus, Status)[] { (BcStatus.Good, Status.Good), (new RevokedStatus(DateTime.UtcNow, 1), Status.Revoked), (new UnknownStatus(), Status.Unknown) })
             Assert.Equal(expected, Checker.GetCertificateStatus(Checker.ParseOcsp(Ocsp(Leaf, status, Ca)), out _));
         var good = Checker.ParseOcsp(Ocsp(Leaf, BcStatus.Good, Ca));
-        Assert.Equal((true, false), (new CertificateHelper(Leaf).IsOcspResponseForThisCertificate(good), new CertificateHelper(Tsa).IsOcspResponseForThisCertificate(good)));
+        using var rsa = RSA.Create(2048);
+        var sameSerial = new CertificateRequest("CN=Other Issuer's Signer", rsa, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1)
+            .Create(CreateCa("CN=Other CA"), DateTimeOffset.UtcNow, DateTimeOffset.UtcNow.AddDays(1), Leaf.SerialNumberBytes.ToArray());
+        Assert.Equal((true, false, false), (new CertificateHelper(Leaf).IsOcspResponseForThisCertificate(good), new CertificateHelper(Tsa).IsOcspResponseForThisCertificate(good),
+            new CertificateHelper(sameSerial).IsOcspResponseForThisCertificate(good)));
         Assert.Throws<ApplicationException>(() => Checker.GetCertificateStatus(new OCSPRespGenerator().Generate(OCSPRespGenerator.TryLater, null), out _));
         Assert.Throws<ApplicationException>(() => Checker.GetCertificateStatus(Checker.ParseOcsp(Ocsp(Leaf, BcStatus.Good, Ca, 2)), out _));
 
@@ -316,6 +320,18 @@ public class CryptoTests
         var timestamps = signers.Select(s => s.UnsignedAttributes?[PkcsObjectIdentifiers.IdAASignatureTimeStampToken]).ToList();
         var token = new Tsp.TimeStampToken(new CmsSignedData(Assert.Single(timestamps, t => t != null).AttrValues[0].GetEncoded()));
         Assert.Equal(SHA256.HashData(signers[timestamps.FindIndex(t => t != null)].GetSignature()), token.TimeStampInfo.GetMessageImprintDigest());
+    }
+
+    // The second round learns from the certificate that the outside signature is ECDSA.
+    [Fact]
+    public void Pkcs7_FinalizesAnEcdsaSignatureInASecondRound()
+    {
+        using var key = ECDsa.Create(ECCurve.NamedCurves.nistP256);
+        var ec = new CertificateRequest("CN=EC Signer", key, HashAlgorithmName.SHA256).CreateSelfSigned(DateTimeOffset.UtcNow.AddDays(-1), DateTimeOffset.UtcNow.AddDays(1));
+        var data = Encoding.ASCII.GetBytes("content");
+        var prepared = Pkcs7ExternalSigner.PrepareSignature(data, new Pkcs7Configuration { HashAlgorithm = Sha256, SigningCertificate = ec, Detached = true });
+        var cms = new CmsSignedData(new CmsProcessableByteArray(data), Pkcs7ExternalSigner.FinalizeSignature(prepared, key.SignHash(prepared.Hash), null, null));
+        Assert.True(cms.GetSignerInfos().GetSigners().Cast<SignerInformation>().Single().Verify(ToBc(ec)));
     }
 
     private sealed class TestTsa : BaseTimestampRequester

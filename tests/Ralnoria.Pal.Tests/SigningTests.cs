@@ -81,4 +81,15 @@ public class SigningTests
 
     private static SignatureParameter Parameter(byte[] pdf) =>
         new SignatureParameter { PdfDocument = pdf, Certificate = Id.Pkcs12, CertificatePassword = Id.Password, SignatureImage = TestPdfs.Png(Color.Red) };
+
+    // Keys differing only in case are found, read and removed when the case is to be ignored.
+    [Fact]
+    public void SignatureField_IgnoresCaseWhenAsked()
+    {
+        var field = new Ralnoria.Pal.Precomputed.SignatureField();
+        field.SetProperty("Reason", "approval");
+        Assert.Equal((true, "approval"), (field.HasProperty("REASON", true), field.GetProperty("reason", true)));
+        field.RemoveProperty("REASON", true);
+        Assert.Equal(0, field.PropertyCount);
+    }
 }
