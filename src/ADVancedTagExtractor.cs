@@ -64,13 +64,12 @@ namespace Ralnoria.Pal
             }
 
             // Ids carried by more than one tag; for example, two tags with id "a" and one with "b"
-            // give ["a"].
+            // give ["a"]. extractTags already renames a repeated id before its field is made, so
+            // none is expected here.
             List<string> duplicatedItems = res.GroupBy(i => i.Id).Where(g => g.Count() > 1).Select(g => g.Key).ToList();
             foreach (string d in duplicatedItems)
             {
                 // The first tag with each duplicated id gets a new GUID appended.
-                // The fields already created in the document keep the id they were
-                // built with, because this renaming runs after createField.
                 AdvancedTag tt = res.FirstOrDefault(x => x.Id == d);
                 if (tt != null)
                 {
@@ -114,6 +113,10 @@ namespace Ralnoria.Pal
                             AdvancedTag tag = extractTag(xx, r, page.GetIndex());
                             if(tag != null)
                             {
+                                // An id that an earlier tag already carries gets a new GUID
+                                // appended before its field is made.
+                                if (l.Any(x => x.Id == tag.Id))
+                                    tag.Id += Guid.NewGuid().ToString();
                                 createField(doc, tag);
                                 if (deleteTagText)
                                 {
@@ -268,7 +271,7 @@ namespace Ralnoria.Pal
         {
             if(s.ToLower().StartsWith(FIELD_SIGNATURE))
             {
-                s = s.Replace(FIELD_SIGNATURE, string.Empty).Replace(PARAM_START, string.Empty).Replace(PARAM_END, string.Empty);
+                s = s.Remove(0, FIELD_SIGNATURE.Length).Replace(PARAM_START, string.Empty).Replace(PARAM_END, string.Empty);
                 string[] pars = s.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
                 // A single pair is split on the value separator directly. Its name is compared
                 // lowercased with FIELD_SIGNATURETYPE, and the value goes through
@@ -306,7 +309,7 @@ namespace Ralnoria.Pal
             }
             else if (s.ToLower().StartsWith(FIELD_ATTACHMENT))
             {
-                s = s.Replace(FIELD_ATTACHMENT, string.Empty).Replace(PARAM_START, string.Empty).Replace(PARAM_END, string.Empty);
+                s = s.Remove(0, FIELD_ATTACHMENT.Length).Replace(PARAM_START, string.Empty).Replace(PARAM_END, string.Empty);
                 // Non-signature types split on '=' instead of the signature value separator, so
                 // only a single name=value pair is read.
                 string[] pars = s.Split(new char[] { '=' }, StringSplitOptions.RemoveEmptyEntries);
@@ -329,7 +332,7 @@ namespace Ralnoria.Pal
             }
             else if (s.ToLower().StartsWith(FIELD_TEXTBOX))
             {
-                s = s.Replace(FIELD_TEXTBOX, string.Empty).Replace(PARAM_START, string.Empty).Replace(PARAM_END, string.Empty);
+                s = s.Remove(0, FIELD_TEXTBOX.Length).Replace(PARAM_START, string.Empty).Replace(PARAM_END, string.Empty);
                 string[] pars = s.Split(new char[] { '=' }, StringSplitOptions.RemoveEmptyEntries);
                 toRet.FieldType = FormFieldType.TextBox;
                 toRet.TextBoxAttributes = new TextBoxAttributes();
@@ -360,7 +363,7 @@ namespace Ralnoria.Pal
             }
             else if(s.ToLower().StartsWith(FIELD_COMBOBOX))
             {
-                s = s.Replace(FIELD_COMBOBOX, string.Empty).Replace(PARAM_START, string.Empty).Replace(PARAM_END, string.Empty);
+                s = s.Remove(0, FIELD_COMBOBOX.Length).Replace(PARAM_START, string.Empty).Replace(PARAM_END, string.Empty);
                 string[] pars = s.Split(new char[] { '=' }, StringSplitOptions.RemoveEmptyEntries);
                 toRet.FieldType = FormFieldType.ComboBox;
                 toRet.ComboBoxAttributes = new ComboBoxAttributes();
@@ -396,7 +399,7 @@ namespace Ralnoria.Pal
             }
             else if (s.ToLower().StartsWith(FIELD_CHECKBOX))
             {
-                s = s.Replace(FIELD_CHECKBOX, string.Empty).Replace(PARAM_START, string.Empty).Replace(PARAM_END, string.Empty);
+                s = s.Remove(0, FIELD_CHECKBOX.Length).Replace(PARAM_START, string.Empty).Replace(PARAM_END, string.Empty);
                 string[] pars = s.Split(new char[] { '=' }, StringSplitOptions.RemoveEmptyEntries);
                 toRet.FieldType = FormFieldType.CheckBox;
                 toRet.CheckBoxAttributes = new CheckBoxAttributes();

@@ -1,8 +1,8 @@
 /*
  * Wraps one PDFDoc, either loaded from bytes with its security handler initialised or taken as an
  * already open document, and turns it back into bytes or a file. Save and SaveToFile both close
- * the document, so nothing may use it afterwards. Dispose saves and closes only when neither of
- * them ran.
+ * the document, so nothing may use it afterwards. Dispose saves and closes only when none of them
+ * nor Close ran.
  */
 using pdftron.PDF;
 using pdftron.SDF;
@@ -68,11 +68,11 @@ namespace Ralnoria.Pal
             // already at path.
             document.Save(ms, SDFDoc.SaveOptions.e_incremental);
             document.Close();
+            didClose = true;
 
             var ret = ms.ToArray();
 
             File.WriteAllBytes(path, ret);
-            didClose = true;
 
         }
 
@@ -102,6 +102,7 @@ namespace Ralnoria.Pal
         {
             document.Close();
             document.Dispose();
+            didClose = true;
 
             GC.Collect();
         }

@@ -489,8 +489,8 @@ namespace Ralnoria.Pal
         /// <summary>
         /// Builds a combo box when the combo flag is set and a list box otherwise, then fills Items
         /// from the inherited Opt array. A combo item is selected when the value equals its display
-        /// text. A list item is selected when the value contains its display text, so a value of
-        /// "Dark Red" selects both "Red" and "Dark Red".
+        /// text. A list item is selected when its display text equals the value or one of the
+        /// values of a multiselect list, so a value of "Dark Red" does not select "Red".
         /// </summary>
         private PdfFormField HandleChoiceFromParse(Field field) {
 
@@ -526,6 +526,7 @@ namespace Ralnoria.Pal
 
 
             var value1 = field.GetValueAsString();
+            var selectedValues = field.FindInheritedAttribute("V");
             // The lookup climbs to parent fields, so options defined on a parent apply to its
             // kids; when Opt is missing or not an array, Items stays empty.
             var obj = field.FindInheritedAttribute("Opt");
@@ -570,7 +571,9 @@ namespace Ralnoria.Pal
                     optionItems.Add(new PdfFormItemEntry() {
                         Key = optionValue, Value = describeValue, IsSelected = field.GetFlag(Field.Flag.e_combo)
                             ? value1 == describeValue
-                            : value1.Contains(describeValue)
+                            : selectedValues != null && selectedValues.IsArray()
+                                ? Enumerable.Range(0, selectedValues.Size()).Any(k => selectedValues.GetAt(k).GetAsPDFText() == describeValue)
+                                : value1 == describeValue
 
                     });
 

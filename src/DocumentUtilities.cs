@@ -152,7 +152,7 @@ public class DocumentUtilities
     /// </summary>
     public bool IsDocumentCertified(PDFDoc document)
     {
-        var isCertified = document.GetRoot().FindObj("Perms")?.FindObj("DocMDP")?.FindObj("Reference").GetAt(0)?.FindObj("TransformParams")?.FindObj("P") != null;
+        var isCertified = document.GetRoot().FindObj("Perms")?.FindObj("DocMDP")?.FindObj("Reference")?.GetAt(0)?.FindObj("TransformParams")?.FindObj("P") != null;
 
         return isCertified;
     }

@@ -69,8 +69,8 @@ namespace Ralnoria.Pal
 
         /// <summary>
         /// Builds the file specification by hand because there is no file on disk. It sets Type to
-        /// Filespec, puts the name under both UF and F, and adds an EF dictionary whose UF entry is
-        /// a new indirect stream holding the bytes.
+        /// Filespec, puts the name under both UF and F, and adds an EF dictionary whose F and UF
+        /// entries are a new indirect stream holding the bytes.
         /// </summary>
         public void AddDocumentAttachment(byte[] fileContent, string fileName, string attachmentDescription)
         {
@@ -80,7 +80,9 @@ namespace Ralnoria.Pal
             fileSpecDict.PutText("F", fileName);
 
             var efDict = fileSpecDict.PutDict("EF");
-            efDict.Put("UF", document.CreateIndirectStream(fileContent));
+            var fileStream = document.CreateIndirectStream(fileContent);
+            efDict.Put("F", fileStream);
+            efDict.Put("UF", fileStream);
 
             var fileSpec = new FileSpec(fileSpecDict);
             if (!string.IsNullOrEmpty(attachmentDescription))
@@ -323,7 +325,7 @@ namespace Ralnoria.Pal
 
         /// <summary>
         /// Follows the same steps for a text field. Initial text is set only when it is non-empty,
-        /// and IsReadOnly sets the widget's read_only flag.
+        /// and IsReadOnly sets the read_only flag of the widget and of its field.
         /// </summary>
         public void AddTextField(NewTextBox form)
         {
@@ -346,6 +348,7 @@ namespace Ralnoria.Pal
             if (form.IsReadOnly)
             {
                 textAnnotWidget.SetFlag(Annot.Flag.e_read_only, true);
+                textAnnotWidget.GetField().SetFlag(Field.Flag.e_read_only, true);
             }
 
             textAnnotWidget.RefreshAppearance();
@@ -391,7 +394,7 @@ namespace Ralnoria.Pal
                 else
                 {
                     // A multiselect list takes several values joined by ##, so A##B splits into A
-                    // and B, and each is passed to SetValue in order. A value without ## yields a
+                    // and B, and both are selected together. A value without ## yields a
                     // single item and goes straight to SetValue.
                     var isListBox = field.GetFlag(Field.Flag.e_multiselect);
 
@@ -402,10 +405,7 @@ namespace Ralnoria.Pal
                         {
                             //update the form with all the values from the list
 
-                            foreach (var item in values)
-                            {
-                                field.SetValue(item);
-                            }
+                            new ListBoxWidget(field.GetSDFObj()).SetSelectedOptions(values);
 
                             field.RefreshAppearance();
                         }

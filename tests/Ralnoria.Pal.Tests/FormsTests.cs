@@ -50,6 +50,8 @@ public class FormsTests
             Assert.Equal("terms of use"u8.ToArray(), Read(attachments[Path.GetFileName(file)]));
         }
         using var pdf = PdfDocument.Open(saved);
+        Assert.True(pdf.Advanced.TryGetEmbeddedFiles(out var embedded));
+        Assert.Equal(new byte[] { 1, 2, 250 }, embedded.Single(e => e.Name == "data.bin").Bytes);
         Assert.True(pdf.TryGetForm(out var form));
         var fields = form.Fields.ToDictionary(f => f.Information.PartialName);
         Assert.Equal("John", ((AcroTextField)fields["name"]).Value);
@@ -173,6 +175,8 @@ public class FormsTests
         Assert.True(utilities.IsSigningAllowed(doc));
         Assert.False(utilities.HasSignatures(doc));
         Assert.Empty(utilities.GetSignedSignatureFields(doc));
+        Assert.False(utilities.IsDocumentCertified(doc));
+        doc.GetRoot().PutDict("Perms").PutDict("DocMDP");
         Assert.False(utilities.IsDocumentCertified(doc));
         Assert.Equal("", utilities.GetDocumentLockedSignatureField(doc));
         Assert.Matches(@"^D:\d{14}[+-]\d\d'\d\d'$", utilities.GetFormattedDateTimeStringToEmbed(DateTime.UtcNow));

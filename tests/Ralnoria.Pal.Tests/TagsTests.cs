@@ -43,11 +43,12 @@ public class TagsTests
     public void BadTagsAreSkippedAndDuplicateIdsMadeDistinct()
     {
         var logged = new List<string>();
-        var doc = new PDFDoc(new MemoryStream(TestPdfs.Text(["{{#u1:1:unknowntype}} {{#s2:x:signature}}", "{{#dup:1:signature}} {{#dup:1:signature}}", "{{#twin:1:signature}} {{#twin:1:signature}}"])));
+        var doc = new PDFDoc(new MemoryStream(TestPdfs.Text(["{{#u1:1:unknowntype}} {{#s2:x:signature}}", "{{#dup:1:signature}} {{#dup:1:signature}} {{#dup:1:signature}}", "{{#twin:1:signature}} {{#twin:1:signature}}"])));
 
         var tags = new AdvancedTagExtractor((e, m) => logged.Add(m)).ExtractAdvancedTags(doc, false);
 
-        Assert.Equal(4, tags.Select(t => t.Id).Distinct().Count());
+        Assert.Equal(5, tags.Select(t => t.Id).Distinct().Count());
+        Assert.All(tags, t => Assert.NotNull(doc.GetField(t.Id)));
         Assert.All(tags, t => Assert.Matches("^(dup|twin)", t.Id));
         Assert.Equal(["Error converting signer index for: x"], logged);
     }

@@ -50,11 +50,10 @@ namespace pdftron.PDF
         private int F() => (int)(obj.FindObj("F")?.GetNumber() ?? 0);
         public bool GetFlag(Flag flag) => (F() & 1 << (int)flag) != 0;
 
-        // A widget's read-only flag is its field's (the annotation bit alone means nothing for widgets).
+        // Only /F changes: a widget's read-only flag is its field's, the annotation bit alone means nothing for widgets.
         public void SetFlag(Flag flag, bool value)
         {
             obj.PutNumber("F", value ? F() | 1 << (int)flag : F() & ~(1 << (int)flag));
-            if (flag == Flag.e_read_only && GetType() == Type.e_Widget) new Field(obj).SetFlag(Field.Flag.e_read_only, value);
         }
 
         public void SetBorderStyle(BorderStyle bs)
@@ -398,7 +397,7 @@ namespace pdftron.PDF.Annots
 
     public class ListBoxWidget : Widget
     {
-        internal ListBoxWidget(Obj o) : base(o) { }
+        public ListBoxWidget(Obj o) : base(o) { }
         public static new ListBoxWidget Create(SDFDoc doc, Rect pos, Field field) => new ListBoxWidget(New(doc, pos, field));
         public void AddOptions(string[] opts) => AddOpt(opts);
 

@@ -17,7 +17,6 @@ namespace pdftron.PDF
         internal static readonly ConditionalWeakTable<Obj, object> Changed = new ConditionalWeakTable<Obj, object>();
 
         internal readonly Obj obj;
-        private bool listValueSet;   // later SetValue calls on a multi-select list add to the selection
 
         public Field(Obj fieldDict) => obj = fieldDict;
 
@@ -106,19 +105,7 @@ namespace pdftron.PDF
                 foreach (var w in Widgets())
                     w.PutName("AS", w.FindObj("AP")?.FindObj("N") is Obj n && !n.IsStream() ? (n.FindObj(value) != null ? value : "Off") : value);
             }
-            else if (type == Type.e_choice && !GetFlag(Flag.e_combo) && GetFlag(Flag.e_multiselect) && listValueSet)
-            {
-                var old = f.FindObj("V");
-                if (old == null || !old.IsArray())
-                {
-                    var arr = new ObjSet().CreateArray();
-                    if (old != null) arr.PushBackText(old.GetAsPDFText());
-                    old = f.Put("V", arr);
-                }
-                if (!Enumerable.Range(0, old.Size()).Any(i => old.GetAt(i).GetAsPDFText() == value)) old.PushBackText(value);
-            }
             else f.PutText("V", value);
-            listValueSet = true;
             Changed.AddOrUpdate(f, null);
         }
 
