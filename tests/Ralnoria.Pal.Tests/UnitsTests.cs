@@ -8,7 +8,6 @@ namespace Ralnoria.Pal.Tests;
 
 public class UnitsTests
 {
-    // Job 19
     [Theory]
     [InlineData(72, MetricUnits.Points, 72)]
     [InlineData(2, MetricUnits.Inches, 144)]
@@ -68,7 +67,6 @@ public class UnitsTests
         Assert.Equal((5d, 7d), (matrix.m_h, matrix.m_v));
     }
 
-    // Job 20
     [Fact]
     public void LicenseInitialization_StartsTheLibrary()
     {
