@@ -50,7 +50,7 @@ public class TextBlockElement : BaseElement
 	/// True when the font reports no standard Type 1 font type; every measuring and drawing path
 	/// then builds runs with CreateUnicodeTextRun instead of CreateTextRun.
 	/// </summary>
-	private bool _font_is_standard_14;
+	private bool _isUnicodeFont;
 	/// <summary>
 	/// Lines produced by the last CalculateElementSize; cleared and rebuilt on each calculation and
 	/// read by DrawText.
@@ -203,7 +203,7 @@ public class TextBlockElement : BaseElement
         }
         // Runs on every call, even when the font was already set, so the flag always matches the
         // current font.
-        _font_is_standard_14 = (_font.GetStandardType1FontType() == pdftron.PDF.Font.StandardType1Font.e_null);
+        _isUnicodeFont = (_font.GetStandardType1FontType() == pdftron.PDF.Font.StandardType1Font.e_null);
     }
 
     private Element CreateElement(PDFDoc doc, string textRun, bool isUnicodeText, ElementBuilder elementBuilder)
@@ -412,12 +412,12 @@ public class TextBlockElement : BaseElement
         int startIndex = 0;
         int endIndexIndex = 0;
         string currentWord = BuildLineGetWord(text, indexes, startIndex, endIndexIndex);
-        double currentLineWidth = GetTextElementLength(doc, currentWord, _font_is_standard_14, elementBuilder);
+        double currentLineWidth = GetTextElementLength(doc, currentWord, _isUnicodeFont, elementBuilder);
 
         do
         {
             string nextWord = BuildLineGetWord(text, indexes, startIndex, endIndexIndex + 1);
-            double nextLineWidth = GetTextElementLength(doc, nextWord, _font_is_standard_14, elementBuilder);
+            double nextLineWidth = GetTextElementLength(doc, nextWord, _isUnicodeFont, elementBuilder);
 
             if (nextWord != null && nextLineWidth < maximumLineWidth)
             {
@@ -427,7 +427,7 @@ public class TextBlockElement : BaseElement
             }
             else if (currentLineWidth > maximumLineWidth)
             {
-                currentWord = BuildLineInner(text, maximumLineWidth, currentWord.Length, _font_is_standard_14, elementBuilder, ref currentLineWidth, ref startIndex);
+                currentWord = BuildLineInner(text, maximumLineWidth, currentWord.Length, _isUnicodeFont, elementBuilder, ref currentLineWidth, ref startIndex);
                 BuildLinePersist(currentWord, currentLineWidth);
 
                 // After a shortened or stripped segment, startIndex already points past it, so
@@ -438,7 +438,7 @@ public class TextBlockElement : BaseElement
                     MoveIndexAfterWhiteSpace(text, indexes, ref startIndex, ref endIndexIndex);
                 }
                 currentWord = BuildLineGetWord(text, indexes, startIndex, endIndexIndex);
-                currentLineWidth = GetTextElementLength(doc, currentWord, _font_is_standard_14, elementBuilder);
+                currentLineWidth = GetTextElementLength(doc, currentWord, _isUnicodeFont, elementBuilder);
             }
             else
             {
@@ -446,7 +446,7 @@ public class TextBlockElement : BaseElement
                 startIndex = indexes[endIndexIndex];
                 MoveIndexAfterWhiteSpace(text, indexes, ref startIndex, ref endIndexIndex);
                 currentWord = BuildLineGetWord(text, indexes, startIndex, endIndexIndex);
-                currentLineWidth = GetTextElementLength(doc, currentWord, _font_is_standard_14, elementBuilder);
+                currentLineWidth = GetTextElementLength(doc, currentWord, _isUnicodeFont, elementBuilder);
             }
         } while (currentWord != null);
     }
@@ -519,7 +519,7 @@ public class TextBlockElement : BaseElement
         for (int i = offsetLines; i < appendUntilIndex; i++)
         {
             var element = _elements[i];
-            var el = CreateElement(doc, element.Text, _font_is_standard_14, elementBuilder);
+            var el = CreateElement(doc, element.Text, _isUnicodeFont, elementBuilder);
             el.GetGState().SetLeading(Leading);
             // Each run gets its own text matrix at the line's position plus its alignment offset.
             using (var matrix = GetPageMatrix(page, positionX + element.OffsetX, positionY, useTextRotation))
@@ -625,7 +625,7 @@ public class TextBlockElement : BaseElement
 
         // Windows line breaks are folded to \n first. Blank lines are kept, so "a\r\n\r\nb" yields
         // three lines and a height of three line heights.
-        var replaceWindowsNewline = _text.Replace("\r\n", "\n"); ;
+        var replaceWindowsNewline = _text.Replace("\r\n", "\n");
         var lines = replaceWindowsNewline.Split(new[] { Environment.NewLine, "\n" }, StringSplitOptions.None);
 
         ResolveFont();
@@ -636,7 +636,7 @@ public class TextBlockElement : BaseElement
             var delimiters = new HashSet<char> { ' ', '-', '@', '_', '.' };
 
             var line = rawLine ?? "";
-            Element textElement = _font_is_standard_14 ? elementBuilder.CreateUnicodeTextRun(line) : elementBuilder.CreateTextRun(line);
+            Element textElement = _isUnicodeFont ? elementBuilder.CreateUnicodeTextRun(line) : elementBuilder.CreateTextRun(line);
             double lineLength = textElement.GetTextLength();
 
             // A line that fits, or any line when WordWrap is off, is stored whole.
