@@ -777,8 +777,7 @@ namespace Ralnoria.Pal
 
         public override int GetHashCode()
         {
-            var baseHash = base.GetHashCode();
-            return baseHash;
+            return base.GetHashCode();
         }
 
         /// <summary>
@@ -790,8 +789,7 @@ namespace Ralnoria.Pal
             // Formats with the current culture, so the decimal separator follows the thread's
             // culture, as in "{X=1.5, Y=2}" or "{X=1,5, Y=2}". The doubled braces emit literal
             // braces.
-            string strSize = string.Format(System.Globalization.CultureInfo.CurrentCulture, "{{X={0}, Y={1}}}", X, Y);
-            return strSize;
+            return string.Format(System.Globalization.CultureInfo.CurrentCulture, "{{X={0}, Y={1}}}", X, Y);
         }
     }
 }

@@ -237,7 +237,7 @@ namespace Ralnoria.Pal
 
             // The GetType comparison always holds for two SizeX values because a struct cannot be
             // derived from, so equality rests on Width and Height alone.
-            return sizeX.Width == Width && sizeX.Height == Height && ((object)sizeX).GetType().Equals(((object)this).GetType());
+            return sizeX.Width == Width && sizeX.Height == Height && sizeX.GetType().Equals(GetType());
         }
 
         //
@@ -251,9 +251,7 @@ namespace Ralnoria.Pal
         {
             // Delegates to the default ValueType hash, which is computed from the struct's field
             // data.
-            int num = base.GetHashCode();
-
-            return num;
+            return base.GetHashCode();
         }
 
         public PointX ToPointX()
