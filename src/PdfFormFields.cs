@@ -503,27 +503,27 @@ namespace Ralnoria.Pal
             using var pdfDoc= new PDFDoc(ms);
             // Pages are drawn from 1 through GetPageCount, the 1-based numbering that GetPage
             // uses.
-            var pages = pdfDoc.GetPageCount();
+            var pageCount = pdfDoc.GetPageCount();
 
             //Need to set image quality, otherwise it will produce very low quality images.
             var set = new ObjSet();
             
             //Iterate over pages
-            for (int i = 1; i <= pages; i++)
+            for (int i = 1; i <= pageCount; i++)
             {
                 // The DPI is reapplied from FullDpi on every page.
                 draw.SetDPI(FullDpi);
                 var page = pdfDoc.GetPage(i);
                 // The per-page options dictionary carries the ImageQuality value, as in the
                 // regenerate methods.
-                var options2 = set.CreateDict();
-                options2.PutNumber("ImageQuality", ImageEncodingQuality);
+                var options = set.CreateDict();
+                options.PutNumber("ImageQuality", ImageEncodingQuality);
 
                 //create temp image, level of indirection so we can "write the image part" to the upload stream.
                 string filePath = outputFolderPath + Guid.NewGuid() + "_" + i.ToString() + "." + ResultImageExtension();
                 
                 //Export image to output path.
-                draw.Export(page, filePath, ImageFormat, options2);
+                draw.Export(page, filePath, ImageFormat, options);
                 
                 // Path was built by appending a new GUID, the page number and ResultImageExtension
                 // straight onto outputFolderPath, so that folder path needs its trailing
@@ -547,17 +547,17 @@ namespace Ralnoria.Pal
 
             // The chosen suffix only goes into the generated file name; the render format still
             // comes from ImageFormat.
-            var encodEx = "";
+            var extension = "";
             if (forceTiff)
             {
-                encodEx = "tiff";
+                extension = "tiff";
             }
             else
             {
-                encodEx = this.ImageFormat.ToLower();
+                extension = this.ImageFormat.ToLower();
             }
 
-            return encodEx;
+            return extension;
         }
         
         //Retrieves page information.
@@ -683,8 +683,7 @@ namespace Ralnoria.Pal
         public SizeX GetCropBoxSizeInPointsWithoutRotation()
         {
             // Applies the swap rule of GetSizeByRotation to the stored crop box size.
-            var withouRotationSize = GetSizeByRotation(CropBoxSizeInPoints, PageRotationInDegrees);
-            return withouRotationSize;
+            return GetSizeByRotation(CropBoxSizeInPoints, PageRotationInDegrees);
         }
         
         /// <summary>
@@ -696,8 +695,7 @@ namespace Ralnoria.Pal
         {
             // Applies the same swap rule to the stored page size, so both rotation-free getters
             // agree for a given page.
-            var withouRotationSize = GetSizeByRotation(PageSizeInPoints, PageRotationInDegrees);
-            return withouRotationSize;
+            return GetSizeByRotation(PageSizeInPoints, PageRotationInDegrees);
         }
         
         private static SizeX GetSizeByRotation(SizeX inputSize, int rotationDegrees)
