@@ -30,16 +30,16 @@ namespace Ralnoria.Pal
             return result;
         }
 
-        public SizeX PointsToPixels(SizeX sizeD, double dpi)
+        public SizeX PointsToPixels(SizeX size, double dpi)
         {
-            SizeX result = new SizeX(this.PointsToPixels(sizeD.Width, dpi), this.PointsToPixels(sizeD.Height, dpi));
+            SizeX result = new SizeX(this.PointsToPixels(size.Width, dpi), this.PointsToPixels(size.Height, dpi));
 
             return result;
         }
 
-        public PointX PointsToPixels(PointX sizeD, double dpi)
+        public PointX PointsToPixels(PointX point, double dpi)
         {
-            PointX result = new PointX(this.PointsToPixels(sizeD.X, dpi), this.PointsToPixels(sizeD.Y, dpi));
+            PointX result = new PointX(this.PointsToPixels(point.X, dpi), this.PointsToPixels(point.Y, dpi));
 
             return result;
         }
@@ -65,9 +65,9 @@ namespace Ralnoria.Pal
             return result;
         }
 
-        public PointF PointsToPixels(PointF sizeF, float dpi)
+        public PointF PointsToPixels(PointF pointF, float dpi)
         {
-            PointF result = new PointF(this.PointsToPixels(sizeF.X, dpi), this.PointsToPixels(sizeF.Y, dpi));
+            PointF result = new PointF(this.PointsToPixels(pointF.X, dpi), this.PointsToPixels(pointF.Y, dpi));
 
             return result;
         }
