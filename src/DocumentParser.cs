@@ -313,7 +313,7 @@ namespace Ralnoria.Pal
 
                             // The parse fills the signature model, but only the field name is
                             // stored; if the parse throws, the name is not added.
-                            var signatureParser = new EmptyHelper();
+                            var signatureParser = new SignatureFieldParser();
                             signatureParser.Parse((PdfFormSignature)pdfFormField, field, page);
                             break;
 
@@ -406,7 +406,7 @@ namespace Ralnoria.Pal
                             // Unsigned signature fields are parsed here too; signed ones are
                             // removed afterwards by HasValidPageNumberSpecified.
                             pdfFormField = new PdfFormSignature() {PdfFormFieldType = FormFieldType.Signature};
-                            var signatureParser = new EmptyHelper();
+                            var signatureParser = new SignatureFieldParser();
                             signatureParser.Parse((PdfFormSignature)pdfFormField, field, page);
                             break;
 

@@ -5,7 +5,7 @@ using pdftron.PDF;
 
 namespace Ralnoria.Pal
 {
-    internal class EmptyHelper
+    internal class SignatureFieldParser
     {
         public void Parse(PdfFormSignature signature, Field field, Page page)
         {
