@@ -20,7 +20,7 @@ namespace Ralnoria.Pal
     public partial class AdvancedTagExtractor
     {
         /// <summary>
-        /// Accepted signature type values; convertSignatureTypeToEnum matches input against them
+        /// Accepted signature type values; matchSignatureType matches input against them
         /// case-insensitively and stores the constant itself in SignatureType.
         /// </summary>
         public const string OPTION_SIG_DRAW_TO_SIGN = "drawtypetosign";
@@ -40,9 +40,9 @@ namespace Ralnoria.Pal
         { 
         }
 
-        public AdvancedTagExtractor(LoggingDelegate l)
+        public AdvancedTagExtractor(LoggingDelegate log)
         {
-            Log = l;
+            Log = log;
         }
 
 
@@ -67,13 +67,13 @@ namespace Ralnoria.Pal
             // give ["a"]. extractTags already renames a repeated id before its field is made, so
             // none is expected here.
             List<string> duplicatedItems = res.GroupBy(i => i.Id).Where(g => g.Count() > 1).Select(g => g.Key).ToList();
-            foreach (string d in duplicatedItems)
+            foreach (string duplicatedId in duplicatedItems)
             {
                 // The first tag with each duplicated id gets a new GUID appended.
-                AdvancedTag tt = res.FirstOrDefault(x => x.Id == d);
-                if (tt != null)
+                AdvancedTag firstTag = res.FirstOrDefault(x => x.Id == duplicatedId);
+                if (firstTag != null)
                 {
-                    tt.Id += Guid.NewGuid().ToString();
+                    firstTag.Id += Guid.NewGuid().ToString();
                 }
                     
             }
@@ -83,9 +83,9 @@ namespace Ralnoria.Pal
 
         /// <summary>
         /// Fields and text removal are applied to doc as each tag is found, not after the page
-        /// scan; found tags are appended to l.
+        /// scan; found tags are appended to tags.
         /// </summary>
-        private void extractTags(PDFDoc doc, PDF.Page page, ref List<AdvancedTag> l, bool deleteTagText)
+        private void extractTags(PDFDoc doc, PDF.Page page, ref List<AdvancedTag> tags, bool deleteTagText)
         {
             // The extractor is disposed by the using block once every line of this page has been
             // read.
@@ -99,23 +99,23 @@ namespace Ralnoria.Pal
                     currWord = currLine.GetFirstWord();
                     while (currWord.IsValid())
                     {
-                        string xx = currWord.GetString();
-                        PDF.Rect r = currWord.GetBBox();
+                        string word = currWord.GetString();
+                        PDF.Rect wordBox = currWord.GetBBox();
 
                         // A tag must be a single extracted word, and these checks are
                         // case-sensitive. Values therefore write spaces as underscores, and
                         // extractItem turns them back.
-                        if (xx.StartsWith(ADVANCED_TAG_START) && xx.EndsWith(ADVANCED_TAG_END))
+                        if (word.StartsWith(ADVANCED_TAG_START) && word.EndsWith(ADVANCED_TAG_END))
                         {
-                            // r is stored on the tag as the same Rect object, so extra attributes
+                            // wordBox is stored on the tag as the same Rect object, so extra attributes
                             // parsed inside extractTag reshape the rectangle that createField then
                             // uses.
-                            AdvancedTag tag = extractTag(xx, r, page.GetIndex());
+                            AdvancedTag tag = extractTag(word, wordBox, page.GetIndex());
                             if(tag != null)
                             {
                                 // An id that an earlier tag already carries gets a new GUID
                                 // appended before its field is made.
-                                if (l.Any(x => x.Id == tag.Id))
+                                if (tags.Any(x => x.Id == tag.Id))
                                     tag.Id += Guid.NewGuid().ToString();
                                 createField(doc, tag);
                                 if (deleteTagText)
@@ -129,7 +129,7 @@ namespace Ralnoria.Pal
                                     replacer.Process(page);
                                 }
                                 
-                                l.Add(tag);
+                                tags.Add(tag);
                             }
                         }
 
@@ -206,25 +206,25 @@ namespace Ralnoria.Pal
         /// without logging. A signer index that is not an integer, or any exception thrown further
         /// on, is logged before null is returned.
         /// </summary>
-        private AdvancedTag extractTag(string xx, PDF.Rect r, int pageIndex)
+        private AdvancedTag extractTag(string tagText, PDF.Rect wordBox, int pageIndex)
         {
             try
             {
                 // Drops the three leading and two trailing characters, which belong to the start
                 // and end markers; a word whose body is "a:1:X" leaves exactly "a:1:X".
-                xx = xx.Remove(0, 3);
-                xx = xx.Remove(xx.Length - 2, 2);
+                tagText = tagText.Remove(0, 3);
+                tagText = tagText.Remove(tagText.Length - 2, 2);
                 // Empty parts are removed, so "a::1:X" still gives ["a","1","X"]. Part 0 is the
                 // id, part 1 the signer index, part 2 the field type, and any further parts are
                 // extra attributes.
-                string[] elements = xx.Split(new char[] { ':' }, StringSplitOptions.RemoveEmptyEntries);
+                string[] elements = tagText.Split(new char[] { ':' }, StringSplitOptions.RemoveEmptyEntries);
                 if (elements.Length < 2)
                     return null;
 
                 AdvancedTag toRet = new AdvancedTag()
                 {
                     Id = elements[0],
-                    Position = r,
+                    Position = wordBox,
                     PageIndex = pageIndex
                 };
 
@@ -257,7 +257,7 @@ namespace Ralnoria.Pal
             catch (Exception ee)
             {
                 if(Log != null)
-                    Log?.Invoke(ee, "Exception extracting tag from: " + xx);
+                    Log?.Invoke(ee, "Exception extracting tag from: " + tagText);
                 return null;
             }
         }
@@ -275,7 +275,7 @@ namespace Ralnoria.Pal
                 string[] pars = s.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
                 // A single pair is split on the value separator directly. Its name is compared
                 // lowercased with FIELD_SIGNATURETYPE, and the value goes through
-                // convertSignatureTypeToEnum, whose exception for an unknown type drops the whole
+                // matchSignatureType, whose exception for an unknown type drops the whole
                 // tag.
                 if(pars.Length == 1)
                 {
@@ -284,7 +284,7 @@ namespace Ralnoria.Pal
                     toRet.SignatureAttributes = new SignatureAttributes();
                     toRet.SignatureAttributes.AutomaticSignerProfile = string.Empty;
                     if(parsName[0].ToLower() == FIELD_SIGNATURETYPE)
-                        toRet.SignatureAttributes.SignatureType = convertSignatureTypeToEnum(parsName[1]);
+                        toRet.SignatureAttributes.SignatureType = matchSignatureType(parsName[1]);
                 }
                 else
                 {
@@ -298,7 +298,7 @@ namespace Ralnoria.Pal
                     {
                         string[] parsName = t.Split(new string[] { PARAM_VALUE_SEPARATOR }, StringSplitOptions.RemoveEmptyEntries);
                         if (parsName[0].ToLower() == FIELD_SIGNATURETYPE)
-                            toRet.SignatureAttributes.SignatureType = convertSignatureTypeToEnum(parsName[1]);
+                            toRet.SignatureAttributes.SignatureType = matchSignatureType(parsName[1]);
 
                         if (parsName[0].ToLower() == FIELD_AUTOMATICSIGNERPROFILE)
                             toRet.SignatureAttributes.AutomaticSignerProfile = parsName[1];
@@ -317,10 +317,10 @@ namespace Ralnoria.Pal
                 toRet.AttachmentAttributes = new AttachmentAttributes();
                 toRet.AttachmentAttributes.AttachmentText = string.Empty;
 
-                // When CollectionHelper.EmptyValue accepts the parts and there are exactly two,
+                // When CollectionHelper.HasValues accepts the parts and there are exactly two,
                 // the value becomes AttachmentText with underscores turned to spaces; [name,
                 // "Upload_here"] gives "Upload here".
-                if (CollectionHelper.EmptyValue(pars))
+                if (CollectionHelper.HasValues(pars))
                 {
                     if (pars.Length == 2)
                     {
@@ -339,7 +339,7 @@ namespace Ralnoria.Pal
                 toRet.TextBoxAttributes.DefaultText = string.Empty;
                 toRet.TextBoxAttributes.IsRequired = false;
 
-                if (CollectionHelper.EmptyValue(pars))
+                if (CollectionHelper.HasValues(pars))
                 {
                     if(pars.Length == 2)
                     {
@@ -371,7 +371,7 @@ namespace Ralnoria.Pal
                 toRet.ComboBoxAttributes.Values = new List<string>();
                 toRet.ComboBoxAttributes.Selected = string.Empty;
 
-                if (CollectionHelper.EmptyValue(pars))
+                if (CollectionHelper.HasValues(pars))
                 {
                     if(pars.Length == 2)
                     {
@@ -406,7 +406,7 @@ namespace Ralnoria.Pal
                 toRet.CheckBoxAttributes.IsRequired = false;
                 toRet.CheckBoxAttributes.Checked = false;
 
-                if (CollectionHelper.EmptyValue(pars))
+                if (CollectionHelper.HasValues(pars))
                 {
                     if (pars.Length == 2)
                     {
@@ -520,15 +520,14 @@ namespace Ralnoria.Pal
         /// </summary>
         private string extractItem(string s)
         {
-            string val = s.Replace('_', ' ');
-            return val;
+            return s.Replace('_', ' ');
         }
 
         /// <summary>
         /// Returns the OPTION_SIG constant string that matches the input ignoring case;
         /// "ClickToSign" gives "clicktosign".
         /// </summary>
-        private string convertSignatureTypeToEnum(string s)
+        private string matchSignatureType(string s)
         {
             switch(s.ToLower()) 
             {

@@ -7,6 +7,6 @@ namespace Ralnoria.Pal
     {
         public static bool HasValue(this string[] values) => values != null && values.Length > 0;
 
-        public static bool EmptyValue(string[] values) => values.HasValue();
+        public static bool HasValues(string[] values) => values.HasValue();
     }
 }
