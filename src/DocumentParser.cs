@@ -66,8 +66,7 @@ namespace Ralnoria.Pal
                     result.Tags = extractor.ExtractAdvancedTags(doc, option.DeleteTagText);
                     // Example: with DeleteTagText false and every tag marked IsPdfTagOnlyAndValue,
                     // this is false and nothing is saved here.
-                    var tagsToDelete = HasTagsToHandle(result.Tags, option);
-                    if (tagsToDelete) {
+                    if (HasTagsToHandle(result.Tags, option)) {
                         documentModified = true;
                         result.ModifiedDocument = new DocumentUtilities().Save(doc);
                     }
@@ -93,13 +92,13 @@ namespace Ralnoria.Pal
                 List<PdfFormField> foundFields = new List<PdfFormField>();
               
                 
-                // Raised by HasValidPageNumberSpecified for read-only text and choice fields,
+                // Raised by IsFieldKept for read-only text and choice fields,
                 // which are left out of Fields.
                 int readOnlyFields = 0;
                 
                 // Counts loop iterations and becomes NumberOfPages; it is kept apart from the page
                 // number the iterator reports.
-                int PageNumber = 0;
+                int pageCount = 0;
                 var reader = new ElementReader();
 
                 var imgGenerator = new PdfImageGenerator();
@@ -116,7 +115,7 @@ namespace Ralnoria.Pal
                     var pages = doc.GetPageIterator();
                     while (pages.HasNext()) {
                         int pageNumber = pages.GetPageNumber();
-                        PageNumber++;
+                        pageCount++;
 
                         // Begin and End bracket each page on the reader, while field extraction
                         // reads the page's annotations directly.
@@ -170,7 +169,7 @@ namespace Ralnoria.Pal
                     result.ModifiedDocument = new DocumentUtilities().Save(doc);
                 }
                 result.Fields = foundFields;
-                result.NumberOfPages = PageNumber;
+                result.NumberOfPages = pageCount;
                 result.ReadOnlyFieldsCount = readOnlyFields;
 
 
@@ -237,7 +236,7 @@ namespace Ralnoria.Pal
         /// and every other field passes. Example: two read-only text boxes and one signed signature
         /// leave readOnlyFields at 2 and drop all three.
         /// </summary>
-        private bool HasValidPageNumberSpecified(Field field, ref int readOnlyFields) {
+        private bool IsFieldKept(Field field, ref int readOnlyFields) {
 
             var isFormField = field.GetType() == Field.Type.e_text || field.GetType() == Field.Type.e_choice;
 
@@ -253,8 +252,8 @@ namespace Ralnoria.Pal
             var isSignatureField = field.GetType() == Field.Type.e_signature;
             if (isSignatureField) {
                 // The boolean value of a signature field serves as the signed test here.
-                var signatureField = field.GetValueAsBool();
-                if (signatureField) {
+                var isSigned = field.GetValueAsBool();
+                if (isSigned) {
                     return false;
                 }
 
@@ -274,9 +273,9 @@ namespace Ralnoria.Pal
 
             // Every annotation index on the page is visited, each inside its own try, so one
             // failing annotation does not stop the rest.
-            var sigFieldsCount = page.GetNumAnnots();
+            var annotCount = page.GetNumAnnots();
 
-            for (var fieldIndex = 0; fieldIndex < sigFieldsCount; fieldIndex++) {
+            for (var fieldIndex = 0; fieldIndex < annotCount; fieldIndex++) {
 
                 try {
 
@@ -305,10 +304,10 @@ namespace Ralnoria.Pal
                         case Field.Type.e_signature:
 
                             pdfFormField = new PdfFormSignature() {PdfFormFieldType = FormFieldType.Signature};
-                            var signatureField = field.GetValueAsBool();
+                            var isSigned = field.GetValueAsBool();
                             // This continue moves on to the next annotation, so unsigned signature
                             // fields never reach foundFields.
-                            if (!signatureField)
+                            if (!isSigned)
                                 continue;
 
                             // The parse fills the signature model, but only the field name is
@@ -341,13 +340,13 @@ namespace Ralnoria.Pal
         private void ExtractFormFields(Page page, int pageNumber, ref List<PdfFormField> foundFields, ref int readOnlyFields, List<Size>? viewSizes) {
 
 
-            var sigFieldsCount = page.GetNumAnnots();
+            var annotCount = page.GetNumAnnots();
 
             // Converts each widget on the page into a typed PdfFormField. The steps run in order:
-            // classify by field type, filter through HasValidPageNumberSpecified, set the id and
+            // classify by field type, filter through IsFieldKept, set the id and
             // page, take the box from the rotated and crop-shifted rectangle, drop zero-size
             // boxes, then scale to browser coordinates when viewSizes is given.
-            for (var fieldIndex = 0; fieldIndex < sigFieldsCount; fieldIndex++) {
+            for (var fieldIndex = 0; fieldIndex < annotCount; fieldIndex++) {
 
                 try {
 
@@ -404,7 +403,7 @@ namespace Ralnoria.Pal
                         case Field.Type.e_signature:
 
                             // Unsigned signature fields are parsed here too; signed ones are
-                            // removed afterwards by HasValidPageNumberSpecified.
+                            // removed afterwards by IsFieldKept.
                             pdfFormField = new PdfFormSignature() {PdfFormFieldType = FormFieldType.Signature};
                             var signatureParser = new SignatureFieldParser();
                             signatureParser.Parse((PdfFormSignature)pdfFormField, field, page);
@@ -422,7 +421,7 @@ namespace Ralnoria.Pal
 
                     // Runs after parsing, so a read-only or signed field is fully built before it
                     // is counted and dropped.
-                    if (!HasValidPageNumberSpecified(field, ref readOnlyFields))
+                    if (!IsFieldKept(field, ref readOnlyFields))
                         continue;
 
 
@@ -446,8 +445,8 @@ namespace Ralnoria.Pal
 
                         // A box that is both zero wide and zero high is logged and left out; a box
                         // with only one zero dimension is kept.
-                        var isSelectionOfFieldsOnScreenCorrect = pdfFormField.Width == 0 && pdfFormField.Height == 0;
-                        if (isSelectionOfFieldsOnScreenCorrect) {
+                        var hasNoSize = pdfFormField.Width == 0 && pdfFormField.Height == 0;
+                        if (hasNoSize) {
                             Log?.Invoke(null, "Ignored form field " + pdfFormField.Id + " because the selected width=0 & height=0");
                             continue;
                         }
@@ -525,19 +524,19 @@ namespace Ralnoria.Pal
 
 
 
-            var value1 = field.GetValueAsString();
+            var value = field.GetValueAsString();
             var selectedValues = field.FindInheritedAttribute("V");
             // The lookup climbs to parent fields, so options defined on a parent apply to its
             // kids; when Opt is missing or not an array, Items stays empty.
-            var obj = field.FindInheritedAttribute("Opt");
+            var options = field.FindInheritedAttribute("Opt");
 
-            bool emptyVal = (obj != null) && obj.IsArray();
-            if (emptyVal) {
-                for (int j = 0; j < obj.Size(); ++j) {
+            bool hasOptions = (options != null) && options.IsArray();
+            if (hasOptions) {
+                for (int j = 0; j < options.Size(); ++j) {
                     var describeValue = string.Empty;
                     var optionValue = string.Empty;
 
-                    Obj o = obj.GetAt(j);
+                    Obj o = options.GetAt(j);
 
                     if (o.IsArray()) {
                         var has2Elements = o.Size() == 2;
@@ -570,10 +569,10 @@ namespace Ralnoria.Pal
 
                     optionItems.Add(new PdfFormItemEntry() {
                         Key = optionValue, Value = describeValue, IsSelected = field.GetFlag(Field.Flag.e_combo)
-                            ? value1 == describeValue
+                            ? value == describeValue
                             : selectedValues != null && selectedValues.IsArray()
                                 ? Enumerable.Range(0, selectedValues.Size()).Any(k => selectedValues.GetAt(k).GetAsPDFText() == describeValue)
-                                : value1 == describeValue
+                                : value == describeValue
 
                     });
 
@@ -599,9 +598,9 @@ namespace Ralnoria.Pal
                 // Retrieve the AP stream for the radio button selected state, and get the actual 'Value'
                 // https://stackoverflow.com/questions/30339469/pdfnet-form-fields-radiobutton
 
-                var parsed = field.GetSDFObj().FindObj("Parent");
-                if (parsed != null) {
-                    var itr = parsed.Find("Opt");
+                var parent = field.GetSDFObj().FindObj("Parent");
+                if (parent != null) {
+                    var itr = parent.Find("Opt");
                     bool canUseOpt = itr != null && itr.HasNext() && itr.Value().IsArray() && itr.Value().Size() > iVal;
 
                     if (canUseOpt) {
@@ -635,12 +634,11 @@ namespace Ralnoria.Pal
 
             // The crop box origin is subtracted first, so the rotation mapping works on
             // coordinates measured from the visible page's corner.
-            UnRotate(page, ref rect);
+            SubtractCropBoxOrigin(page, ref rect);
 
             Rect normalized;
             Page.Rotate rotate = page.GetRotation();
-            Page.Rotate page_rotate = rotate;
-            switch (page_rotate) {
+            switch (rotate) {
                 case Page.Rotate.e_0:
                     normalized = new Rect(rect.x1, rect.y1, rect.x2, rect.y2);
                     break;
@@ -675,7 +673,7 @@ namespace Ralnoria.Pal
         /// Shifts the rectangle so the crop box's lower-left corner becomes the origin. Example:
         /// with a crop box starting at (36,36), x1 = 100 becomes 64.
         /// </summary>
-        private void UnRotate(Page page, ref Rect rect) {
+        private void SubtractCropBoxOrigin(Page page, ref Rect rect) {
             Rect cb = page.GetCropBox();
             rect.x1 = rect.x1 - cb.x1;
             rect.x2 = rect.x2 - cb.x1;
@@ -691,11 +689,11 @@ namespace Ralnoria.Pal
         private string GetOnValue(Field field) {
             string value = null;
 
-            var parsed = field.FindInheritedAttribute("AP");
-            var itr = parsed?.FindObj("N");
+            var ap = field.FindInheritedAttribute("AP");
+            var normal = ap?.FindObj("N");
 
-            if (itr != null && itr.IsDict()) {
-                var itrOfN = itr.GetDictIterator();
+            if (normal != null && normal.IsDict()) {
+                var itrOfN = normal.GetDictIterator();
                 while (itrOfN.HasNext()) {
                     value = itrOfN.Key().GetName();
 
@@ -732,8 +730,7 @@ namespace Ralnoria.Pal
         public double TopUpperLeft(int imageHeight, int imageDpi, double top) {
             // The image height is converted at the given dpi and top is subtracted from it, which
             // turns a distance from the bottom into a distance from the top.
-            var pixelTop = conversions.PixelsToPoints((float)imageHeight, (float)imageDpi) - top;
-            return pixelTop;
+            return conversions.PixelsToPoints((float)imageHeight, (float)imageDpi) - top;
         }
 
         /// <summary>
