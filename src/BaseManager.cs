@@ -51,9 +51,7 @@ namespace Ralnoria.Pal
             document.Close();
             didClose = true;
 
-            var ret = ms.ToArray();
-
-            return ret;
+            return ms.ToArray();
         }
 
         /// <summary>
@@ -70,9 +68,7 @@ namespace Ralnoria.Pal
             document.Close();
             didClose = true;
 
-            var ret = ms.ToArray();
-
-            File.WriteAllBytes(path, ret);
+            File.WriteAllBytes(path, ms.ToArray());
 
         }
 

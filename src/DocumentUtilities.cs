@@ -25,9 +25,7 @@ public class DocumentUtilities
     /// </summary>
     public byte[] Save(PDFDoc doc)
     {
-        var hasRepairedXRef = doc.HasRepairedXRef();
-
-        if (hasRepairedXRef)
+        if (doc.HasRepairedXRef())
         {
             return doc.Save(SDFDoc.SaveOptions.e_compatibility);
         }
@@ -46,12 +44,11 @@ public class DocumentUtilities
         var parser       = new DocumentParser();
         Field field;
 
-        foreach (var signature1 in signedFields)
+        foreach (var fieldName in signedFields)
         {
-            field = document.GetField(signature1);
+            field = document.GetField(fieldName);
 
-            var hasDictionary = parser.HasDictionary(field, "FieldMDP");
-            if (hasDictionary)
+            if (parser.HasDictionary(field, "FieldMDP"))
             {
                 return field.GetName();
             }
@@ -133,17 +130,12 @@ public class DocumentUtilities
 
     public bool HasSignatures(PDFDoc document)
     {
-        var hasSignatures = document.HasSignatures();
-
-        return hasSignatures;
+        return document.HasSignatures();
     }
 
     public List<string> GetSignedSignatureFields(PDFDoc document)
     {
-        var parser     = new DocumentParser();
-        var signedKeys = parser.ExtractSignedSignatureFields(document);
-
-        return signedKeys;
+        return new DocumentParser().ExtractSignedSignatureFields(document);
     }
 
     /// <summary>
@@ -152,18 +144,16 @@ public class DocumentUtilities
     /// </summary>
     public bool IsDocumentCertified(PDFDoc document)
     {
-        var isCertified = document.GetRoot().FindObj("Perms")?.FindObj("DocMDP")?.FindObj("Reference")?.GetAt(0)?.FindObj("TransformParams")?.FindObj("P") != null;
-
-        return isCertified;
+        return document.GetRoot().FindObj("Perms")?.FindObj("DocMDP")?.FindObj("Reference")?.GetAt(0)?.FindObj("TransformParams")?.FindObj("P") != null;
     }
 
     public void Flatten(PDFDoc document)
     {
-        var pageIter = 1;
+        var pageNumber = 1;
 
-        while (pageIter <= document.GetPageCount())
+        while (pageNumber <= document.GetPageCount())
         {
-            var page      = document.GetPage(pageIter);
+            var page      = document.GetPage(pageNumber);
             var numAnnots = page.GetNumAnnots();
             var j         = 0;
 
@@ -209,7 +199,7 @@ public class DocumentUtilities
                 }
             }
 
-            ++pageIter;
+            ++pageNumber;
         }
 
         // Erasing AcroForm from the catalog leaves the document with no interactive form.
@@ -256,13 +246,13 @@ public class DocumentUtilities
                     continue;
                 }
 
-                var aSdf = annot.GetSDFObj();
-                if (aSdf != null)
+                var annotObj = annot.GetSDFObj();
+                if (annotObj != null)
                 {
-                    var aArray = aSdf.FindObj("Contents");
-                    if (aArray != null && aArray.IsString())
+                    var contents = annotObj.FindObj("Contents");
+                    if (contents != null && contents.IsString())
                     {
-                        annotsText.Append(aArray.GetAsPDFText());
+                        annotsText.Append(contents.GetAsPDFText());
                     }
                 }
             }
@@ -299,8 +289,7 @@ public class DocumentUtilities
                 case Element.Type.e_text_end:
                     break;
                 case Element.Type.e_text:
-                    var textString = element.GetTextString();
-                    text.Append(textString);
+                    text.Append(element.GetTextString());
                     break;
                 case Element.Type.e_text_new_line:
                     text.Append(Environment.NewLine);
@@ -313,8 +302,6 @@ public class DocumentUtilities
             }
         }
 
-        var scannedContent = text.ToString();
-
-        return scannedContent;
+        return text.ToString();
     }
 }
