@@ -121,8 +121,8 @@ namespace Ralnoria.Pal
                     {
                         file = itr.Value();
 
-                        var fs = new pdftron.PDF.FileSpec(file);
-                        dict.Add(fs.GetFilePath(), fs.GetFileData());
+                        var fileSpec = new pdftron.PDF.FileSpec(file);
+                        dict.Add(fileSpec.GetFilePath(), fileSpec.GetFileData());
                     }
                     finally
                     {
@@ -166,14 +166,15 @@ namespace Ralnoria.Pal
         }
 
         /// <summary>
-        /// Creates a signature field named pm.Id with a widget at pm.SignaturePosition on page
-        /// pm.PageIndex. The widget is borderless and tied to its page before it is added.
+        /// Creates a signature field named signature.Id with a widget at signature.SignaturePosition
+        /// on page signature.PageIndex. The widget is borderless and tied to its page before it is
+        /// added.
         /// </summary>
-        public void AddSignatureField(AppendNewSignature pm)
+        public void AddSignatureField(AppendNewSignature signature)
         {
-            var page = document.GetPage(pm.PageIndex);
-            var f = document.FieldCreate(pm.Id, Field.Type.e_signature);
-            var widgetAnnot = Widget.Create(document.GetSDFDoc(), pm.SignaturePosition, f);
+            var page = document.GetPage(signature.PageIndex);
+            var field = document.FieldCreate(signature.Id, Field.Type.e_signature);
+            var widgetAnnot = Widget.Create(document.GetSDFDoc(), signature.SignaturePosition, field);
 
             widgetAnnot.SetBorderStyle(new Annot.BorderStyle(Annot.BorderStyle.Style.e_solid, 0));
             widgetAnnot.SetPage(page);
