@@ -674,11 +674,11 @@ namespace Ralnoria.Pal
         /// with a crop box starting at (36,36), x1 = 100 becomes 64.
         /// </summary>
         private void SubtractCropBoxOrigin(Page page, ref Rect rect) {
-            Rect cb = page.GetCropBox();
-            rect.x1 = rect.x1 - cb.x1;
-            rect.x2 = rect.x2 - cb.x1;
-            rect.y1 = rect.y1 - cb.y1;
-            rect.y2 = rect.y2 - cb.y1;
+            Rect cropBox = page.GetCropBox();
+            rect.x1 = rect.x1 - cropBox.x1;
+            rect.x2 = rect.x2 - cropBox.x1;
+            rect.y1 = rect.y1 - cropBox.y1;
+            rect.y2 = rect.y2 - cropBox.y1;
         }
 
         /// <summary>

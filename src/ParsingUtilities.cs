@@ -72,11 +72,11 @@ namespace Ralnoria.Pal
         /// </summary>
         private void AdjustCoordinatesAccordingToCropBox(Page page, ref Rect originalRect)
         {
-            Rect rect = page.GetCropBox();
-            originalRect.x1 += rect.x1;
-            originalRect.x2 += rect.x1;
-            originalRect.y1 += rect.y1;
-            originalRect.y2 += rect.y1;
+            Rect cropBox = page.GetCropBox();
+            originalRect.x1 += cropBox.x1;
+            originalRect.x2 += cropBox.x1;
+            originalRect.y1 += cropBox.y1;
+            originalRect.y2 += cropBox.y1;
         }
 
         public Rect GetUnrotatedRect(Page page, Rect originalRect)
@@ -131,11 +131,11 @@ namespace Ralnoria.Pal
         /// </summary>
         public static void ResetPositionAccordingToCropBox(Page page, ref Rect originalRect)
         {
-            Rect rect = page.GetCropBox();
-            originalRect.x1 -= rect.x1;
-            originalRect.x2 -= rect.x1;
-            originalRect.y1 -= rect.y1;
-            originalRect.y2 -= rect.y1;
+            Rect cropBox = page.GetCropBox();
+            originalRect.x1 -= cropBox.x1;
+            originalRect.x2 -= cropBox.x1;
+            originalRect.y1 -= cropBox.y1;
+            originalRect.y2 -= cropBox.y1;
         }
     }
 }
