@@ -33,7 +33,6 @@ public class CryptoTests
     private static readonly X509Certificate2 Tsa = CreateLeaf(Ca, "CN=Test TSA", eku: TimeStamping);
     private const Digest.DigestAlgorithms Sha256 = Digest.DigestAlgorithms.Sha256;
 
-    // Job 16
     [Fact]
     public void TimeStampValidator_ReadsResponseAndToken()
     {
@@ -75,7 +74,6 @@ public class CryptoTests
         Assert.Throws<ArgumentNullException>(() => validator.GetTimestampTokenFromTimestampResponse(rejected));
     }
 
-    // Job 17
     [Fact]
     public void CertificateHelper_BuildsChainWithTheIssuerWhoseKeyVerifies()
     {
@@ -174,7 +172,6 @@ public class CryptoTests
         Assert.Throws<ApplicationException>(() => Checker.GetOcspSigningCertificateChain(Checker.ParseOcsp(Ocsp(Leaf, BcStatus.Good, Tsa, 1, responder, Ca))));
     }
 
-    // Job 18
     [Fact]
     public void RsaSigner_SignsAndVerifiesByHash()
     {
