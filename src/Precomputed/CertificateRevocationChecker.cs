@@ -31,7 +31,7 @@ public static class CertificateRevocationChecker {
     public static byte[] DownloadCrl(string crlDistributionPoint, int timeout, IWebProxy proxy)
     {
         // Only the first element of the downloaded result is returned.
-        var crl = new EmptyOptions().Download(crlDistributionPoint, timeout, proxy)[0];
+        var crl = new CrlDownloader().Download(crlDistributionPoint, timeout, proxy)[0];
         return crl;
     }
 
@@ -129,7 +129,7 @@ public static class CertificateRevocationChecker {
         if (rootCertificate == null) throw new ArgumentException($" {nameof(rootCertificate)} can't be null");
 
         // Returns the raw response bytes; ParseOcsp turns them into an OcspResp.
-        var response = new EmptyContext().Query(ocspDistributionPoint, timeout, proxy,
+        var response = new OcspClient().Query(ocspDistributionPoint, timeout, proxy,
             certificate.X509CertificateBc, rootCertificate.X509CertificateBc);
         return response;
     }

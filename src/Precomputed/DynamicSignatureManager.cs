@@ -1,10 +1,10 @@
 /*
  * Runs the prepare and finalize steps of external signing on raw document bytes. Each
- * ProcessSignature overload wraps the content in a new Latin1TextCodec and returns the prepared
+ * ProcessSignature overload wraps the content in a new SignaturePreparer and returns the prepared
  * state, throwing ApplicationException when none comes back. That state is later passed in as a
- * finalization configuration to FinalizeSignature, which uses a fresh Latin1TextHolder per call.
+ * finalization configuration to FinalizeSignature, which uses a fresh SignatureFinalizer per call.
  * The manager has no instance fields, so one manager can serve any number of documents, and
- * AddDocumentTimestamp runs on its own through ByteBufferCodec.
+ * AddDocumentTimestamp runs on its own through DocumentTimestamper.
  */
 using System;
 using System.Linq;
@@ -18,11 +18,11 @@ namespace Ralnoria.Pal.Precomputed
             SignatureProcessConfiguration signaturePreparationConfiguration,
             SignatureCryptographicDataCertificate cryptographicData)
         {
-            var signMaster = new Latin1TextCodec(documentContent);
-            // The codec's return is cast with as, so a result of any other type becomes null and
+            var preparer = new SignaturePreparer(documentContent);
+            // The preparer's return is cast with as, so a result of any other type becomes null and
             // is reported by the throw below just like a missing result.
             var dynamicSignatureResult =
-                signMaster.ProcessSignatureBasedOnDataProvided(signaturePreparationConfiguration, cryptographicData,
+                preparer.ProcessSignatureBasedOnDataProvided(signaturePreparationConfiguration, cryptographicData,
                     true) as DynamicSignatureProcessedResultHash;
             if (dynamicSignatureResult == null)
             {
@@ -36,7 +36,7 @@ namespace Ralnoria.Pal.Precomputed
             SignatureProcessConfiguration signaturePreparationConfiguration,
             SignatureCryptographicDataCms cryptographicData)
         {
-            var signMaster = new Latin1TextCodec(documentContent);
+            var preparer = new SignaturePreparer(documentContent);
             // set max cert chain, cert chain crl, cert chain ocsp to 1.5 MB to leave room for Cades-t and adobe dss OID
             // this properly adjusts for very large cert chain, CRL and OCSP responses
             var certChainMax = 1500000;
@@ -89,7 +89,7 @@ namespace Ralnoria.Pal.Precomputed
             }
 
             var dynamicSignatureResult =
-                signMaster.ProcessSignatureBasedOnDataProvided(signaturePreparationConfiguration,
+                preparer.ProcessSignatureBasedOnDataProvided(signaturePreparationConfiguration,
                     cryptographicData, certChainMax, certChainOcspMax,
                     certChainMaxData);
             if (dynamicSignatureResult == null)
@@ -102,7 +102,7 @@ namespace Ralnoria.Pal.Precomputed
         
         public byte[] FinalizeSignature(SignatureFinalizationConfigurationHash hash)
         {
-            var dynamicSigningFinalizer = new Latin1TextHolder();
+            var dynamicSigningFinalizer = new SignatureFinalizer();
             return dynamicSigningFinalizer.FinalizeDocument(hash);
         }
         
@@ -110,7 +110,7 @@ namespace Ralnoria.Pal.Precomputed
         {
             // Finalization keeps no state of its own; everything it needs travels in the
             // configuration object.
-            var dynamicSigningFinalizer = new Latin1TextHolder();
+            var dynamicSigningFinalizer = new SignatureFinalizer();
             return dynamicSigningFinalizer.FinalizeDocument(hash);
         }
 
@@ -121,9 +121,8 @@ namespace Ralnoria.Pal.Precomputed
         public byte[] AddDocumentTimestamp(byte[] documentContent, string password,
             SignatureTimestampConfiguration timestampConfiguration, Digest.DigestAlgorithms hashAlgorithm)
         {
-            ByteBufferCodec signer = new ByteBufferCodec(documentContent);
-            var result = signer.AddTimestampToDocument(timestampConfiguration, hashAlgorithm);
-            return result;
+            DocumentTimestamper timestamper = new DocumentTimestamper(documentContent);
+            return timestamper.AddTimestampToDocument(timestampConfiguration, hashAlgorithm);
         }
     }
 }

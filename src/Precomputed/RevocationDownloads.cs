@@ -8,18 +8,18 @@ using Org.BouncyCastle.X509;
 
 namespace Ralnoria.Pal.Precomputed;
 
-internal class EmptyOptions
+internal class CrlDownloader
 {
     public List<byte[]> Download(string url, int timeout, IWebProxy proxy)
     {
         var request = (HttpWebRequest)WebRequest.Create(url);
         request.Timeout = timeout;
         request.Proxy = proxy;
-        return new List<byte[]> { EmptyContext.ReadResponse(request) };
+        return new List<byte[]> { OcspClient.ReadResponse(request) };
     }
 }
 
-internal class EmptyContext
+internal class OcspClient
 {
     public byte[] Query(string url, int timeout, IWebProxy proxy, X509Certificate certificate, X509Certificate issuer)
     {

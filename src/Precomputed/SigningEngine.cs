@@ -1,7 +1,7 @@
 /*
- * The signing engine. Latin1TextCodec appends a signature field, widget and signature dictionary
+ * The signing engine. SignaturePreparer appends a signature field, widget and signature dictionary
  * as an incremental update with a zeroed /Contents, fixes /ByteRange in place and hashes the signed
- * ranges; Latin1TextHolder writes the finished CMS into that /Contents; ByteBufferCodec appends a
+ * ranges; SignatureFinalizer writes the finished CMS into that /Contents; DocumentTimestamper appends a
  * document timestamp the same way.
  */
 using System.Security.Cryptography.X509Certificates;
@@ -14,12 +14,12 @@ using Ralnoria.Pal.Precomputed;
 
 namespace RalnoRia.Pdf.TimeStamping
 {
-    internal class Latin1TextCodec
+    internal class SignaturePreparer
     {
         private const string ByteRangePlaceholder = "[0 9999999999 9999999999 9999999999]";
         private readonly byte[] documentContent;
 
-        public Latin1TextCodec(byte[] documentContent)
+        public SignaturePreparer(byte[] documentContent)
         {
             this.documentContent = documentContent;
         }
@@ -240,7 +240,7 @@ namespace RalnoRia.Pdf.TimeStamping
         }
     }
 
-    internal class Latin1TextHolder
+    internal class SignatureFinalizer
     {
         public byte[] FinalizeDocument(SignatureFinalizationConfigurationHash configuration)
         {
@@ -277,11 +277,11 @@ namespace RalnoRia.Pdf.TimeStamping
         }
     }
 
-    internal class ByteBufferCodec
+    internal class DocumentTimestamper
     {
         private readonly byte[] documentContent;
 
-        public ByteBufferCodec(byte[] documentContent)
+        public DocumentTimestamper(byte[] documentContent)
         {
             this.documentContent = documentContent;
         }
@@ -289,18 +289,18 @@ namespace RalnoRia.Pdf.TimeStamping
         public byte[] AddTimestampToDocument(SignatureTimestampConfiguration timestampConfiguration, Digest.DigestAlgorithms hashAlgorithm)
         {
             var prepared = new DynamicSignatureProcessedResultDocumentHash();
-            var hash = Latin1TextCodec.AddSignatureSpace(documentContent, new SignatureProcessConfiguration(), 32768, hashAlgorithm, prepared,
+            var hash = SignaturePreparer.AddSignatureSpace(documentContent, new SignatureProcessConfiguration(), 32768, hashAlgorithm, prepared,
                 (document, signatureDictionary) =>
                 {
                     signatureDictionary.PutName(PdfConstants.PDF_KEY_TYPE, PdfConstants.PDF_TIMESTAMP);
                     signatureDictionary.PutName(PdfConstants.PDF_KEY_SUBFILTER, PdfConstants.PDF_TIMESTAMP_RFC);
                 });
-            var token = Latin1TextHolder.Timestamping(() =>
+            var token = SignatureFinalizer.Timestamping(() =>
             {
                 var response = (ExternalTimestampResponse)timestampConfiguration.TimestampRequester.GetTimeStamp(hash, Digest.MapDigestAlgorithmToOid(hashAlgorithm));
                 return new TimeStampValidator().GetTimestampTokenFromTimestampResponse(response.Asn1TimeStampResponse);
             });
-            return Latin1TextHolder.WriteContents(prepared, token);
+            return SignatureFinalizer.WriteContents(prepared, token);
         }
     }
 }
