@@ -221,8 +221,7 @@ namespace Ralnoria.Pal
                 };
 
                 // The signed PDF is returned; the finally block below still removes the temp file.
-                byte[] signedDocument = new Ralnoria.Pal.Precomputed.DynamicSignatureManager().FinalizeSignature(configuration);
-                return signedDocument;
+                return new Ralnoria.Pal.Precomputed.DynamicSignatureManager().FinalizeSignature(configuration);
             }
             finally
             {
@@ -383,7 +382,7 @@ namespace Ralnoria.Pal
 
                 // A normal appearance entry is added to the signature dictionary, with the filter
                 // name repeated on its stream dictionary.
-                SDF.Obj ap_dict = signature_dict.PutDict(Localization.NORMAL_APPERANCE);
+                SDF.Obj ap_dict = signature_dict.PutDict(Localization.APPEARANCE);
                 SDF.Obj n_stm = ap_dict.PutDict(Localization.NORMAL_STREAM);
                 n_stm.PutName(Localization.FILTER, Localization.ADOBE_PPKLITE);
 
@@ -401,20 +400,20 @@ namespace Ralnoria.Pal
                 double imgWidth = imgSignature.GetImageWidth(), imageHeight = imgSignature.GetImageHeight();
                 Element img_element = elementBuilder.CreateImage(imgSignature, 0d, 0d, imgWidth, imageHeight);
                 elementWriter.WritePlacedElement(img_element);
-                SDF.Obj othersDict = elementWriter.End(); // save changes to the current stream
-                othersDict.PutRect(Localization.RECT, 0, 0, imgWidth, imageHeight);
-                othersDict.PutName(Localization.SUBTYPE, Localization.FORM);
-                othersDict.PutName(Localization.TYPE, Localization.XOBJECT);
+                SDF.Obj imageFormDict = elementWriter.End(); // save changes to the current stream
+                imageFormDict.PutRect(Localization.BBOX, 0, 0, imgWidth, imageHeight);
+                imageFormDict.PutName(Localization.SUBTYPE, Localization.FORM);
+                imageFormDict.PutName(Localization.TYPE, Localization.XOBJECT);
 
 
                 //then write the background
                 elementWriter.Begin(document);
                 // The second writer pass reuses img_element to place the first form inside the
                 // outer form.
-                img_element = elementBuilder.CreateForm(othersDict);
+                img_element = elementBuilder.CreateForm(imageFormDict);
                 elementWriter.WritePlacedElement(img_element);
                 SDF.Obj frm_obj = elementWriter.End();
-                frm_obj.PutRect(Localization.RECT, 0, 0, imgWidth, imageHeight);
+                frm_obj.PutRect(Localization.BBOX, 0, 0, imgWidth, imageHeight);
                 frm_obj.PutName(Localization.SUBTYPE, Localization.FORM);
                 frm_obj.PutName(Localization.TYPE, Localization.XOBJECT);
 
@@ -512,7 +511,7 @@ namespace Ralnoria.Pal
                             signature_dict.PutString(Localization.SIGNATURE_TYPE, Latin1Encoding.GetBytes(pm.DictionaryExtraInformations.SignatureType));
                     }
 
-                    SDF.Obj ap_dict = signature_dict.PutDict(Localization.NORMAL_APPERANCE);
+                    SDF.Obj ap_dict = signature_dict.PutDict(Localization.APPEARANCE);
                     SDF.Obj n_stm = ap_dict.PutDict(Localization.NORMAL_STREAM);
                     n_stm.PutName(Localization.FILTER, Localization.ADOBE_PPKLITE);
                 }
@@ -528,19 +527,19 @@ namespace Ralnoria.Pal
                 double imgWidth = imgSignature.GetImageWidth(), imageHeight = imgSignature.GetImageHeight();
                 Element img_element = elementBuilder.CreateImage(imgSignature, 0d, 0d, imgWidth, imageHeight);
                 elementWriter.WritePlacedElement(img_element);
-                SDF.Obj othersDict = elementWriter.End(); // save changes to the current stream
-                othersDict.PutRect(Localization.RECT, 0, 0, imgWidth, imageHeight);
-                othersDict.PutName(Localization.SUBTYPE, Localization.FORM);
-                othersDict.PutName(Localization.TYPE, Localization.XOBJECT);
+                SDF.Obj imageFormDict = elementWriter.End(); // save changes to the current stream
+                imageFormDict.PutRect(Localization.BBOX, 0, 0, imgWidth, imageHeight);
+                imageFormDict.PutName(Localization.SUBTYPE, Localization.FORM);
+                imageFormDict.PutName(Localization.TYPE, Localization.XOBJECT);
 
 
 
                 //then write the background
                 elementWriter.Begin(document);
-                img_element = elementBuilder.CreateForm(othersDict);
+                img_element = elementBuilder.CreateForm(imageFormDict);
                 elementWriter.WritePlacedElement(img_element);
                 SDF.Obj frm_obj = elementWriter.End();
-                frm_obj.PutRect(Localization.RECT, 0, 0, imgWidth, imageHeight);
+                frm_obj.PutRect(Localization.BBOX, 0, 0, imgWidth, imageHeight);
                 frm_obj.PutName(Localization.SUBTYPE, Localization.FORM);
                 frm_obj.PutName(Localization.TYPE, Localization.XOBJECT);
 
@@ -596,10 +595,7 @@ namespace Ralnoria.Pal
             // configuration, which must be the algorithm used to compute that hash.
             finalizationConfiguration.Signature = signer.SignDataByHash(processingResult.Hash, processConfiguration.SignatureConfigurationCertificate.HashAlgorithm);
             //finalization signature configuration
-            byte[] signedDocument = new DynamicSignatureManager().FinalizeSignature(finalizationConfiguration);
-
-
-            return signedDocument;
+            return new DynamicSignatureManager().FinalizeSignature(finalizationConfiguration);
         }
 
         #endregion Embedded signature
@@ -689,14 +685,14 @@ namespace Ralnoria.Pal
             // this signature as the certification signature.
             SDF.Obj catalog_root = document.GetRoot();
             SDF.Obj catalog_root_perms = catalog_root.PutDict(Localization.PERMS);
-            catalog_root_perms.Put(Localization.DOCMPD, sigDict);
+            catalog_root_perms.Put(Localization.DOCMDP, sigDict);
 
             //setup reference for the signature
             SDF.Obj catalog_sig_perms_ref = sigDict.PutArray(Localization.REFERENCE);
             // The signature reference dictionary names the transform method and carries the
             // transform parameters that hold the permission level.
             SDF.Obj catalog_sig_ref = catalog_sig_perms_ref.PushBackDict();
-            catalog_sig_ref.PutName(Localization.TRANSFORM_METHOD, Localization.DOCMPD);
+            catalog_sig_ref.PutName(Localization.TRANSFORM_METHOD, Localization.DOCMDP);
             catalog_sig_ref.PutName(Localization.TYPE, Localization.SIG_REF);
             SDF.Obj transform_params = catalog_sig_ref.PutDict(Localization.TRANSFORM_PARAMS);
             // The permission level is 3 when changes after certification are allowed and 1
@@ -704,7 +700,7 @@ namespace Ralnoria.Pal
             // and annotations.
             transform_params.PutNumber(Localization.PERMS_P, pm.AllowChangesToDocumentAfterCertification == true ? 3 : 1);
             transform_params.PutName(Localization.TYPE, Localization.TRANSFORM_PARAMS);
-            transform_params.PutName(Localization.PERMISSIONS, Localization.P);
+            transform_params.PutName(Localization.VERSION, Localization.DOCMDP_VERSION);
         }
         #endregion
 
@@ -916,9 +912,9 @@ namespace Ralnoria.Pal
                            
                             processConfiguration.SignatureConfigurationCertificate.CertificateChainOcspResponses = new List<byte[]>();
 
-                            foreach (var X509Certificate2Chain in certificatesChain)
+                            foreach (var chainCertificate in certificatesChain)
                             {
-                                byte[] ocsp = GetOcspFromCertificate(signingCertificate, X509Certificate2Chain);
+                                byte[] ocsp = GetOcspFromCertificate(signingCertificate, chainCertificate);
                                 processConfiguration.SignatureConfigurationCertificate.CertificateChainOcspResponses.Add(ocsp);
 
                             }
@@ -972,12 +968,11 @@ namespace Ralnoria.Pal
 
             // A document timestamp is appended using SHA-256 both for the request and for the
             // document digest; the result is the new PDF bytes.
-            byte[] timestamped = new DynamicSignatureManager().AddDocumentTimestamp(documentContent, string.Empty, new SignatureTimestampConfiguration()
+            return new DynamicSignatureManager().AddDocumentTimestamp(documentContent, string.Empty, new SignatureTimestampConfiguration()
             {
                 HashAlgorithm = Digest.DigestAlgorithms.Sha256,
                 TimestampRequester = timestampRequester
             }, Digest.DigestAlgorithms.Sha256);
-            return timestamped;
 
         }
         #endregion Timestamping documents
@@ -1004,10 +999,10 @@ namespace Ralnoria.Pal
         /// </summary>
         byte[] GetOcspFromCertificate(X509Certificate2 certificate, X509Certificate2 issuer)
         {
-            var assert = new CertificateHelper(certificate);
+            var certificateHelper = new CertificateHelper(certificate);
 
 
-            return CertificateRevocationChecker.DownloadOcsp(assert, new CertificateHelper(issuer), CertificateRevocationChecker.GetOcspDistributionPoints(assert)[0], 7000, null);
+            return CertificateRevocationChecker.DownloadOcsp(certificateHelper, new CertificateHelper(issuer), CertificateRevocationChecker.GetOcspDistributionPoints(certificateHelper)[0], 7000, null);
 
         }
 
@@ -1024,8 +1019,7 @@ namespace Ralnoria.Pal
         {
             // Saving is delegated to DocumentUtilities so all signing paths share one save
             // behaviour.
-            byte[] raw = new DocumentUtilities().Save(doc);
-            return raw;
+            return new DocumentUtilities().Save(doc);
         }
 
 
