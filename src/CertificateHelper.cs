@@ -137,7 +137,7 @@ namespace Ralnoria.Pal
 
         public bool IsSelfSigned()
         {
-            return _IsSelfSigned(this._bcCertificate, this._bcCertificate);
+            return _IsSignedBy(this._bcCertificate, this._bcCertificate);
         }
 
         /// <summary>
@@ -145,7 +145,7 @@ namespace Ralnoria.Pal
         /// </summary>
         /// <param name="toCheck"></param>
         /// <param name="validatingCert"></param>
-        private static bool _IsSelfSigned(X509Certificate toCheck, X509Certificate validatingCert)
+        private static bool _IsSignedBy(X509Certificate toCheck, X509Certificate validatingCert)
         {
             try
             {
@@ -174,9 +174,9 @@ namespace Ralnoria.Pal
         }
 
 
-        private bool _IsSelfSigned(X509Certificate toCheck, X509Certificate2 validatingCert)
+        private bool _IsSignedBy(X509Certificate toCheck, X509Certificate2 validatingCert)
         {
-            return _IsSelfSigned(toCheck, _parser.ReadCertificate(validatingCert.RawData));
+            return _IsSignedBy(toCheck, _parser.ReadCertificate(validatingCert.RawData));
         }
 
         /// <summary>
@@ -264,7 +264,7 @@ namespace Ralnoria.Pal
             foreach (X509Certificate2 cert in rootCertificates)
             {
                 string serialNumber = cert.GetSerialNumberString();
-                if (authorityKeyIdentifier.Equals(serialNumber, StringComparison.CurrentCultureIgnoreCase) && this._IsSelfSigned(_bcCertificate, cert))
+                if (authorityKeyIdentifier.Equals(serialNumber, StringComparison.CurrentCultureIgnoreCase) && this._IsSignedBy(_bcCertificate, cert))
                 {
                     rootCert = cert;
                     break;
@@ -305,8 +305,8 @@ namespace Ralnoria.Pal
 
                         if (!String.IsNullOrEmpty(authorityKeyIdentifier))
                         {
-                            int pos2 = keyIdentifier.IndexOf(authorityKeyIdentifier);
-                            if (pos2 > -1 && this._IsSelfSigned(_bcCertificate, cert))
+                            int keyIdPosition = keyIdentifier.IndexOf(authorityKeyIdentifier);
+                            if (keyIdPosition > -1 && this._IsSignedBy(_bcCertificate, cert))
                             {
                                 rootCert = cert;
                                 break;
@@ -323,7 +323,7 @@ namespace Ralnoria.Pal
 
                 foreach (X509Certificate2 cert in rootCertificates)
                 {
-                    if (authorityKeyIdentifier.Equals(cert.Subject.ToLower()) && this._IsSelfSigned(_bcCertificate, cert))
+                    if (authorityKeyIdentifier.Equals(cert.Subject.ToLower()) && this._IsSignedBy(_bcCertificate, cert))
                     {
                         rootCert = cert;
                         break;
@@ -340,7 +340,7 @@ namespace Ralnoria.Pal
                 {
                     string rawSubject = cert.Subject;
 
-                    if (rawIssuer.Equals(rawSubject, StringComparison.InvariantCultureIgnoreCase) && this._IsSelfSigned(_bcCertificate, cert))
+                    if (rawIssuer.Equals(rawSubject, StringComparison.InvariantCultureIgnoreCase) && this._IsSignedBy(_bcCertificate, cert))
                     {
                         rootCert = cert;
                         break;

@@ -55,14 +55,14 @@ namespace Ralnoria.Pal
         /// <summary>
         /// Matches an exact string in a string array.
         /// </summary>
-        /// <param name="a">string to look for</param>
-        /// <param name="b">array of strings (to search)</param>
+        /// <param name="value">string to look for</param>
+        /// <param name="array">array of strings (to search)</param>
         /// <returns>true if string is found in array</returns>
-        private bool _IsStringInArray(string a, string[] b)
+        private bool _IsStringInArray(string value, string[] array)
         {
-            foreach (string item in b)
+            foreach (string item in array)
             {
-                if (a.ToLower() == item.ToLower())
+                if (value.ToLower() == item.ToLower())
                 {
                     return true;
                 }
