@@ -31,8 +31,7 @@ public static class CertificateRevocationChecker {
     public static byte[] DownloadCrl(string crlDistributionPoint, int timeout, IWebProxy proxy)
     {
         // Only the first element of the downloaded result is returned.
-        var crl = new CrlDownloader().Download(crlDistributionPoint, timeout, proxy)[0];
-        return crl;
+        return new CrlDownloader().Download(crlDistributionPoint, timeout, proxy)[0];
     }
 
     /// <summary>
@@ -43,8 +42,7 @@ public static class CertificateRevocationChecker {
         // create a CRL
         var parser = new X509CrlParser();
 
-        var crl = parser.ReadCrl(crlData);
-        return crl;
+        return parser.ReadCrl(crlData);
     }
 
     /// <summary>
@@ -72,8 +70,7 @@ public static class CertificateRevocationChecker {
         if (crl.NextUpdate != null) validUntil = crl.NextUpdate.Value;
 
         // A CRL lookup gives only Revoked or Good, never Unknown.
-        var status = crl.IsRevoked(certificate.X509CertificateBc) ? CertificateStatus.Revoked : CertificateStatus.Good;
-        return status;
+        return crl.IsRevoked(certificate.X509CertificateBc) ? CertificateStatus.Revoked : CertificateStatus.Good;
     }
 
     /// <summary>
@@ -95,8 +92,8 @@ public static class CertificateRevocationChecker {
 
         var crldpExtOctets = crldpExt.GetOctets();
         using ( var oct = new Asn1InputStream(crldpExtOctets)) {
-            var obj2 = oct.ReadObject();
-            var crldp = CrlDistPoint.GetInstance(obj2);
+            var extensionObject = oct.ReadObject();
+            var crldp = CrlDistPoint.GetInstance(extensionObject);
             foreach (var dp in crldp.GetDistributionPoints()) {
                 // PointType 0 is fullName. Points that use nameRelativeToCRLIssuer, or have no
                 // name at all, are skipped.
@@ -129,9 +126,8 @@ public static class CertificateRevocationChecker {
         if (rootCertificate == null) throw new ArgumentException($" {nameof(rootCertificate)} can't be null");
 
         // Returns the raw response bytes; ParseOcsp turns them into an OcspResp.
-        var response = new OcspClient().Query(ocspDistributionPoint, timeout, proxy,
+        return new OcspClient().Query(ocspDistributionPoint, timeout, proxy,
             certificate.X509CertificateBc, rootCertificate.X509CertificateBc);
-        return response;
     }
 
     /// <summary>
@@ -140,8 +136,7 @@ public static class CertificateRevocationChecker {
     public static OcspResp ParseOcsp(byte[] ocspData)
     {
         // The constructor parses the DER bytes and throws on malformed input.
-        var resp = new OcspResp(ocspData);
-        return resp;
+        return new OcspResp(ocspData);
     }
 
     /// <summary>
@@ -151,7 +146,7 @@ public static class CertificateRevocationChecker {
     {
         // This is the status of the whole response, not the certificate; for example, a tryLater
         // or unauthorized response throws here.
-        if (ocsp.Status != (int)OcspRespStatus.Successful)
+        if (ocsp.Status != OcspRespStatus.Successful)
             throw new ApplicationException($"Bad ocsp status: {ocsp.Status}");
 
         // The cast assumes a basic OCSP response.
@@ -189,21 +184,21 @@ public static class CertificateRevocationChecker {
     /// </summary>
     public static List<X509Certificate2> GetOcspSigningCertificateChain(OcspResp ocsp)
     {
-        if (ocsp.Status != (int)OcspRespStatus.Successful)
+        if (ocsp.Status != OcspRespStatus.Successful)
             throw new ApplicationException($"Bad ocsp status: {ocsp.Status}");
 
-        var certs2 = new List<X509Certificate2>();
+        var certificates = new List<X509Certificate2>();
         var response = (BasicOcspResp)ocsp.GetResponseObject();
         var certs = response.GetCerts();
         // When the response embeds no certificates, an empty list is returned and the signature is
         // not checked.
-        if (certs == null || certs.Length < 1) return certs2;
+        if (certs == null || certs.Length < 1) return certificates;
 
         // Each BouncyCastle certificate is converted through its DER encoding.
-        foreach (var sigCert in certs) certs2.Add(CertificateHelper.ParseCertificate(sigCert.GetEncoded()));
+        foreach (var sigCert in certs) certificates.Add(CertificateHelper.ParseCertificate(sigCert.GetEncoded()));
 
         // build chain
-        var chain = CertificateHelper.BuildCertificateChain(certs2);
+        var chain = CertificateHelper.BuildCertificateChain(certificates);
 
         // check if OCSP response is signed by the first certificate of the chain
         var valid = response.Verify(new CertificateHelper(chain.First!.Value).X509CertificateBc.GetPublicKey());
@@ -212,7 +207,7 @@ public static class CertificateRevocationChecker {
         if (!valid) throw new ApplicationException("The ocsp response signature is not valid!");
 
         // The certificates are returned in the order the response listed them, not in chain order.
-        return certs2;
+        return certificates;
     }
 
     /// <summary>
@@ -231,8 +226,8 @@ public static class CertificateRevocationChecker {
 
         var ocspExtOctets = ocspExt.GetOctets();
         using ( var oct = new Asn1InputStream(ocspExtOctets) ) {
-            var obj2 = oct.ReadObject();
-            var authorityInformationAccess = AuthorityInformationAccess.GetInstance(obj2);
+            var extensionObject = oct.ReadObject();
+            var authorityInformationAccess = AuthorityInformationAccess.GetInstance(extensionObject);
             foreach (var accessDescription in authorityInformationAccess.GetAccessDescriptions()) {
                 // Entries that are not an OCSP-method URI are skipped, for example a caIssuers URI
                 // or an OCSP entry given as a directory name.
