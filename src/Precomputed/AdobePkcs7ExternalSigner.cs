@@ -54,8 +54,7 @@ namespace Ralnoria.Pal.Precomputed
         {
             // The hash bytes are wrapped in a ByteContentProcessable so PrepareDocument receives
             // them as its content. Its result is returned unchanged.
-            var hashingByteArrayOutput = this.PrepareDocument(new ByteContentProcessable(hash), configuration);
-            return hashingByteArrayOutput;
+            return this.PrepareDocument(new ByteContentProcessable(hash), configuration);
         }
     }
 }

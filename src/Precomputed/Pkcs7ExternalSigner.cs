@@ -138,7 +138,7 @@ public class Pkcs7ExternalSigner : IPkcs7Signer
             var encodableIssuer = new SignerIdentifier(issuerSerial);
 
             //new signerinfo, that contains the signature
-            var newSignerinfo2 = new Org.BouncyCastle.Asn1.Cms.SignerInfo(
+            var newSignerInfo = new Org.BouncyCastle.Asn1.Cms.SignerInfo(
                 encodableIssuer,
                 sigSignerinfo.DigestAlgorithm,
                 sigSignerinfo.AuthenticatedAttributes,
@@ -148,7 +148,7 @@ public class Pkcs7ExternalSigner : IPkcs7Signer
 
             var dummySignedData = SignedData.GetInstance(DummyCms.ContentInfo.Content);
             var newSigner = new CmsSignedData(DummyCms.SignedContent, new ContentInfo(CmsObjectIdentifiers.SignedData, new SignedData(dummySignedData.DigestAlgorithms,
-                dummySignedData.EncapContentInfo, dummySignedData.Certificates, dummySignedData.CRLs, new DerSet(newSignerinfo2)))).GetSignerInfos().GetSigners().Cast<SignerInformation>().First();
+                dummySignedData.EncapContentInfo, dummySignedData.Certificates, dummySignedData.CRLs, new DerSet(newSignerInfo)))).GetSignerInfos().GetSigners().Cast<SignerInformation>().First();
 
             // Timestamping runs after the real signature is in place, so whatever it derives from
             // the signer sees the final value.
@@ -186,8 +186,7 @@ public class Pkcs7ExternalSigner : IPkcs7Signer
         //add both certificates
         newSignedData = Org.BouncyCastle.Cms.CmsSignedData.ReplaceCertificatesAndCrls(newSignedData, newCertList, null, null);
 
-        var signed = IPkcs7Signer.EncodeSignedCms(newSignedData);
-        return signed;
+        return IPkcs7Signer.EncodeSignedCms(newSignedData);
     }
 
     /// <summary>
@@ -234,8 +233,7 @@ public class Pkcs7ExternalSigner : IPkcs7Signer
 
         // FinalizePreparing sets Prepared and HashToSign, so it must run after DummyCms has been
         // built.
-        var hash = FinalizePreparing();
-        return hash;
+        return FinalizePreparing();
     }
 
     /// <summary>
@@ -251,29 +249,28 @@ public class Pkcs7ExternalSigner : IPkcs7Signer
         // FinalizeSignature sets it again on the instance that finalizes.
         SignatureAlgorithm = IPkcs7Signer.MapSignatureAlgorithms(configuration.HashAlgorithm);
 
-        var hash = PrepareDocument(new CmsProcessableByteArray(data), configuration);
-        return hash;
+        return PrepareDocument(new CmsProcessableByteArray(data), configuration);
     }
 
     protected byte[] FinalizePreparing()
     {
-        // If DummyCms has no signers, D stays null and null is stored as HashToSign.
-        byte[] D = null;
+        // If DummyCms has no signers, hash stays null and null is stored as HashToSign.
+        byte[] hash = null;
         foreach (SignerInformation signer in DummyCms.GetSignerInfos().GetSigners())
         {
             // When signed attributes are present, a CMS signature covers their DER encoding, so
             // this digest is the value the external signer must sign.
-            var reps = signer.GetEncodedSignedAttributes();
+            var encodedSignedAttributes = signer.GetEncodedSignedAttributes();
 
             //hash the encoded content
-            var dig = DigestUtilities.GetDigest(signer.DigestAlgOid);
-            dig.BlockUpdate(reps, 0, reps.Length);
-            D = DigestUtilities.DoFinal(dig);
+            var digest = DigestUtilities.GetDigest(signer.DigestAlgOid);
+            digest.BlockUpdate(encodedSignedAttributes, 0, encodedSignedAttributes.Length);
+            hash = DigestUtilities.DoFinal(digest);
         }
 
         Prepared = true;
-        HashToSign = D;
-        return D;
+        HashToSign = hash;
+        return hash;
     }
 
     /// <summary>
@@ -290,15 +287,13 @@ public class Pkcs7ExternalSigner : IPkcs7Signer
         var externalSigner = new Pkcs7ExternalSigner();
         var hash = externalSigner.PrepareDocument(new CmsProcessableByteArray(data), configuration);
 
-        var preparationRreturn = new CmsPreparationResult
+        return new CmsPreparationResult
         {
             Hash = hash,
             PreparedCms = externalSigner.GetPreparedCms(),
             SigningCertificate = configuration.SigningCertificate,
             HashAlgorithm = configuration.HashAlgorithm
         };
-
-        return preparationRreturn;
     }
 
     /// <summary>
@@ -313,7 +308,7 @@ public class Pkcs7ExternalSigner : IPkcs7Signer
     {
         // Restores the prepare-round state into a new instance; the configuration gets only the
         // chain and signing certificate, which is all FinalizeDocument reads from it.
-        var ecdsa = new Pkcs7ExternalSigner
+        var externalSigner = new Pkcs7ExternalSigner
         {
             DummyCms = new CmsSignedData(preparationResult.PreparedCms),
             Prepared = true,
@@ -327,8 +322,7 @@ public class Pkcs7ExternalSigner : IPkcs7Signer
             SignatureAlgorithm = IPkcs7Signer.MapSignatureAlgorithms(preparationResult.HashAlgorithm)
         };
 
-        var returnResult = ecdsa.FinalizeDocument(signature, timestampConfiguration);
-        return returnResult;
+        return externalSigner.FinalizeDocument(signature, timestampConfiguration);
     }
 
     /// <summary>
@@ -353,16 +347,14 @@ public class Pkcs7ExternalSigner : IPkcs7Signer
             signatureExistingSignedData = memStream.ToArray();
         }
 
-        var preparationResult = PrepareSignature(signatureExistingSignedData, configuration);
-        return preparationResult;
+        return PrepareSignature(signatureExistingSignedData, configuration);
     }
 
     public byte[] GetPreparedCms()
     {
         // Encodes the dummy container, including its placeholder signature; needs a prior
         // PrepareDocument so that DummyCms is set.
-        var data = DummyCms.GetEncoded();
-        return data;
+        return DummyCms.GetEncoded();
     }
 
     /// <summary>
@@ -379,8 +371,7 @@ public class Pkcs7ExternalSigner : IPkcs7Signer
         // The new container is complete before merging, so its signer already holds the real
         // signature and the optional timestamp.
         var newCms = FinalizeSignature(preparationResult, signature, rootCertificates, timestampConfiguration);
-        var encoded = MergeCms(originalCms, newCms);
-        return encoded;
+        return MergeCms(originalCms, newCms);
     }
 
     /// <summary>
@@ -395,10 +386,10 @@ public class Pkcs7ExternalSigner : IPkcs7Signer
 
     private static byte[] MergeCms(byte[] originalCmsSignedData, byte[] newCmsSignedData)
     {
-        // cmsContainer1 is the original and becomes the base of the result, so its content and
+        // originalContainer becomes the base of the result, so its content and
         // CRLs are kept.
-        var cmsContainer1 = new CmsSignedData(originalCmsSignedData);
-        var cmsContainer2 = new CmsSignedData(newCmsSignedData);
+        var originalContainer = new CmsSignedData(originalCmsSignedData);
+        var newContainer = new CmsSignedData(newCmsSignedData);
 
         var listStruct = new SignerCollection
         {
@@ -408,21 +399,20 @@ public class Pkcs7ExternalSigner : IPkcs7Signer
 
         // The new container is read first, so its signer and certificates come before the existing
         // ones; duplicate certificates across both containers are not removed.
-        MergeSignature(cmsContainer2, ref listStruct);
-        MergeSignature(cmsContainer1, ref listStruct);
+        MergeSignature(newContainer, ref listStruct);
+        MergeSignature(originalContainer, ref listStruct);
 
         var newSignerStore = new SignerInformationStore(listStruct.Signers);
-        var signedData = CmsSignedData.ReplaceSigners(cmsContainer1, newSignerStore);
+        var signedData = CmsSignedData.ReplaceSigners(originalContainer, newSignerStore);
         // The merged certificate list replaces both containers' certificates, while the CRLs are
         // taken from the original container only.
         var newCertList = X509StoreFactory.Create("CERTIFICATE/COLLECTION",
             new X509CollectionStoreParameters(listStruct.Certificates));
 
         //add both certificates
-        signedData = CmsSignedData.ReplaceCertificatesAndCrls(signedData, newCertList, cmsContainer1.GetCrls("Collection"), null);
+        signedData = CmsSignedData.ReplaceCertificatesAndCrls(signedData, newCertList, originalContainer.GetCrls("Collection"), null);
 
-        var encoded = signedData.GetEncoded();
-        return encoded;
+        return signedData.GetEncoded();
     }
 
     private static void MergeSignature(CmsSignedData cms, ref SignerCollection signers)
