@@ -47,9 +47,8 @@ public class RsaSigner : AsymmetricSigner
     {
         RsaKeyParameters key = (RsaKeyParameters)Certificate.GetPublicKey();
         int bitLength = key.Modulus.BitLength;
-        int size = bitLength;
 
-        return size;
+        return bitLength;
     }
 
     /// <summary>

@@ -27,82 +27,70 @@ namespace Ralnoria.Pal.Precomputed
         {
             get
             {
-                bool isEmpty = Width == 0.0 && Height == 0.0;
-                return isEmpty;
+                return Width == 0.0 && Height == 0.0;
             }
         }
         public double Width { get; set; }
         public double Height { get; set; }
         public static Ralnoria.Pal.Precomputed.SizeD operator +(Ralnoria.Pal.Precomputed.SizeD sz1, Ralnoria.Pal.Precomputed.SizeD sz2)
         {
-            Ralnoria.Pal.Precomputed.SizeD sum = Add(sz1, sz2);
-            return sum;
+            return Add(sz1, sz2);
         }
         public static Ralnoria.Pal.Precomputed.SizeD operator -(Ralnoria.Pal.Precomputed.SizeD sz1, Ralnoria.Pal.Precomputed.SizeD sz2)
         {
-            Ralnoria.Pal.Precomputed.SizeD difference = Subtract(sz1, sz2);
-            return difference;
+            return Subtract(sz1, sz2);
         }
         public static bool operator ==(Ralnoria.Pal.Precomputed.SizeD sz1, Ralnoria.Pal.Precomputed.SizeD sz2)
         {
-            bool equal = sz1.Width == sz2.Width && sz1.Height == sz2.Height;
-            return equal;
+            return sz1.Width == sz2.Width && sz1.Height == sz2.Height;
         }
         public static bool operator !=(Ralnoria.Pal.Precomputed.SizeD sz1, Ralnoria.Pal.Precomputed.SizeD sz2)
         {
-            bool notEqual = !(sz1 == sz2);
-            return notEqual;
+            return !(sz1 == sz2);
         }
         public static explicit operator Ralnoria.Pal.Precomputed.PointD(Ralnoria.Pal.Precomputed.SizeD size)
         {
-            Ralnoria.Pal.Precomputed.PointD point = new Ralnoria.Pal.Precomputed.PointD(size.Width, size.Height);
-            return point;
+            return new Ralnoria.Pal.Precomputed.PointD(size.Width, size.Height);
         }
         public static Ralnoria.Pal.Precomputed.SizeD Add(Ralnoria.Pal.Precomputed.SizeD sz1, Ralnoria.Pal.Precomputed.SizeD sz2)
         {
-            Ralnoria.Pal.Precomputed.SizeD sum = new Ralnoria.Pal.Precomputed.SizeD(sz1.Width + sz2.Width, sz1.Height + sz2.Height);
-            return sum;
+            return new Ralnoria.Pal.Precomputed.SizeD(sz1.Width + sz2.Width, sz1.Height + sz2.Height);
         }
         public static Ralnoria.Pal.Precomputed.SizeD Subtract(Ralnoria.Pal.Precomputed.SizeD sz1, Ralnoria.Pal.Precomputed.SizeD sz2)
         {
-            Ralnoria.Pal.Precomputed.SizeD difference = new Ralnoria.Pal.Precomputed.SizeD(sz1.Width - sz2.Width, sz1.Height - sz2.Height);
-            return difference;
+            return new Ralnoria.Pal.Precomputed.SizeD(sz1.Width - sz2.Width, sz1.Height - sz2.Height);
         }
         public override bool Equals(object? obj)
         {
-            bool notSizeD = !(obj is Ralnoria.Pal.Precomputed.SizeD);
             bool result;
-            if (notSizeD)
+            if (!(obj is Ralnoria.Pal.Precomputed.SizeD))
             {
                 result = false;
             }
             else
             {
-                Ralnoria.Pal.Precomputed.SizeD other = (Ralnoria.Pal.Precomputed.SizeD)((object)obj);
+                Ralnoria.Pal.Precomputed.SizeD other = (Ralnoria.Pal.Precomputed.SizeD)obj;
                 result = other.Width == Width
                     && other.Height == Height
-                    && ((object)other).GetType().Equals(((object)this).GetType());
+                    && other.GetType().Equals(GetType());
             }
             return result;
         }
         public override int GetHashCode()
         {
-            int hashCode = base.GetHashCode();
-            return hashCode;
+            return base.GetHashCode();
         }
         public Ralnoria.Pal.Precomputed.PointD ToPointD()
         {
-            Ralnoria.Pal.Precomputed.PointD point = (Ralnoria.Pal.Precomputed.PointD)this;
-            return point;
+            return (Ralnoria.Pal.Precomputed.PointD)this;
         }
         public override string ToString()
         {
-            string text = StringCache.fx(914040054)
+            return StringCache.fx(914040054)
                 + Width.ToString(System.Globalization.CultureInfo.CurrentCulture)
                 + StringCache.fx(914040036)
                 + Height.ToString(System.Globalization.CultureInfo.CurrentCulture)
                 + StringCache.fx(914039128);
-            return text;
         }
     }
 }

@@ -8,8 +8,7 @@ namespace Ralnoria.Pal.Precomputed
         public string GetHashAlgorithmOid(byte[] asn1TimestampResponseData)
         {
             Org.BouncyCastle.Tsp.TimeStampResponse? response;
-            bool dataMissing = asn1TimestampResponseData == null;
-            if (dataMissing)
+            if (asn1TimestampResponseData == null)
             {
                 throw new System.ArgumentNullException(StringCache.fx(914040020));
             }
@@ -22,23 +21,20 @@ namespace Ralnoria.Pal.Precomputed
             {
                 throw new System.ArgumentException(StringCache.fx(914040031), StringCache.fx(914039841), e);
             }
-            bool infoMissing = (object?)response == null
+            if ((object?)response == null
                 || (object?)response.TimeStampToken == null
-                || (object?)response.TimeStampToken.TimeStampInfo == null;
-            if (infoMissing)
+                || (object?)response.TimeStampToken.TimeStampInfo == null)
             {
                 throw new System.ArgumentNullException(
                     StringCache.fx(914039852),
                     StringCache.fx(914040031));
             }
-            string oid = response.TimeStampToken.TimeStampInfo.MessageImprintAlgOid;
-            return oid;
+            return response.TimeStampToken.TimeStampInfo.MessageImprintAlgOid;
         }
         public string GetHashAlgorithmOidFromToken(byte[] asn1TimestampTokenData)
         {
             Org.BouncyCastle.Tsp.TimeStampToken? token;
-            bool dataMissing = asn1TimestampTokenData == null;
-            if (dataMissing)
+            if (asn1TimestampTokenData == null)
             {
                 throw new System.ArgumentNullException(StringCache.fx(914039831));
             }
@@ -67,22 +63,19 @@ namespace Ralnoria.Pal.Precomputed
                         e);
                 }
             }
-            bool infoMissing = (object?)token == null
-                || (object?)token.TimeStampInfo == null;
-            if (infoMissing)
+            if ((object?)token == null
+                || (object?)token.TimeStampInfo == null)
             {
                 throw new System.ArgumentNullException(
                     StringCache.fx(914039912),
                     StringCache.fx(914040031));
             }
-            string oid = token.TimeStampInfo.MessageImprintAlgOid;
-            return oid;
+            return token.TimeStampInfo.MessageImprintAlgOid;
         }
         public byte[] GetTimestampTokenFromTimestampResponse(byte[] asn1TimestampResponseData)
         {
             Org.BouncyCastle.Tsp.TimeStampResponse? response;
-            bool dataMissing = asn1TimestampResponseData == null;
-            if (dataMissing)
+            if (asn1TimestampResponseData == null)
             {
                 throw new System.ArgumentNullException(StringCache.fx(914039891));
             }
@@ -97,28 +90,24 @@ namespace Ralnoria.Pal.Precomputed
                     StringCache.fx(914039902),
                     StringCache.fx(914040031));
             }
-            bool infoMissing = (object?)response == null
+            if ((object?)response == null
                 || (object?)response.TimeStampToken == null
-                || (object?)response.TimeStampToken.TimeStampInfo == null;
-            if (infoMissing)
+                || (object?)response.TimeStampToken.TimeStampInfo == null)
             {
                 throw new System.ArgumentNullException(
                     StringCache.fx(914039881),
                     StringCache.fx(914040031));
             }
-            byte[] encodedToken = response.TimeStampToken.GetEncoded();
-            return encodedToken;
+            return response.TimeStampToken.GetEncoded();
         }
         public Ralnoria.Pal.Precomputed.ValidateTimeResult VerifyTimeStamp(byte[] hashValue, byte[] asn1TimestampResponseData, System.Security.Cryptography.X509Certificates.X509Certificate2? tmcCertificate = null)
         {
             Ralnoria.Pal.Precomputed.ValidateTimeResult result;
-            bool hashMissing = hashValue == null;
-            if (hashMissing)
+            if (hashValue == null)
             {
                 throw new System.ArgumentNullException(StringCache.fx(914037684));
             }
-            bool dataMissing = asn1TimestampResponseData == null;
-            if (dataMissing)
+            if (asn1TimestampResponseData == null)
             {
                 throw new System.ArgumentNullException(StringCache.fx(914037695));
             }
@@ -134,10 +123,9 @@ namespace Ralnoria.Pal.Precomputed
                     StringCache.fx(914037674),
                     StringCache.fx(914040031));
             }
-            bool infoMissing = (object?)response == null
+            if ((object?)response == null
                 || (object?)response.TimeStampToken == null
-                || (object?)response.TimeStampToken.TimeStampInfo == null;
-            if (infoMissing)
+                || (object?)response.TimeStampToken.TimeStampInfo == null)
             {
                 throw new System.ArgumentNullException(
                     StringCache.fx(914037653),
@@ -147,24 +135,21 @@ namespace Ralnoria.Pal.Precomputed
                 response.TimeStampToken.TimeStampInfo.GenTime,
                 Ralnoria.Pal.Precomputed.TimestampStatus.Unknown,
                 Ralnoria.Pal.Precomputed.TimestampErrors.None);
-            bool hashMismatch = !BytesEqual(
+            if (!BytesEqual(
                 hashValue,
-                response.TimeStampToken.TimeStampInfo.TstInfo.MessageImprint.GetHashedMessage());
-            if (hashMismatch)
+                response.TimeStampToken.TimeStampInfo.TstInfo.MessageImprint.GetHashedMessage()))
             {
                 result.ErrorCode = Ralnoria.Pal.Precomputed.TimestampErrors.DocumentBindingFailed;
                 return result;
             }
-            bool statusInvalid = response.Status != 0 && response.Status != 1;
-            if (statusInvalid)
+            if (response.Status != 0 && response.Status != 1)
             {
                 result.ErrorCode = Ralnoria.Pal.Precomputed.TimestampErrors.TimeStampStatusInvalid;
                 return result;
             }
             result.TimeServerSigningCertificate = GetSigningCertificate(
                 response.TimeStampToken);
-            bool certificateMissing = result.TimeServerSigningCertificate == null;
-            if (certificateMissing)
+            if (result.TimeServerSigningCertificate == null)
             {
                 result.Notice = Ralnoria.Pal.Precomputed.TimestampNotices.TimestampCertUnknown;
                 return result;
@@ -180,15 +165,13 @@ namespace Ralnoria.Pal.Precomputed
                 result.ErrorCause = e;
                 return result;
             }
-            bool hasTmcCertificate = tmcCertificate != null;
-            if (hasTmcCertificate)
+            if (tmcCertificate != null)
             {
                 Ralnoria.Pal.Precomputed.TimestampErrors tmcError = ValidateTsmcAttributeCertificate(
                     response,
                     tmcCertificate,
                     response.TimeStampToken.TimeStampInfo.GenTime);
-                bool tmcFailed = tmcError != Ralnoria.Pal.Precomputed.TimestampErrors.None;
-                if (tmcFailed)
+                if (tmcError != Ralnoria.Pal.Precomputed.TimestampErrors.None)
                 {
                     result.ErrorCode = tmcError;
                     return result;
@@ -200,13 +183,11 @@ namespace Ralnoria.Pal.Precomputed
         public Ralnoria.Pal.Precomputed.ValidateTimeResult VerifyTimeStampToken(byte[] hashValue, byte[] asn1TimestampTokenData)
         {
             Ralnoria.Pal.Precomputed.ValidateTimeResult result;
-            bool hashMissing = hashValue == null;
-            if (hashMissing)
+            if (hashValue == null)
             {
                 throw new System.ArgumentNullException(StringCache.fx(914037632));
             }
-            bool dataMissing = asn1TimestampTokenData == null;
-            if (dataMissing)
+            if (asn1TimestampTokenData == null)
             {
                 throw new System.ArgumentNullException(StringCache.fx(914037643));
             }
@@ -235,9 +216,8 @@ namespace Ralnoria.Pal.Precomputed
                         StringCache.fx(914040031));
                 }
             }
-            bool infoMissing = (object?)token == null
-                || (object?)token.TimeStampInfo == null;
-            if (infoMissing)
+            if ((object?)token == null
+                || (object?)token.TimeStampInfo == null)
             {
                 throw new System.ArgumentNullException(
                     StringCache.fx(914037729),
@@ -248,10 +228,9 @@ namespace Ralnoria.Pal.Precomputed
                 Ralnoria.Pal.Precomputed.TimestampStatus.TrustedTime,
                 Ralnoria.Pal.Precomputed.TimestampErrors.None);
             string tsaName = string.Empty;
-            bool hasTsaName = (object?)token.TimeStampInfo != null &&
+            if ((object?)token.TimeStampInfo != null &&
                 (object?)token.TimeStampInfo.Tsa != null &&
-                (object?)token.TimeStampInfo.Tsa.Name != null;
-            if (hasTsaName)
+                (object?)token.TimeStampInfo.Tsa.Name != null)
             {
                 tsaName = token.TimeStampInfo.Tsa.Name.ToString()!;
             }
@@ -260,10 +239,9 @@ namespace Ralnoria.Pal.Precomputed
                 null,
                 tsaName);
             result.TimestampInformation.HashAlgOid = token.TimeStampInfo.MessageImprintAlgOid;
-            bool hashMismatch = !BytesEqual(
+            if (!BytesEqual(
                 hashValue,
-                token.TimeStampInfo.TstInfo.MessageImprint.GetHashedMessage());
-            if (hashMismatch)
+                token.TimeStampInfo.TstInfo.MessageImprint.GetHashedMessage()))
             {
                 result.TimeTrustStatus = Ralnoria.Pal.Precomputed.TimestampStatus.Unknown;
                 result.ErrorCode = Ralnoria.Pal.Precomputed.TimestampErrors.DocumentBindingFailed;
@@ -273,8 +251,7 @@ namespace Ralnoria.Pal.Precomputed
                 token);
             result.TimeTrustStatus = Ralnoria.Pal.Precomputed.TimestampStatus.Unknown;
             result.Notice = Ralnoria.Pal.Precomputed.TimestampNotices.TimestampCertUnknown;
-            bool hasCertificate = result.TimeServerSigningCertificate != null;
-            if (hasCertificate)
+            if (result.TimeServerSigningCertificate != null)
             {
                 Org.BouncyCastle.X509.X509Certificate signingCertificate = new Org.BouncyCastle.X509.X509CertificateParser().ReadCertificate(result.TimeServerSigningCertificate.GetRawCertData());
                 try
@@ -295,26 +272,21 @@ namespace Ralnoria.Pal.Precomputed
         {
             System.Collections.ICollection matches = token.GetCertificates(StringCache.fx(914039695)).GetMatches(
                 token.SignerID);
-            bool hasMatches = matches != null && matches.Count > 0;
-            System.Security.Cryptography.X509Certificates.X509Certificate2? certificate;
-            if (hasMatches)
+            if (matches != null && matches.Count > 0)
             {
                 foreach (Org.BouncyCastle.X509.X509Certificate match in matches)
                 {
-                    certificate = Ralnoria.Pal.CertificateHelper.ParseCertificate(match.GetEncoded());
-                    return certificate;
+                    return Ralnoria.Pal.CertificateHelper.ParseCertificate(match.GetEncoded());
                 }
             }
-            certificate = null;
-            return certificate;
+            return null;
         }
         internal static Ralnoria.Pal.Precomputed.ExternalTimestampResponse? BuildExternalTimestampResponse(
             System.Uri serverUri,
             Org.BouncyCastle.Tsp.TimeStampResponse response,
             Org.BouncyCastle.Tsp.TimeStampRequest request)
         {
-            bool statusInvalid = response.Status != 0 && response.Status != 1;
-            if (statusInvalid)
+            if (response.Status != 0 && response.Status != 1)
             {
                 throw new System.Exception(StringCache.fx(914037740) + System.Enum.GetName(
                     typeof(Org.BouncyCastle.Asn1.Cmp.PkiStatus),
@@ -336,7 +308,7 @@ namespace Ralnoria.Pal.Precomputed
                         response.GetEncoded()) + StringCache.fx(914037622),
                     e);
             }
-            Ralnoria.Pal.Precomputed.ExternalTimestampResponse externalResponse = new Ralnoria.Pal.Precomputed.ExternalTimestampResponse
+            return new Ralnoria.Pal.Precomputed.ExternalTimestampResponse
             {
                 TimestampSigningCertificate = signingCertificate,
                 ServerUri = serverUri.ToString(),
@@ -346,7 +318,6 @@ namespace Ralnoria.Pal.Precomputed
                 HashedMessage = response.TimeStampToken.TimeStampInfo.TstInfo.MessageImprint.GetHashedMessage(),
                 StatusString = response.GetStatusString()
             };
-            return externalResponse;
         }
         private Ralnoria.Pal.Precomputed.TimestampErrors ValidateTsmcAttributeCertificate(
             Org.BouncyCastle.Tsp.TimeStampResponse response,
@@ -379,8 +350,7 @@ namespace Ralnoria.Pal.Precomputed
             {
                 return Ralnoria.Pal.Precomputed.TimestampErrors.TimestampTSMC_TACCertificateInvalid;
             }
-            bool invalidAtTime = !attributeCertificate.IsValid(generatedTime);
-            if (invalidAtTime)
+            if (!attributeCertificate.IsValid(generatedTime))
             {
                 return Ralnoria.Pal.Precomputed.TimestampErrors.TimestampTSMC_TACTimeInvalidToTSTime;
             }
@@ -391,15 +361,13 @@ namespace Ralnoria.Pal.Precomputed
         }
         private bool BytesEqual(byte[] expected, byte[] actual)
         {
-            bool lengthDiffers = expected.Length != actual.Length;
-            if (lengthDiffers)
+            if (expected.Length != actual.Length)
             {
                 return false;
             }
             for (int index = 0; index < expected.Length; index++)
             {
-                bool byteDiffers = expected[index] != actual[index];
-                if (byteDiffers)
+                if (expected[index] != actual[index])
                 {
                     return false;
                 }
@@ -408,8 +376,7 @@ namespace Ralnoria.Pal.Precomputed
         }
         private Org.BouncyCastle.Crypto.Parameters.RsaKeyParameters ToRsaKeyParameters(System.Security.Cryptography.AsymmetricAlgorithm key)
         {
-            bool isDsa = key is System.Security.Cryptography.DSACryptoServiceProvider;
-            if (isDsa)
+            if (key is System.Security.Cryptography.DSACryptoServiceProvider)
             {
                 throw new System.Exception(
                     StringCache.fx(914037568));
@@ -438,12 +405,10 @@ namespace Ralnoria.Pal.Precomputed
             Org.BouncyCastle.Math.BigInteger exponent = new Org.BouncyCastle.Math.BigInteger(
                 1,
                 rsa.Exponent);
-            Org.BouncyCastle.Crypto.Parameters.RsaKeyParameters keyParameters = new Org.BouncyCastle.Crypto.Parameters.RsaKeyParameters(
+            return new Org.BouncyCastle.Crypto.Parameters.RsaKeyParameters(
                 false,
                 modulus,
                 exponent);
-            Org.BouncyCastle.Crypto.Parameters.RsaKeyParameters parameters = keyParameters;
-            return parameters;
         }
     }
 }
