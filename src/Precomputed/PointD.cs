@@ -63,9 +63,7 @@ public struct PointD
     public static PointD operator +(PointD pt, Size sz)
     {
         // Forwards to Add; for example, (1.5, 2) + Size(3, 4) gives (4.5, 6).
-        var returnVal = Add(pt, sz);
-
-        return returnVal;
+        return Add(pt, sz);
     }
 
     /// <summary>
@@ -77,9 +75,7 @@ public struct PointD
     public static PointD operator -(PointD pt, Size sz)
     {
         // Forwards to Subtract; for example, (5, 5) - Size(2, 7) gives (3, -2).
-        var returnVal = Subtract(pt, sz);
-
-        return returnVal;
+        return Subtract(pt, sz);
     }
 
     /// <summary>
@@ -92,9 +88,7 @@ public struct PointD
     {
         // SizeF parts are float and widen to double, so a width of 0.1f adds about 0.10000000149,
         // not 0.1.
-        var returnVal = Add(pt, sz);
-
-        return returnVal;
+        return Add(pt, sz);
     }
 
     /// <summary>
@@ -106,9 +100,7 @@ public struct PointD
     public static PointD operator -(PointD pt, SizeF sz)
     {
         // Same float-to-double widening as the SizeF addition.
-        var returnVal = Subtract(pt, sz);
-
-        return returnVal;
+        return Subtract(pt, sz);
     }
 
     /// <summary>
@@ -122,9 +114,7 @@ public struct PointD
     {
         // Exact comparison with no tolerance: -0.0 equals 0.0, and a point with a NaN coordinate
         // is never equal, not even to itself.
-        var returnValue = left.X == right.X && left.Y == right.Y;
-
-        return returnValue;
+        return left.X == right.X && left.Y == right.Y;
     }
 
     /// <summary>
@@ -136,9 +126,7 @@ public struct PointD
     public static bool operator !=(PointD left, PointD right)
     {
         // Defined as the negation of ==, so a point with a NaN coordinate is unequal to itself.
-        var returnVal = !(left == right);
-
-        return returnVal;
+        return !(left == right);
     }
 
     /// <summary>
@@ -150,9 +138,7 @@ public struct PointD
     public static PointD Add(PointD pt, Size sz)
     {
         // Size parts are int and convert to double exactly.
-        var returnVal = new PointD(pt.X + sz.Width, pt.Y + sz.Height);
-
-        return returnVal;
+        return new PointD(pt.X + sz.Width, pt.Y + sz.Height);
     }
 
     /// <summary>
@@ -163,9 +149,7 @@ public struct PointD
     /// <returns>The translated PointD.</returns>
     public static PointD Subtract(PointD pt, Size sz)
     {
-        var returnVal = new PointD(pt.X - sz.Width, pt.Y - sz.Height);
-
-        return returnVal;
+        return new PointD(pt.X - sz.Width, pt.Y - sz.Height);
     }
 
     /// <summary>
@@ -177,9 +161,7 @@ public struct PointD
     public static PointD Add(PointD pt, SizeF sz)
     {
         // Float components are widened before adding, so the result can carry float rounding.
-        var returnVal = new PointD(pt.X + sz.Width, pt.Y + sz.Height);
-
-        return returnVal;
+        return new PointD(pt.X + sz.Width, pt.Y + sz.Height);
     }
 
     /// <summary>
@@ -190,9 +172,7 @@ public struct PointD
     /// <returns>The translated PointD.</returns>
     public static PointD Subtract(PointD pt, SizeF sz)
     {
-        var returnVal = new PointD(pt.X - sz.Width, pt.Y - sz.Height);
-
-        return returnVal;
+        return new PointD(pt.X - sz.Width, pt.Y - sz.Height);
     }
 
     /// <summary>
@@ -218,9 +198,7 @@ public struct PointD
     public override int GetHashCode()
     {
         // Delegates to the ValueType default rather than combining X and Y explicitly.
-        var hashCode = base.GetHashCode();
-
-        return hashCode;
+        return base.GetHashCode();
     }
 
     /// <summary>
@@ -232,8 +210,6 @@ public struct PointD
         // The doubled braces produce literal braces, and the current culture decides the decimal
         // separator: (1.5, 2) gives {X=1.5, Y=2} under an English culture and {X=1,5, Y=2} under a
         // German one.
-        var returnVal = string.Format(CultureInfo.CurrentCulture, "{{X={0}, Y={1}}}", X, Y);
-
-        return returnVal;
+        return string.Format(CultureInfo.CurrentCulture, "{{X={0}, Y={1}}}", X, Y);
     }
 }

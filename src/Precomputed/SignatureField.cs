@@ -168,23 +168,23 @@ namespace Ralnoria.Pal.Precomputed
         /// </summary>
         public bool HasProperty(string key, bool ignoreCase)
         {
-            string res;
+            string value;
             if (IsDefaultProperty(key))
             {
                 return true;
             }
-            bool hasValue = checkKey(key, ignoreCase,out res);
+            bool hasValue = checkKey(key, ignoreCase,out value);
             return hasValue;
         }
 
 
         /// <summary>
-        /// Reports through res the stored value when the key exists, and null when it does not.
+        /// Reports through value the stored value when the key exists, and null when it does not.
         /// </summary>
-        private bool checkKey(string key, bool ignoreCase, out string res)
+        private bool checkKey(string key, bool ignoreCase, out string value)
         {
             bool hasValue = false;
-            res = null;
+            value = null;
             if (ignoreCase && !_Properties.ContainsKey(key))
             {
                 key = _Properties.Keys.FirstOrDefault(k => k.Equals(key, StringComparison.InvariantCultureIgnoreCase)) ?? key;
@@ -192,7 +192,7 @@ namespace Ralnoria.Pal.Precomputed
             if (_Properties.ContainsKey(key))
             {
                 hasValue = true;
-                res = _Properties[key];
+                value = _Properties[key];
             }
             return hasValue;
         }
@@ -213,13 +213,12 @@ namespace Ralnoria.Pal.Precomputed
             {
                 throw new ArgumentException("Cannot return a default key", "key");
             }
-            string res;
-            if (!checkKey(key, ignoreCase,out res))
+            string value;
+            if (!checkKey(key, ignoreCase,out value))
             {
                 throw new ArgumentException("This key does not exist", "key");
             }
 
-            var value = res;
             return value;
         }
 
