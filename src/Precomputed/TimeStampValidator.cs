@@ -142,7 +142,7 @@ namespace Ralnoria.Pal.Precomputed
                 result.ErrorCode = Ralnoria.Pal.Precomputed.TimestampErrors.DocumentBindingFailed;
                 return result;
             }
-            if (response.Status != 0 && response.Status != 1)
+            if (response.Status != (int)Org.BouncyCastle.Asn1.Cmp.PkiStatus.Granted && response.Status != (int)Org.BouncyCastle.Asn1.Cmp.PkiStatus.GrantedWithMods)
             {
                 result.ErrorCode = Ralnoria.Pal.Precomputed.TimestampErrors.TimeStampStatusInvalid;
                 return result;
@@ -286,7 +286,7 @@ namespace Ralnoria.Pal.Precomputed
             Org.BouncyCastle.Tsp.TimeStampResponse response,
             Org.BouncyCastle.Tsp.TimeStampRequest request)
         {
-            if (response.Status != 0 && response.Status != 1)
+            if (response.Status != (int)Org.BouncyCastle.Asn1.Cmp.PkiStatus.Granted && response.Status != (int)Org.BouncyCastle.Asn1.Cmp.PkiStatus.GrantedWithMods)
             {
                 throw new System.Exception(StringCache.fx(914037740) + System.Enum.GetName(
                     typeof(Org.BouncyCastle.Asn1.Cmp.PkiStatus),
