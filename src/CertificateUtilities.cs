@@ -125,7 +125,7 @@ namespace Ralnoria.Pal
             if (extension == null)
                 return certificates;
 
-            var match = Regex.Match(extension.Format(false), CertifyConstants.OID_AUTHORITY_KEY_IDENTIFIER, RegexOptions.IgnoreCase);
+            var match = Regex.Match(extension.Format(false), CertifyConstants.AUTHORITY_KEY_IDENTIFIER_PATTERN, RegexOptions.IgnoreCase);
             if (match.Success)
             {
                 var subjectKeyIdentifier = match.Groups[1].Value.Replace(" ", null).Replace(":", null).ToUpper();
@@ -133,7 +133,7 @@ namespace Ralnoria.Pal
             }
             else
             {
-                match = Regex.Match(extension.Format(false), CertifyConstants.OID_SERIAL_NUMBER, RegexOptions.IgnoreCase);
+                match = Regex.Match(extension.Format(false), CertifyConstants.SERIAL_NUMBER_PATTERN, RegexOptions.IgnoreCase);
                 var serialNumber = match.Groups[1].Value.Replace(" ", null).Replace(":", null);
                 certificates = certificates.Find(X509FindType.FindBySerialNumber, serialNumber, false);
             }

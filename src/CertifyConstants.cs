@@ -8,7 +8,7 @@ namespace Ralnoria.Pal
 {
     internal static class CertifyConstants
     {
-        public const string OID_AUTHORITY_KEY_IDENTIFIER = @"(?m)(?:^keyid:|KeyID=|^(?=[0-9A-F:]+$))\s*([0-9A-F]{2}(?:[ :]?[0-9A-F]{2})*)";
-        public const string OID_SERIAL_NUMBER = @"(?m)(?:^serial:|Certificate SerialNumber=)\s*([0-9A-F]{2}(?:[ :]?[0-9A-F]{2})*)";
+        public const string AUTHORITY_KEY_IDENTIFIER_PATTERN = @"(?m)(?:^keyid:|KeyID=|^(?=[0-9A-F:]+$))\s*([0-9A-F]{2}(?:[ :]?[0-9A-F]{2})*)";
+        public const string SERIAL_NUMBER_PATTERN = @"(?m)(?:^serial:|Certificate SerialNumber=)\s*([0-9A-F]{2}(?:[ :]?[0-9A-F]{2})*)";
     }
 }
