@@ -1,5 +1,509 @@
 namespace Ralnoria.Pal.Precomputed
 {
+    public class SignatureProcessConfiguration
+    {
+        [System.Diagnostics.DebuggerBrowsable(System.Diagnostics.DebuggerBrowsableState.Never)]
+        private Ralnoria.Pal.SignatureDictionaryExtraInformations signatureInformation;
+        [System.Diagnostics.DebuggerBrowsable(System.Diagnostics.DebuggerBrowsableState.Never)]
+        private byte[]? signatureImage;
+        [System.Diagnostics.DebuggerBrowsable(System.Diagnostics.DebuggerBrowsableState.Never)]
+        private string? existingSignatureFieldName;
+        [System.Diagnostics.DebuggerBrowsable(System.Diagnostics.DebuggerBrowsableState.Never)]
+        private Ralnoria.Pal.Precomputed.SignatureLocation signatureLocation;
+        [System.Diagnostics.DebuggerBrowsable(System.Diagnostics.DebuggerBrowsableState.Never)]
+        private bool pdfACompliantSignature;
+        [System.Diagnostics.DebuggerBrowsable(System.Diagnostics.DebuggerBrowsableState.Never)]
+        private bool padesPart4CompliantSignature;
+        [System.Diagnostics.DebuggerBrowsable(System.Diagnostics.DebuggerBrowsableState.Never)]
+        private Ralnoria.Pal.Precomputed.SignatureTimestampConfiguration? signatureTimestampConfiguration;
+        [System.Diagnostics.DebuggerBrowsable(System.Diagnostics.DebuggerBrowsableState.Never)]
+        private bool lockDocumentWithSignature;
+        public SignatureProcessConfiguration()
+        {
+        }
+        public Ralnoria.Pal.SignatureDictionaryExtraInformations SignatureInformation
+        {
+            get
+            {
+                return signatureInformation;
+            }
+            set
+            {
+                signatureInformation = value;
+            }
+        }
+        public byte[]? SignatureImage
+        {
+            get
+            {
+                return signatureImage;
+            }
+            set
+            {
+                signatureImage = value;
+            }
+        }
+        public string? ExistingSignatureFieldName
+        {
+            get
+            {
+                return existingSignatureFieldName;
+            }
+            set
+            {
+                existingSignatureFieldName = value;
+            }
+        }
+        public Ralnoria.Pal.Precomputed.SignatureLocation SignatureLocation
+        {
+            get
+            {
+                return signatureLocation;
+            }
+            set
+            {
+                signatureLocation = value;
+            }
+        }
+        public bool PdfACompliantSignature
+        {
+            get
+            {
+                return pdfACompliantSignature;
+            }
+            set
+            {
+                pdfACompliantSignature = value;
+            }
+        }
+        public bool PadesPart4CompliantSignature
+        {
+            get
+            {
+                return padesPart4CompliantSignature;
+            }
+            set
+            {
+                padesPart4CompliantSignature = value;
+            }
+        }
+        public Ralnoria.Pal.Precomputed.SignatureTimestampConfiguration? SignatureTimestampConfiguration
+        {
+            get
+            {
+                return signatureTimestampConfiguration;
+            }
+            set
+            {
+                signatureTimestampConfiguration = value;
+            }
+        }
+        public bool LockDocumentWithSignature
+        {
+            get
+            {
+                return lockDocumentWithSignature;
+            }
+            set
+            {
+                lockDocumentWithSignature = value;
+            }
+        }
+    }
+}
+
+namespace Ralnoria.Pal.Precomputed
+{
+    public class SignatureProcessedResultCms : Ralnoria.Pal.Precomputed.DynamicSignatureSerializationData
+    {
+        [System.Diagnostics.DebuggerBrowsable(System.Diagnostics.DebuggerBrowsableState.Never)]
+        private byte[] data;
+        public SignatureProcessedResultCms()
+        {
+        }
+        public SignatureProcessedResultCms(Ralnoria.Pal.Precomputed.DynamicSignatureSerializationData signatureSerializationData)
+            : base(signatureSerializationData)
+        {
+        }
+        public SignatureProcessedResultCms(System.Runtime.Serialization.SerializationInfo info, System.Runtime.Serialization.StreamingContext context)
+            : base(info, context)
+        {
+            Data = (byte[])info.GetValue(StringCache.fx(914043506), typeof(byte[]));
+        }
+        public byte[] Data
+        {
+            get
+            {
+                return data;
+            }
+            set
+            {
+                data = value;
+            }
+        }
+        protected override void AddObjectData(System.Runtime.Serialization.SerializationInfo info, System.Runtime.Serialization.StreamingContext context)
+        {
+            info.AddValue(StringCache.fx(914043506), Data);
+        }
+    }
+}
+
+namespace Ralnoria.Pal.Precomputed
+{
+    public class SignatureResultFinalizationConfigurationCms : Ralnoria.Pal.Precomputed.DynamicSignatureProcessedResultHash
+    {
+        [System.Diagnostics.DebuggerBrowsable(System.Diagnostics.DebuggerBrowsableState.Never)]
+        private byte[] cms;
+        public SignatureResultFinalizationConfigurationCms(Ralnoria.Pal.Precomputed.DynamicSignatureSerializationData signaturePreparationResult) : base(signaturePreparationResult)
+        {
+        }
+        public byte[] Cms
+        {
+            get
+            {
+                return cms;
+            }
+            set
+            {
+                cms = value;
+            }
+        }
+    }
+}
+
+namespace Ralnoria.Pal.Precomputed
+{
+    public class SignatureResultFinalizationConfigurationHash : Ralnoria.Pal.Precomputed.DynamicSignatureProcessedResultHash
+    {
+        [System.Diagnostics.DebuggerBrowsable(System.Diagnostics.DebuggerBrowsableState.Never)]
+        private byte[] signature;
+        public SignatureResultFinalizationConfigurationHash(Ralnoria.Pal.Precomputed.DynamicSignatureProcessedResultHash signatureComputeResultComputeHash) : base((Ralnoria.Pal.Precomputed.DynamicSignatureSerializationData)signatureComputeResultComputeHash)
+        {
+            Hash = signatureComputeResultComputeHash.Hash;
+            PreparedCms = signatureComputeResultComputeHash.PreparedCms;
+            HashAlgorithm = signatureComputeResultComputeHash.HashAlgorithm;
+            SigningCertificate = signatureComputeResultComputeHash.SigningCertificate;
+            CertificateChain = signatureComputeResultComputeHash.CertificateChain;
+            PreparedDocument = signatureComputeResultComputeHash.PreparedDocument;
+        }
+        public byte[]? Signature
+        {
+            get
+            {
+                return signature;
+            }
+            set
+            {
+                signature = value;
+            }
+        }
+    }
+}
+
+namespace Ralnoria.Pal.Precomputed
+{
+    public class SignatureTimestampConfiguration
+    {
+        [System.Diagnostics.DebuggerBrowsable(System.Diagnostics.DebuggerBrowsableState.Never)]
+        private Ralnoria.Pal.Precomputed.BaseTimestampRequester? timestampRequester;
+        [System.Diagnostics.DebuggerBrowsable(System.Diagnostics.DebuggerBrowsableState.Never)]
+        private Ralnoria.Pal.Precomputed.Digest.DigestAlgorithms hashAlgorithm;
+        public SignatureTimestampConfiguration()
+        {
+        }
+        public Ralnoria.Pal.Precomputed.BaseTimestampRequester? TimestampRequester
+        {
+            get
+            {
+                return timestampRequester;
+            }
+            set
+            {
+                timestampRequester = value;
+            }
+        }
+        public Ralnoria.Pal.Precomputed.Digest.DigestAlgorithms HashAlgorithm
+        {
+            get
+            {
+                return hashAlgorithm;
+            }
+            set
+            {
+                hashAlgorithm = value;
+            }
+        }
+    }
+}
+
+namespace Ralnoria.Pal.Precomputed
+{
+    [System.Serializable]
+    public struct SizeD
+    {
+        public SizeD(Ralnoria.Pal.Precomputed.SizeD size)
+            : this()
+        {
+            Width = size.Width;
+            Height = size.Height;
+        }
+        public SizeD(Ralnoria.Pal.Precomputed.PointD pt)
+            : this()
+        {
+            Width = pt.X;
+            Height = pt.Y;
+        }
+        public SizeD(double width, double height)
+            : this()
+        {
+            Width = width;
+            Height = height;
+        }
+        public static readonly Ralnoria.Pal.Precomputed.SizeD Empty = new Ralnoria.Pal.Precomputed.SizeD(0.0, 0.0);
+        [System.ComponentModel.Browsable(false)]
+        public bool IsEmpty
+        {
+            get
+            {
+                return Width == 0.0 && Height == 0.0;
+            }
+        }
+        public double Width { get; set; }
+        public double Height { get; set; }
+        public static Ralnoria.Pal.Precomputed.SizeD operator +(Ralnoria.Pal.Precomputed.SizeD sz1, Ralnoria.Pal.Precomputed.SizeD sz2)
+        {
+            return Add(sz1, sz2);
+        }
+        public static Ralnoria.Pal.Precomputed.SizeD operator -(Ralnoria.Pal.Precomputed.SizeD sz1, Ralnoria.Pal.Precomputed.SizeD sz2)
+        {
+            return Subtract(sz1, sz2);
+        }
+        public static bool operator ==(Ralnoria.Pal.Precomputed.SizeD sz1, Ralnoria.Pal.Precomputed.SizeD sz2)
+        {
+            return sz1.Width == sz2.Width && sz1.Height == sz2.Height;
+        }
+        public static bool operator !=(Ralnoria.Pal.Precomputed.SizeD sz1, Ralnoria.Pal.Precomputed.SizeD sz2)
+        {
+            return !(sz1 == sz2);
+        }
+        public static explicit operator Ralnoria.Pal.Precomputed.PointD(Ralnoria.Pal.Precomputed.SizeD size)
+        {
+            return new Ralnoria.Pal.Precomputed.PointD(size.Width, size.Height);
+        }
+        public static Ralnoria.Pal.Precomputed.SizeD Add(Ralnoria.Pal.Precomputed.SizeD sz1, Ralnoria.Pal.Precomputed.SizeD sz2)
+        {
+            return new Ralnoria.Pal.Precomputed.SizeD(sz1.Width + sz2.Width, sz1.Height + sz2.Height);
+        }
+        public static Ralnoria.Pal.Precomputed.SizeD Subtract(Ralnoria.Pal.Precomputed.SizeD sz1, Ralnoria.Pal.Precomputed.SizeD sz2)
+        {
+            return new Ralnoria.Pal.Precomputed.SizeD(sz1.Width - sz2.Width, sz1.Height - sz2.Height);
+        }
+        public override bool Equals(object? obj)
+        {
+            bool result;
+            if (!(obj is Ralnoria.Pal.Precomputed.SizeD))
+            {
+                result = false;
+            }
+            else
+            {
+                Ralnoria.Pal.Precomputed.SizeD other = (Ralnoria.Pal.Precomputed.SizeD)obj;
+                result = other.Width == Width
+                    && other.Height == Height
+                    && other.GetType().Equals(GetType());
+            }
+            return result;
+        }
+        public override int GetHashCode()
+        {
+            return base.GetHashCode();
+        }
+        public Ralnoria.Pal.Precomputed.PointD ToPointD()
+        {
+            return (Ralnoria.Pal.Precomputed.PointD)this;
+        }
+        public override string ToString()
+        {
+            return StringCache.fx(914040054)
+                + Width.ToString(System.Globalization.CultureInfo.CurrentCulture)
+                + StringCache.fx(914040036)
+                + Height.ToString(System.Globalization.CultureInfo.CurrentCulture)
+                + StringCache.fx(914039128);
+        }
+    }
+}
+
+namespace Ralnoria.Pal.Precomputed
+{
+    public class TimeStampInformation
+    {
+        [System.Diagnostics.DebuggerBrowsable(System.Diagnostics.DebuggerBrowsableState.Never)]
+        private byte[] asn1TimestampToken;
+        [System.Diagnostics.DebuggerBrowsable(System.Diagnostics.DebuggerBrowsableState.Never)]
+        private bool containsOcspData;
+        [System.Diagnostics.DebuggerBrowsable(System.Diagnostics.DebuggerBrowsableState.Never)]
+        private string? hashAlgOid;
+        [System.Diagnostics.DebuggerBrowsable(System.Diagnostics.DebuggerBrowsableState.Never)]
+        private System.Xml.XmlNode? providerCertOcspResponse;
+        [System.Diagnostics.DebuggerBrowsable(System.Diagnostics.DebuggerBrowsableState.Never)]
+        private string? providerName;
+        [System.Diagnostics.DebuggerBrowsable(System.Diagnostics.DebuggerBrowsableState.Never)]
+        private string? timestampServer;
+        public TimeStampInformation()
+        {
+        }
+        public TimeStampInformation(byte[] asn1TimestampToken, string? provider, string? serverAddress)
+        {
+            Asn1TimestampToken = asn1TimestampToken;
+            ProviderName = provider;
+            TimestampServer = serverAddress;
+        }
+        public byte[] Asn1TimestampToken
+        {
+            get
+            {
+                return asn1TimestampToken;
+            }
+            set
+            {
+                asn1TimestampToken = value;
+            }
+        }
+        public bool ContainsOcspData
+        {
+            get
+            {
+                return containsOcspData;
+            }
+            set
+            {
+                containsOcspData = value;
+            }
+        }
+        public string? HashAlgOid
+        {
+            get
+            {
+                return hashAlgOid;
+            }
+            set
+            {
+                hashAlgOid = value;
+            }
+        }
+        public System.Xml.XmlNode? ProviderCertOcspResponse
+        {
+            get
+            {
+                return providerCertOcspResponse;
+            }
+            set
+            {
+                providerCertOcspResponse = value;
+            }
+        }
+        public string? ProviderName
+        {
+            get
+            {
+                return providerName;
+            }
+            set
+            {
+                providerName = value;
+            }
+        }
+        public string? TimestampServer
+        {
+            get
+            {
+                return timestampServer;
+            }
+            set
+            {
+                timestampServer = value;
+            }
+        }
+    }
+}
+
+namespace Ralnoria.Pal.Precomputed
+{
+    public abstract class TimeStampResponse
+    {
+        [System.Diagnostics.DebuggerBrowsable(System.Diagnostics.DebuggerBrowsableState.Never)]
+        private System.DateTime generatedTime;
+        [System.Diagnostics.DebuggerBrowsable(System.Diagnostics.DebuggerBrowsableState.Never)]
+        private byte[] hashedMessage;
+        [System.Diagnostics.DebuggerBrowsable(System.Diagnostics.DebuggerBrowsableState.Never)]
+        private int status;
+        [System.Diagnostics.DebuggerBrowsable(System.Diagnostics.DebuggerBrowsableState.Never)]
+        private string? statusString;
+        [System.Diagnostics.DebuggerBrowsable(System.Diagnostics.DebuggerBrowsableState.Never)]
+        private System.Security.Cryptography.X509Certificates.X509Certificate2? timestampSigningCertificate;
+        protected TimeStampResponse()
+        {
+        }
+        public System.DateTime GeneratedTime
+        {
+            get
+            {
+                return generatedTime;
+            }
+            set
+            {
+                generatedTime = value;
+            }
+        }
+        public byte[] HashedMessage
+        {
+            get
+            {
+                return hashedMessage;
+            }
+            set
+            {
+                hashedMessage = value;
+            }
+        }
+        public int Status
+        {
+            get
+            {
+                return status;
+            }
+            set
+            {
+                status = value;
+            }
+        }
+        public string? StatusString
+        {
+            get
+            {
+                return statusString;
+            }
+            set
+            {
+                statusString = value;
+            }
+        }
+        public System.Security.Cryptography.X509Certificates.X509Certificate2? TimestampSigningCertificate
+        {
+            get
+            {
+                return timestampSigningCertificate;
+            }
+            set
+            {
+                timestampSigningCertificate = value;
+            }
+        }
+    }
+}
+
+namespace Ralnoria.Pal.Precomputed
+{
     public class TimeStampValidator
     {
         public TimeStampValidator()
@@ -409,6 +913,31 @@ namespace Ralnoria.Pal.Precomputed
                 false,
                 modulus,
                 exponent);
+        }
+    }
+}
+
+namespace Ralnoria.Pal.Precomputed
+{
+    public class TimeStampingException : System.ApplicationException
+    {
+        public TimeStampingException()
+            : this(StringCache.fx(914037422))
+        {
+        }
+        public TimeStampingException(string message)
+            : base(message)
+        {
+        }
+        public TimeStampingException(System.Exception innerException)
+            : base(innerException.Message, innerException)
+        {
+        }
+        public TimeStampingException(
+            string message,
+            System.Exception innerException)
+            : base(message, innerException)
+        {
         }
     }
 }
