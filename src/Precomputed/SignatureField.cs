@@ -185,16 +185,26 @@ namespace Ralnoria.Pal.Precomputed
         {
             bool hasValue = false;
             value = null;
-            if (ignoreCase && !_Properties.ContainsKey(key))
-            {
-                key = _Properties.Keys.FirstOrDefault(k => k.Equals(key, StringComparison.InvariantCultureIgnoreCase)) ?? key;
-            }
+            key = FindStoredKey(key, ignoreCase);
             if (_Properties.ContainsKey(key))
             {
                 hasValue = true;
                 value = _Properties[key];
             }
             return hasValue;
+        }
+
+        /// <summary>
+        /// With ignoreCase, a key not stored as given becomes the stored key that matches it
+        /// ignoring case, when there is one; otherwise the key comes back as it is.
+        /// </summary>
+        private string FindStoredKey(string key, bool ignoreCase)
+        {
+            if (ignoreCase && !_Properties.ContainsKey(key))
+            {
+                key = _Properties.Keys.FirstOrDefault(k => k.Equals(key, StringComparison.InvariantCultureIgnoreCase)) ?? key;
+            }
+            return key;
         }
 
         public string GetProperty(string key)
@@ -234,10 +244,7 @@ namespace Ralnoria.Pal.Precomputed
                 throw new ArgumentException("Cannot remove a default key", "key");
             }
 
-            if (ignoreCase && !_Properties.ContainsKey(key))
-            {
-                key = _Properties.Keys.FirstOrDefault(k => k.Equals(key, StringComparison.InvariantCultureIgnoreCase)) ?? key;
-            }
+            key = FindStoredKey(key, ignoreCase);
 
             // A missing key is ignored without error.
             if (_Properties.ContainsKey(key))
