@@ -63,21 +63,8 @@ namespace Ralnoria.Pal
                 extractTags(doc, page, ref res, deleteTagText);
             }
 
-            // Ids carried by more than one tag; for example, two tags with id "a" and one with "b"
-            // give ["a"]. extractTags already renames a repeated id before its field is made, so
-            // none is expected here.
-            List<string> duplicatedItems = res.GroupBy(i => i.Id).Where(g => g.Count() > 1).Select(g => g.Key).ToList();
-            foreach (string duplicatedId in duplicatedItems)
-            {
-                // The first tag with each duplicated id gets a new GUID appended.
-                AdvancedTag firstTag = res.FirstOrDefault(x => x.Id == duplicatedId);
-                if (firstTag != null)
-                {
-                    firstTag.Id += Guid.NewGuid().ToString();
-                }
-                    
-            }
-
+            // extractTags has already renamed every repeated id before its field was made, so the
+            // ids in res are unique.
             return res;
         }
 
