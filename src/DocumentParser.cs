@@ -622,63 +622,13 @@ namespace Ralnoria.Pal
 
 
         /// <summary>
-        /// Adjust rectangle co-ordinates according with page settings.
+        /// Adjust rectangle co-ordinates according with page settings: the normalized rectangle
+        /// (x1 at most x2, y1 at most y2) loses the crop box origin and is mapped back through the
+        /// page rotation by ParsingUtilities.GetUnrotatedRect.
         /// </summary>
         private Rect FlipRectAccordingToPageRotationSettings(Rect rect, Page page) {
-
-            // The rotated cases mirror the rectangle against these page dimensions. Normalize
-            // orders the corners, so x1 is at most x2 and y1 is at most y2.
-            var pageWidth = page.GetPageWidth();
-            var pageHeight = page.GetPageHeight();
             rect.Normalize();
-
-            // The crop box origin is subtracted first, so the rotation mapping works on
-            // coordinates measured from the visible page's corner.
-            SubtractCropBoxOrigin(page, ref rect);
-
-            Rect normalized;
-            Page.Rotate rotate = page.GetRotation();
-            switch (rotate) {
-                case Page.Rotate.e_0:
-                    normalized = new Rect(rect.x1, rect.y1, rect.x2, rect.y2);
-                    break;
-                case Page.Rotate.e_90:
-                    // 90 degrees swaps the axes and mirrors x against the page height:
-                    // (10,20)-(50,40) on a 792-high page becomes (20,742)-(40,782).
-                    normalized = new Rect(Math.Min(rect.y1, rect.y2), pageHeight - Math.Max(rect.x1, rect.x2),
-                        Math.Max(rect.y1, rect.y2), pageHeight - Math.Min(rect.x1, rect.x2));
-                    break;
-                case Page.Rotate.e_180:
-                    // 180 degrees mirrors both axes: on a 612 by 792 page, (10,20)-(50,40) becomes
-                    // (562,752)-(602,772).
-                    normalized = new Rect(pageWidth - Math.Max(rect.x1, rect.x2), pageHeight - Math.Max(rect.y1, rect.y2),
-                        pageWidth - Math.Min(rect.x1, rect.x2), pageHeight - Math.Min(rect.y1, rect.y2));
-                    break;
-                case Page.Rotate.e_270:
-                    // 270 degrees swaps the axes and mirrors y against the page width: on a
-                    // 612-wide page, (10,20)-(50,40) becomes (572,10)-(592,50).
-                    normalized = new Rect(pageWidth - Math.Max(rect.y1, rect.y2), Math.Min(rect.x1, rect.x2),
-                        pageWidth - Math.Min(rect.y1, rect.y2), Math.Max(rect.x1, rect.x2));
-                    break;
-                default:
-                    // The per-annotation catch in the caller logs this exception and drops the
-                    // field.
-                    throw new ApplicationException($"Unexpected Page Rotate {rotate}, aborting...");
-            }
-
-            return normalized;
-        }
-
-        /// <summary>
-        /// Shifts the rectangle so the crop box's lower-left corner becomes the origin. Example:
-        /// with a crop box starting at (36,36), x1 = 100 becomes 64.
-        /// </summary>
-        private void SubtractCropBoxOrigin(Page page, ref Rect rect) {
-            Rect cropBox = page.GetCropBox();
-            rect.x1 = rect.x1 - cropBox.x1;
-            rect.x2 = rect.x2 - cropBox.x1;
-            rect.y1 = rect.y1 - cropBox.y1;
-            rect.y2 = rect.y2 - cropBox.y1;
+            return new ParsingUtilities().GetUnrotatedRect(page, rect);
         }
 
         /// <summary>
