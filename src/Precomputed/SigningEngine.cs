@@ -159,9 +159,7 @@ namespace RalnoRia.Pdf.TimeStamping
                             top = page.GetPageHeight() - conversions.PixelsToPoints(location.SignaturePosition.Y, 100d),
                             right = left + conversions.PixelsToPoints(location.SignatureSize.Width, 100d),
                             bottom = top - conversions.PixelsToPoints(location.SignatureSize.Height, 100d);
-                        var corner1 = PdfUtilities.GetRotationPoint(page, new PointD(left, bottom));
-                        var corner2 = PdfUtilities.GetRotationPoint(page, new PointD(right, top));
-                        rect = new Rect(corner1.x, corner1.y, corner2.x, corner2.y);
+                        rect = new ParsingUtilities().GetRotationRect(page, new Rect(left, bottom, right, top));
                         rect.Normalize();
                     }
                     var number = 1;
