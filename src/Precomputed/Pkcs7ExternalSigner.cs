@@ -313,7 +313,7 @@ public class Pkcs7ExternalSigner : IPkcs7Signer
             DummyCms = new CmsSignedData(preparationResult.PreparedCms),
             Prepared = true,
             HashToSign = preparationResult.Hash,
-            IsEcdsaSig = preparationResult.SigningCertificate.PublicKey.Oid.Value == "1.2.840.10045.2.1",
+            IsEcdsaSig = preparationResult.SigningCertificate.PublicKey.Oid.Value == SignatureAlgorithmIdentifier.Ecdsa,
             Configuration = new Pkcs7Configuration
             {
                 RootCertificateChain = rootCertificates,
