@@ -33,7 +33,7 @@ namespace Ralnoria.Pal
         public const string TRANSFORM_PARAMS = "TransformParams";
         public const string PERMS_P = PdfConstants.PDF_KEY_P;
         // The DocMDP transform parameters version entry, /V /1.2.
-        public const string VERSION = "V";
+        public const string VERSION = PdfConstants.PDF_KEY_V;
         public const string DOCMDP_VERSION = "1.2";
 
         public const string DOCUMENT_CERTIFIED = "The document is certified and cannot be changed.";
