@@ -33,6 +33,18 @@ namespace pdftron.Common
         // Pre-multiplies a translation, as in the PDF operator order: the translation applies first.
         public void Translate(double h, double v) { m_h += m_a * h + m_c * v; m_v += m_b * h + m_d * v; }
 
+        // The bounds of the rectangle (ax, ay)-(bx, by) once the matrix maps its four corners.
+        internal (double x1, double y1, double x2, double y2) Bounds(double ax, double ay, double bx, double by)
+        {
+            var (x1, y1, x2, y2) = (double.PositiveInfinity, double.PositiveInfinity, double.NegativeInfinity, double.NegativeInfinity);
+            foreach (var (x, y) in new[] { (ax, ay), (ax, by), (bx, ay), (bx, by) })
+            {
+                double px = m_a * x + m_c * y + m_h, py = m_b * x + m_d * y + m_v;
+                (x1, y1, x2, y2) = (Math.Min(x1, px), Math.Min(y1, py), Math.Max(x2, px), Math.Max(y2, py));
+            }
+            return (x1, y1, x2, y2);
+        }
+
         // l * r applies r first, then l: matrix *= m turns by m before matrix moves it into place.
         public static Matrix2D operator *(Matrix2D l, Matrix2D r) => new Matrix2D(
             r.m_a * l.m_a + r.m_b * l.m_c, r.m_a * l.m_b + r.m_b * l.m_d,

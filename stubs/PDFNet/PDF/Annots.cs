@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
+using pdftron.Common;
 using pdftron.SDF;
 
 namespace pdftron.PDF
@@ -96,10 +97,10 @@ namespace pdftron.PDF
             if (n != null && n.IsStream() && !GetFlag(Flag.e_hidden) && r != null && n.FindObj("BBox") is Obj bb && bb.Size() == 4)
             {
                 var m = n.FindObj("Matrix");
-                var mx = m != null && m.Size() == 6 ? Enumerable.Range(0, 6).Select(i => m.GetAt(i).GetNumber()).ToArray() : new double[] { 1, 0, 0, 1, 0, 0 };
-                var pts = new[] { (0, 1), (0, 3), (2, 1), (2, 3) }.Select(p => (x: bb.GetAt(p.Item1).GetNumber(), y: bb.GetAt(p.Item2).GetNumber()))
-                    .Select(p => (x: mx[0] * p.x + mx[2] * p.y + mx[4], y: mx[1] * p.x + mx[3] * p.y + mx[5])).ToList();
-                double x0 = pts.Min(p => p.x), y0 = pts.Min(p => p.y), x1 = pts.Max(p => p.x), y1 = pts.Max(p => p.y);
+                var mx = m != null && m.Size() == 6
+                    ? new Matrix2D(m.GetAt(0).GetNumber(), m.GetAt(1).GetNumber(), m.GetAt(2).GetNumber(), m.GetAt(3).GetNumber(), m.GetAt(4).GetNumber(), m.GetAt(5).GetNumber())
+                    : new Matrix2D();
+                var (x0, y0, x1, y1) = mx.Bounds(bb.GetAt(0).GetNumber(), bb.GetAt(1).GetNumber(), bb.GetAt(2).GetNumber(), bb.GetAt(3).GetNumber());
                 if (x1 > x0 && y1 > y0 && r.Width() > 0 && r.Height() > 0)
                 {
                     n.PutName("Type", "XObject");

@@ -208,11 +208,8 @@ namespace pdftron.PDF
         // Grows the bounding box by a rectangle in the space of the matrix.
         private void Extend(Matrix2D m, double ax, double ay, double bx, double by)
         {
-            foreach (var (x, y) in new[] { (ax, ay), (ax, by), (bx, ay), (bx, by) })
-            {
-                double px = m.m_a * x + m.m_c * y + m.m_h, py = m.m_b * x + m.m_d * y + m.m_v;
-                (x1, y1, x2, y2) = (Math.Min(x1, px), Math.Min(y1, py), Math.Max(x2, px), Math.Max(y2, py));
-            }
+            var b = m.Bounds(ax, ay, bx, by);
+            (x1, y1, x2, y2) = (Math.Min(x1, b.x1), Math.Min(y1, b.y1), Math.Max(x2, b.x2), Math.Max(y2, b.y2));
         }
 
         internal static string Nums(params double[] v) => string.Join(" ", v.Select(Obj.Num));
