@@ -116,8 +116,9 @@ namespace pdftron.PDF
             var bytes = page.doc.sdf.SaveFull();
             using var pdf = PdfDocument.Open(bytes, new ParsingOptions { ClipPaths = true, FilterProvider = SkiaRenderingFilterProvider.Instance, SkipMissingFonts = true });
             pdf.AddSkiaPageFactory();
-            using var picture = pdf.GetPageAsSKPicture(page.GetIndex());
-            var size = pdf.GetPageSize(page.GetIndex());
+            var index = page.GetIndex();
+            using var picture = pdf.GetPageAsSKPicture(index);
+            var size = pdf.GetPageSize(index);
             // Whole pixels of the page's size at the DPI, the fraction of a pixel dropped.
             using var bmp = new SKBitmap((int)(size.Width * dpi / 72 + 1e-6), (int)(size.Height * dpi / 72 + 1e-6));
             using (var canvas = new SKCanvas(bmp))
@@ -127,19 +128,20 @@ namespace pdftron.PDF
                 canvas.DrawPicture(picture);
             }
             var quality = (int)(encoderParams?.FindObj("ImageQuality")?.GetNumber() ?? 80);
-            switch (format.ToLowerInvariant())
+            var kind = format.ToLowerInvariant();
+            switch (kind)
             {
                 case "jpg":
                 case "jpeg":
                 case "png":
-                    using (var data = bmp.Encode(format.ToLowerInvariant() == "png" ? SKEncodedImageFormat.Png : SKEncodedImageFormat.Jpeg, quality))
+                    using (var data = bmp.Encode(kind == "png" ? SKEncodedImageFormat.Png : SKEncodedImageFormat.Jpeg, quality))
                     using (var fs = File.Create(filename)) data.SaveTo(fs);
                     break;
                 case "tiff":
                 case "bmp":
                     using (var data = bmp.Encode(SKEncodedImageFormat.Png, 100))
                     using (var b = new System.Drawing.Bitmap(data.AsStream()))
-                        b.Save(filename, format.ToLowerInvariant() == "bmp" ? System.Drawing.Imaging.ImageFormat.Bmp : System.Drawing.Imaging.ImageFormat.Tiff);
+                        b.Save(filename, kind == "bmp" ? System.Drawing.Imaging.ImageFormat.Bmp : System.Drawing.Imaging.ImageFormat.Tiff);
                     break;
                 default:
                     throw new PDFNetException("Unsupported image format: " + format);
