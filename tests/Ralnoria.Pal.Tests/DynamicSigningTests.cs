@@ -17,13 +17,13 @@ namespace Ralnoria.Pal.Tests;
 public class DynamicSigningTests
 {
     private static readonly X509Certificate2 Ca = TestCertificates.CreateCa();
-    private static readonly (byte[] Pkcs12, string Password) Signer = TestCertificates.CreatePkcs12(Ca);
+    private static readonly byte[] Pkcs12 = TestCertificates.CreatePkcs12(Ca);
 
     private static SignatureParameter Parameter(byte[] pdf) => new SignatureParameter
     {
         PdfDocument = pdf,
-        Certificate = Signer.Pkcs12,
-        CertificatePassword = Signer.Password,
+        Certificate = Pkcs12,
+        CertificatePassword = TestCertificates.Password,
         SignatureImage = TestPdfs.Png(Color.Blue, 60, 20),
         DynamicOptions = new SignatureDynamicOptions(),
         NewSignaturePosition = new NewSignaturePosition { PageIndex = 1, SignaturePosition = new Rect(100, 100, 200, 60) }
@@ -74,11 +74,11 @@ public class DynamicSigningTests
     {
         using var responder = new Responder(Ca);
         var pkcs12 = TestCertificates.CreatePkcs12(Ca, responder.CrlUrl, responder.OcspUrl);
-        var leaf = X509CertificateLoader.LoadPkcs12(pkcs12.Pkcs12, pkcs12.Password);
+        var leaf = X509CertificateLoader.LoadPkcs12(pkcs12, TestCertificates.Password);
         SignatureParameter Ltv()
         {
             var pm = Parameter(TestPdfs.Simple());
-            (pm.Certificate, pm.DynamicOptions.EnableLTV) = (pkcs12.Pkcs12, true);
+            (pm.Certificate, pm.DynamicOptions.EnableLTV) = (pkcs12, true);
             pm.CachedCertificateRoots = new List<CachedCertificateRoot> { new CachedCertificateRoot { Identifier = leaf.Thumbprint, Roots = new List<byte[]> { Ca.RawData } } };
             return pm;
         }
@@ -107,7 +107,7 @@ public class DynamicSigningTests
         var ca = TestCertificates.CreateCa("CN=Root Store CA " + Guid.NewGuid());
         using var responder = new Responder(ca);
         var pm = Parameter(TestPdfs.Simple());
-        (pm.Certificate, pm.DynamicOptions.EnableLTV) = (TestCertificates.CreatePkcs12(ca, responder.CrlUrl, responder.OcspUrl).Pkcs12, true);
+        (pm.Certificate, pm.DynamicOptions.EnableLTV) = (TestCertificates.CreatePkcs12(ca, responder.CrlUrl, responder.OcspUrl), true);
         using var store = new X509Store(StoreName.Root, StoreLocation.CurrentUser);
         store.Open(OpenFlags.ReadWrite);
         var root = X509CertificateLoader.LoadCertificate(ca.RawData);

@@ -7,15 +7,15 @@ namespace Ralnoria.Pal.Tests;
 
 public class SigningTests
 {
-    private static readonly (byte[] Pkcs12, string Password) Id = TestCertificates.CreatePkcs12(TestCertificates.CreateCa());
+    private static readonly byte[] Pkcs12 = TestCertificates.CreatePkcs12(TestCertificates.CreateCa());
     private readonly SignatureManager manager = new SignatureManager();
     private readonly DocumentUtilities utilities = new DocumentUtilities();
 
     [Fact]
     public void CertifyDocumentFromBytesAndStream()
     {
-        var locked = manager.CertifyDocument(new CertifyDocumentParameter { PdfDocument = TestPdfs.Simple(), Certificate = Id.Pkcs12, CertificatePassword = Id.Password, SignatureFieldId = "Certification" });
-        var open = manager.CertifyDocument(new CertifyDocumentParameterStream { Stream = new MemoryStream(TestPdfs.Simple()), Certificate = Id.Pkcs12, CertificatePassword = Id.Password, SignatureFieldId = "Certification", AllowChangesToDocumentAfterCertification = true }).ToArray();
+        var locked = manager.CertifyDocument(new CertifyDocumentParameter { PdfDocument = TestPdfs.Simple(), Certificate = Pkcs12, CertificatePassword = TestCertificates.Password, SignatureFieldId = "Certification" });
+        var open = manager.CertifyDocument(new CertifyDocumentParameterStream { Stream = new MemoryStream(TestPdfs.Simple()), Certificate = Pkcs12, CertificatePassword = TestCertificates.Password, SignatureFieldId = "Certification", AllowChangesToDocumentAfterCertification = true }).ToArray();
 
         foreach (var (pdf, permission) in new[] { (locked, DigitalSignatureField.DocumentPermissions.e_no_changes_allowed), (open, DigitalSignatureField.DocumentPermissions.e_annotating_formfilling_signing_allowed) })
         {
@@ -25,7 +25,7 @@ public class SigningTests
             Assert.Equal(permission, doc.GetDigitalSignaturePermissions());
             Assert.Equal(permission != DigitalSignatureField.DocumentPermissions.e_no_changes_allowed, utilities.IsSigningAllowed(doc));
         }
-        Assert.Throws<InvalidOperationException>(() => manager.CertifyDocument(new CertifyDocumentParameter { PdfDocument = open, Certificate = Id.Pkcs12, CertificatePassword = Id.Password, SignatureFieldId = "Again" }));
+        Assert.Throws<InvalidOperationException>(() => manager.CertifyDocument(new CertifyDocumentParameter { PdfDocument = open, Certificate = Pkcs12, CertificatePassword = TestCertificates.Password, SignatureFieldId = "Again" }));
     }
 
     [Fact]
@@ -80,7 +80,7 @@ public class SigningTests
     }
 
     private static SignatureParameter Parameter(byte[] pdf) =>
-        new SignatureParameter { PdfDocument = pdf, Certificate = Id.Pkcs12, CertificatePassword = Id.Password, SignatureImage = TestPdfs.Png(Color.Red) };
+        new SignatureParameter { PdfDocument = pdf, Certificate = Pkcs12, CertificatePassword = TestCertificates.Password, SignatureImage = TestPdfs.Png(Color.Red) };
 
     // Keys differing only in case are found, read and removed when the case is to be ignored.
     [Fact]

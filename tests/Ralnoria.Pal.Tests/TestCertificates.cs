@@ -40,12 +40,12 @@ public static class TestCertificates
         return certificate.CopyWithPrivateKey(rsa);
     }
 
-    // PKCS#12 of a new leaf signed by ca, with ca in the file too.
-    public static (byte[] Pkcs12, string Password) CreatePkcs12(X509Certificate2 ca, string crlUrl = null, string ocspUrl = null)
+    // PKCS#12 of a new leaf signed by ca, with ca in the file too, under Password.
+    public static byte[] CreatePkcs12(X509Certificate2 ca, string crlUrl = null, string ocspUrl = null)
     {
         using var leaf = CreateLeaf(ca, crlUrl: crlUrl, ocspUrl: ocspUrl);
         var collection = new X509Certificate2Collection { leaf, new X509Certificate2(ca.RawData) };
-        return (collection.Export(X509ContentType.Pkcs12, Password), Password);
+        return collection.Export(X509ContentType.Pkcs12, Password);
     }
 
     public static Org.BouncyCastle.X509.X509Certificate ToBc(X509Certificate2 certificate) => DotNetUtilities.FromX509Certificate(certificate);
