@@ -23,10 +23,7 @@ namespace RevocationResponder
         {
             issuer = DotNetUtilities.FromX509Certificate(ca);
             key = DotNetUtilities.GetKeyPair(System.Security.Cryptography.X509Certificates.RSACertificateExtensions.GetRSAPrivateKey(ca)).Private;
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            Url = $"http://127.0.0.1:{((IPEndPoint)probe.LocalEndpoint).Port}/";
-            probe.Stop();
+            Url = FreeUrl();
             listener.Prefixes.Add(Url);
             listener.Start();
             _ = Task.Run(Serve);
@@ -35,6 +32,16 @@ namespace RevocationResponder
         public string Url { get; }
         public string CrlUrl => Url + "ca.crl";
         public string OcspUrl => Url + "ocsp";
+
+        // An http URL on 127.0.0.1 at a port nothing listens on at the time of the call.
+        public static string FreeUrl()
+        {
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            var port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            return $"http://127.0.0.1:{port}/";
+        }
 
         public void Revoke(System.Security.Cryptography.X509Certificates.X509Certificate2 certificate)
         {

@@ -1,6 +1,4 @@
 using System.Drawing;
-using System.Net;
-using System.Net.Sockets;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using System.Text;
@@ -124,7 +122,7 @@ public class DynamicSigningTests
     [Fact]
     public void TimestampFailureIsSkippedOnlyWhenSkipTimestampErrorIsSet()
     {
-        var url = ClosedPortUrl();
+        var url = Responder.FreeUrl();
         var logged = new List<Exception>();
         var manager = new SignatureManager { SkipTimestampError = true };
         manager.Log += (e, message) => logged.Add(e);
@@ -140,7 +138,7 @@ public class DynamicSigningTests
     [Fact]
     public void TimestampDocumentFailsWithTheRequesterException()
     {
-        var url = ClosedPortUrl();
+        var url = Responder.FreeUrl();
         var e = Assert.Throws<TimeStampingException>(() => new SignatureManager().TimestampDocument(TestPdfs.Simple(), new TimestampingInformation { Url = url }));
         Assert.Contains(url, e.Message);
     }
@@ -176,14 +174,5 @@ public class DynamicSigningTests
         var range = Regex.Matches(text, @"/ByteRange\s*\[\s*0\s+(\d+)\s+(\d+)").Last();
         var hex = text[(int.Parse(range.Groups[1].Value) + 1)..(int.Parse(range.Groups[2].Value) - 1)];
         return new CmsSignedData(Convert.FromHexString(hex)).GetSignerInfos().GetSigners().Cast<SignerInformation>().Single();
-    }
-
-    private static string ClosedPortUrl()
-    {
-        var listener = new TcpListener(IPAddress.Loopback, 0);
-        listener.Start();
-        var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-        listener.Stop();
-        return $"http://127.0.0.1:{port}/";
     }
 }
